@@ -1,0 +1,6 @@
+namespace Fenleno.Network {
+	/// <summary>
+	/// Returns true when the response has been handled.
+	/// </summary>
+	public delegate bool NetResponseDelegate(NetResponse response);
+}

@@ -1,0 +1,18 @@
+using System;
+using UnityEngine;
+using Torrevan.Audio;
+using Torrevan.Common;
+using Torrevan.Data.Enum;
+using Fenleno.Resource;
+
+namespace Torrevan.Data.Config
+{
+    /// <summary>
+    /// Item entry that skips time forward.
+    /// </summary>
+    [Serializable]
+    public class SkipTimeItemCfgData : ItemCfgData 
+    {
+        public int skipSeconds;      // 快进时间（秒）
+    }
+}

@@ -1,0 +1,13 @@
+using Unity.Entities;
+
+namespace Torrevan.ECS
+{
+    [GenerateAuthoringComponent]
+    public struct DeathRewardData : IComponentData
+    {
+        /// <summary>
+        /// chestId names the chest given when this entity dies.
+        /// </summary>
+        public int chestId;
+    }
+}

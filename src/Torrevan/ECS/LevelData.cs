@@ -1,0 +1,13 @@
+using Unity.Entities;
+
+namespace Torrevan.ECS
+{
+    [GenerateAuthoringComponent]
+    public struct LevelData : IComponentData
+    {
+        /// <summary>
+        /// Level number of the entity.
+        /// </summary>
+        public int level;
+    }
+}

@@ -1,0 +1,14 @@
+using Unity.Entities;
+
+namespace Torrevan.ECS
+{
+    [GenerateAuthoringComponent]
+    public struct MineFieldData : IComponentData
+    {
+        /// <summary>
+        /// bornDuration times the born animation.
+        /// </summary>
+        public float bornDuration;
+        public bool playBornAnimFlag;
+    }
+}

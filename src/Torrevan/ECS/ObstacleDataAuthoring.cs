@@ -1,0 +1,20 @@
+namespace Torrevan.ECS
+{
+    using Unity.Entities;
+    using UnityEngine;
+
+    /// <summary>
+    /// Only one per GameObject.
+    /// </summary>
+    [DisallowMultipleComponent]
+    internal class ObstacleDataAuthoring : MonoBehaviour, IConvertGameObjectToEntity
+    {
+        /// <summary>
+        /// Adds an empty ObstacleData as a marker.
+        /// </summary>
+        public void Convert(Entity entity, EntityManager dstManager, GameObjectConversionSystem conversionSystem)
+        {
+            dstManager.AddComponentData(entity, new ObstacleData());
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Unity.Entities;
+using Unity.Mathematics;
+
+namespace Torrevan.ECS
+{
+    /// <summary>
+    /// time packs four ints in one int4.
+    /// </summary>
+    [GenerateAuthoringComponent]
+    public struct RemainTimeData : IComponentData
+    {
+        public bool beAttacked;
+        public int4 time;
+    }
+}
