@@ -8,5 +8,6 @@ namespace Fenleno.Network {
 		Login	,
 		Data	,
 		Heartbeat,
+		Temporary,
 	}
 }

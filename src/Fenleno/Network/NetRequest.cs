@@ -30,7 +30,7 @@ namespace Fenleno.Network
             return req;
         }
 
-        public static NetRequest CreateWithUrl(string fullUrl, JObject data)
+        public static NetRequest CreateWithUrl(string fullUrl, JObject data = null)
         {
             NetRequest req = new NetRequest()
             {

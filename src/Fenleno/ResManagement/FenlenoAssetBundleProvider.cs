@@ -11,6 +11,7 @@ using UnityEngine.ResourceManagement.ExtensionMethods;
 using UnityEngine.ResourceManagement.Util;
 using UnityEngine.Assertions;
 using UnityEngine.Scripting;
+using AsyncOperation = UnityEngine.AsyncOperation;
 
 //原版源码详见https://answers.unity.com/questions/1575046/how-to-unload-assets-properly.html
 namespace Fenleno.ResManagement

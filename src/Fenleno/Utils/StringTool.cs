@@ -16,7 +16,7 @@ namespace Fenleno.Utils {
 
         #region Split 对string分割和转换成其他东西
 
-        public static string[] SplitToArray(string str, char splitor, StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries) {
+        public static string[] SplitToArray(this string str, char splitor, StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries) {
             if (string.IsNullOrEmpty(str)) {
                 return Array.Empty<string>();
             }
@@ -49,7 +49,7 @@ namespace Fenleno.Utils {
             return ArrayParseToShort(SplitToArray(str, splitors));
         }
 
-        public static int[] SplitToIntArray(string str, char splitor) {
+        public static int[] SplitToIntArray(this string str, char splitor) {
             return ArrayParseToInt(SplitToArray(str, splitor));
         }
 
@@ -62,7 +62,7 @@ namespace Fenleno.Utils {
         }
 
 
-        public static float[] SplitToFloatArray(string str, char splitor) {
+        public static float[] SplitToFloatArray(this string str, char splitor) {
             return ArrayParseToFloat(SplitToArray(str, splitor));
         }
 

@@ -18,7 +18,7 @@ namespace Fenleno.Utils
     /// so StopAllCoroutine cancels every pending DelayCall and DelayCallEndOfFrame, whoever started
     /// them.
     /// </summary>
-    public class Tool : Fenleno.Singleton<Tool>
+    public class Tool : Fenleno.Utils.Singleton<Tool>
     {
         public static bool isSample = false;
 

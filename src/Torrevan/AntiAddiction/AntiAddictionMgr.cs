@@ -68,7 +68,7 @@ namespace Torrevan.AntiAddiction
             }
         }
 
-        private static SwitchState switchState = SwitchState.Close;
+        private static SwitchState switchState = SwitchState.Off;
         /// <summary>
         /// 系统开关
         /// </summary>

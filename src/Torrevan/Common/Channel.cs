@@ -7,5 +7,6 @@ namespace Torrevan.Common
         /// </summary>
         Fenleno = 0,
         Welmerel,
+        OceanEngine,
     }
 }

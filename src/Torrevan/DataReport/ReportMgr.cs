@@ -25,7 +25,7 @@ namespace Torrevan.DataReport
 			{
 				return;
 			}
-			if (CommonEnv.Channel != ApplicationChannel.OceanEngine)
+			if (CommonEnv.Channel != Channel.OceanEngine)
 			{
 				return;
 			}

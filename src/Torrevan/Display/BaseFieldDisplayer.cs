@@ -30,7 +30,7 @@ namespace Torrevan.Display
             // The UI is fetched from the entity controller only once. Later InitEntity calls reuse
             // it and just rebind it to the new entity.
             if(!buildingUiDisplayer)
-				buildingUiDisplayer = (BuildingUiDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.MineWellUI);
+				buildingUiDisplayer = (BuildingUiDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_BASE_FIELD);
             buildingUiDisplayer.InitEntity(entity);
             buildingUiDisplayer.SetParent(transform);
             buildingUiDisplayer.gameObject.SetActive(true);

@@ -3,7 +3,6 @@ using UnityEngine;
 using TMPro;
 using Unity.Mathematics;
 using Fenleno.Utils;
-using Torrevan.App;
 using Torrevan;
 using Torrevan.UI;
 using Fenleno.Data;
@@ -124,7 +123,7 @@ namespace Torrevan.Display
                 {
                     rewardIcon.gameObject.SetActive(true);
                 }
-                else if (buildingData.rewardState == BuildingData.RewardState.Null)
+                else if (buildingData.rewardState == BuildingData.RewardState.NoReward)
                 {
                     rewardIcon.gameObject.SetActive(false);
                 }
@@ -178,7 +177,7 @@ namespace Torrevan.Display
             BuildingData buildingData = torrevanWorld.entityManager.GetComponentData<BuildingData>(entity);
             // A request is queued only from Null. Repeated clicks while one is pending are
             // ignored.
-            if (buildingData.manualUpgradeBuildingState == BuildingData.ManualUpgradeBuildingState.Null)
+            if (buildingData.manualUpgradeBuildingState == BuildingData.ManualUpgradeBuildingState.Idle)
             {
                     buildingData.manualUpgradeBuildingState = BuildingData.ManualUpgradeBuildingState.TryUpgrade;
                     torrevanWorld.entityManager.SetComponentData<BuildingData>(entity, buildingData);
@@ -199,7 +198,7 @@ namespace Torrevan.Display
                     panel.Open(true);
                     panel.Init(cardCfgData, entity);
 
-                }, dontDestroyFriends:true);
+                }, isReleaseWhenSwitchScene:false);
              
             }
         }

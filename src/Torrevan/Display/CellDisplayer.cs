@@ -1,6 +1,5 @@
 using Torrevan.ECS;
 using Torrevan.UI;
-using Torrevan.Utils;
 using Unity.Mathematics;
 using UnityEngine;
 using Fenleno.Data;

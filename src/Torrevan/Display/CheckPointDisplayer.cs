@@ -2,10 +2,8 @@ using UnityEngine;
 using Unity.Mathematics;
 using Torrevan.ECS;
 using Torrevan.UI;
-using Torrevan.Utils;
 using Fenleno.Data;
 using Fenleno.Utils;
-using Torrevan.App;
 using Unity.Entities;
 using Torrevan.Data.Enum;
 using Torrevan.Data.Config;
@@ -64,13 +62,13 @@ namespace Torrevan.Display
             // after that.
             if (!remainTimeDisplayer)
             {
-                remainTimeDisplayer = (RemainTimeDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.CheckpointTimeText);
+                remainTimeDisplayer = (RemainTimeDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_REMAIN_TIME);
                 remainTimeDisplayer.SetParent(transform);
             }
             remainTimeDisplayer.InitEntity(entity);
             if (!unlockButton)
             {
-                unlockButton = torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.CheckpointUnloadButton);
+                unlockButton = torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_EXIT_BUTTON);
                 unlockButton.CachedTransform.SetParent(CachedTransform, false);
                 unlockButton.CachedTransform.localPosition = unloadButtonOffset;
             }
@@ -169,7 +167,7 @@ namespace Torrevan.Display
                 case CheckPointData.State.Ready:
                     PassStageData passStageData = torrevanWorld.entityManager.GetComponentData<PassStageData>(entity);
                     // Opening is refused, with a tip, until the pass-stage state leaves Null.
-                    if (passStageData.state == PassStageData.State.Null)
+                    if (passStageData.state == PassStageData.State.NotReady)
                     {
                         UIMgr.Instance.ShowTip(TipType.OpenCheckPointWhileNotAllMineWellsUnlocked);
                         return;

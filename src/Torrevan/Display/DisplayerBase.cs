@@ -140,7 +140,7 @@ namespace Torrevan.Display
             // False before InitWorld, while torrevanWorld is still null.
             return torrevanWorld?.IsPlaying ?? false;
         }
-        public void SetReceiveShadows(bool receiveShadows,Renderer[] renderers)
+        public void SetReceiveShadows(bool receiveShadows,Renderer[] renderers = null)
         {
             if (renderers == null)
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Fenleno.Utils;
 using Torrevan.UI;
-using Torrevan.Utils;
 using Torrevan.Data.Config;
 using Torrevan.Data.Enum;
 using Torrevan.ECS;
@@ -9,8 +8,8 @@ using Unity.Entities;
 using Unity.Collections;
 using Random = Unity.Mathematics.Random;
 using Unity.Mathematics;
-using Torrevan.Guide;
 using Fenleno.Audio;
+using Torrevan.Audio;
 
 namespace Torrevan.Display
 {
@@ -119,7 +118,7 @@ namespace Torrevan.Display
             if (!remainTimeDisplayer)
             {
                 remainTimeDisplayer = (RemainTimeDisplayer)torrevanWorld.entityController
-                    .GetDisplayer(EntityType.UIElement, (int)UIElement.RemainTime);
+                    .GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_REMAIN_TIME);
                 // Falls back to this transform when uiAnchor is not assigned in the inspector.
                 remainTimeDisplayer.SetParent(uiAnchor? uiAnchor: transform);
             }
@@ -129,7 +128,7 @@ namespace Torrevan.Display
             if (!unlockButton)
             {
                 unlockButton = torrevanWorld.entityController.GetDisplayer(EntityType.UIElement,
-                    (int)UIElement.UnlockButton);
+                    EntityID.UI_ELEMENT_BUILDING_EXIT_BUTTON);
                 
                 // worldPositionStays is false, so unloadButtonOffset is read in the parent's local
                 // space.
@@ -200,7 +199,7 @@ namespace Torrevan.Display
                     var passStageData = torrevanWorld.entityManager.GetComponentData<PassStageData>(entity);
                     // A NotStart pass-stage state blocks launching and shows a tip. The state is
                     // left unchanged, so the player can tap again.
-                    if (passStageData.state == PassStageData.State.NotStart)
+                    if (passStageData.state == PassStageData.State.NotReady)
                     {
                         UIMgr.Instance.ShowTip(TipType.OpenExitWhileNotAllMineWellsUnlocked);
                         break;
@@ -252,14 +251,14 @@ namespace Torrevan.Display
                     name = "AM_Rocket_Stay";
                 
                     // The sound plays once per transition into Ready, not every frame.
-                    AudioMgr.Instance.PlaySound((int)EntityAudio.Exit_Idle); 
+                    AudioMgr.Instance.PlaySound(AudioID.SOUND_EXIT_READY); 
 
                     break;
                 case Anim.Go:
                     // Go plays no animator clip. The rocket is simply hidden, and name stays null.
                     gameObject.SetActive(false);
                     
-                    AudioMgr.Instance.PlaySound((int)EntityAudio.Exit_Death);
+                    AudioMgr.Instance.PlaySound(AudioID.SOUND_EXIT_START_LAUNCH);
                     break;
             }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Unity.Entities;
 using Unity.Collections;
-using Torrevan.Game;
 using Torrevan.ECS;
 using Torrevan.Data.Enum;
 using Torrevan.UI;

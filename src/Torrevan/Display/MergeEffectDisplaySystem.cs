@@ -1,4 +1,4 @@
-using Torrevan.Game;
+using Torrevan.Data.Enum;
 using Torrevan.ECS;
 using Torrevan.UI;
 using UnityEngine;

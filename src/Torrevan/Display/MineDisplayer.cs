@@ -7,6 +7,7 @@ using Torrevan.ECS;
 using Unity.Entities;
 using Unity.Mathematics;
 using Fenleno.Audio;
+using Torrevan.Audio;
 
 namespace Torrevan.Display
 {
@@ -54,7 +55,7 @@ namespace Torrevan.Display
 
             if (!remainTimeDisplayer)
             {
-                remainTimeDisplayer = (RemainTimeDisplayer) torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElement.RemainTime);
+                remainTimeDisplayer = (RemainTimeDisplayer) torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_REMAIN_TIME);
                 remainTimeDisplayer.SetParent(transform);
             }
             remainTimeDisplayer.InitEntity(entity);
@@ -98,14 +99,16 @@ namespace Torrevan.Display
                 {
                     // Mine explodes. Gold and Diamond share the reward effect. Other types spawn
                     // nothing.
-                    case MineType.Mine:
-                        var effect = torrevanWorld.entityController.GetDisplayer(EntityType.Effect, (int)Effect.MineExplode);
+                    case MineType.Norma:
+                        var effect = torrevanWorld.entityController.GetDisplayer(EntityType.Effect, EntityID.EFFECT_MINE_BLAST);
                         effect.transform.position = pos;
                         break;
-                    case MineType.Gold:
-                    case MineType.Diamond:
+                    case MineType.SmallTech:
+                    case MineType.BigTech:
+                    case MineType.SmallDiamond:
+                    case MineType.BigDiamond:
                         var rewardEffect =
-                            torrevanWorld.entityController.GetDisplayer(EntityType.Effect, (int)Effect.Gold);
+                            torrevanWorld.entityController.GetDisplayer(EntityType.Effect, EntityID.EFFECT_MINETECH_BROKEN);
                         rewardEffect.transform.position = pos;
                         break;
                 }
@@ -118,9 +121,9 @@ namespace Torrevan.Display
         /// </summary>
         public override void OnRecycle()
         {
-            AudioMgr.Instance.PlaySound((int)EntityAudio.Mine_Death);   
+            AudioMgr.Instance.PlaySound(AudioID.SOUND_MINE_BLAST);   
 
-            var displayer = torrevanWorld.entityController.GetDisplayer(EntityType.Effect, (int)Effect.MineRative);
+            var displayer = torrevanWorld.entityController.GetDisplayer(EntityType.Effect, EntityID.EFFECT_MINE_BROKEN);
             displayer.CachedTransform.position = CachedTransform.position;
             
             base.OnRecycle();

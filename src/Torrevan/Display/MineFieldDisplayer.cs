@@ -52,7 +52,7 @@ namespace Torrevan.Display
             {
                 buildingUiDisplayer =
                     (BuildingUiDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement,
-                        (int)UIElement.BuildingUi);
+                        EntityID.UI_ELEMENT_BUILDING);
             }
 
             buildingUiDisplayer.InitEntity(entity);
@@ -96,7 +96,7 @@ namespace Torrevan.Display
             var p = torrevanWorld.grid.NormalizedPositionToStickPosition(pos);
             sticker.SetPosition(p);
             
-            if (buildingData.produceState != BuildingData.ProduceState.NotWork)
+            if (buildingData.produceState != BuildingData.ProduceState.Born)
             {
                 buildingUiDisplayer.gameObject.SetActive(true);
             }

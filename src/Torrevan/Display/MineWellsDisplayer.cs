@@ -46,7 +46,7 @@ namespace Torrevan.Display
             if (!remainTimeDisplayer)
             {
                 remainTimeDisplayer = (RemainTimeDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement,
-                    (int)UIElement.MineWellsRemainTime);
+                    EntityID.UI_ELEMENT_MINEFIELD_REMAIN_TIME);
                 remainTimeDisplayer.SetParent(CachedTransform);
             }
             
@@ -54,7 +54,7 @@ namespace Torrevan.Display
             
             if (!unlockButton)
             {
-                unlockButton = torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElement.MineUnlockButton);
+                unlockButton = torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_UNLOCK_BUTTON);
                 unlockButton.CachedTransform.SetParent(CachedTransform, false);
             }
             
@@ -104,6 +104,7 @@ namespace Torrevan.Display
             {
                 mineWellsData.state = MineWellsData.State.Open;
                 torrevanWorld.entityManager.SetComponentData(entity, mineWellsData);
+                torrevanWorld.world.GetExistingSystem<SpawnMineFieldSystem>().AppendSpawnMineFieldData(entity, false);
             }
             else
             {

@@ -34,7 +34,7 @@ namespace Torrevan.Display
             gridElement.UpdateCell(true);
             gridElement.sticker.SetRotation(Vector2.up);
             RewardData data = torrevanWorld.entityManager.GetComponentData<RewardData>(entity);
-            if (data.itemType == RewardData.Type.Gold)
+            if (data.itemType == Data.Enum.ItemType.Currency)
             {
                 textMeshPro.text = data.count.ToString();
             }
@@ -53,7 +53,7 @@ namespace Torrevan.Display
         void OnClick()
         {
             RewardData data = torrevanWorld.entityManager.GetComponentData<RewardData>(entity);
-            if (data.state == RewardData.State.Full)
+            if (data.state == RewardData.State.Idle)
             {
                 // 可以领取
                 data.state = RewardData.State.Open;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using Unity.Entities;
 using Torrevan.Data.Enum;
-using Torrevan.Ad;
-using Torrevan.Game;
-using Torrevan.Game.Config;
 using Torrevan.ECS;
 using Unity.Mathematics;
 using Unity.Burst;

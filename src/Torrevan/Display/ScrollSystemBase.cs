@@ -1,9 +1,6 @@
 using UnityEngine;
 using Unity.Entities;
 using Torrevan.Data.Enum;
-using Torrevan.Ad;
-using Torrevan.Game;
-using Torrevan.Game.Config;
 using Torrevan.ECS;
 using Unity.Mathematics;
 using Unity.Burst;
@@ -60,7 +57,7 @@ namespace Torrevan.Display
         protected override void OnUpdate()
         {
             var stageData = _SingletonEntityQuery_StageData_69.GetSingleton<StageData>();
-            if (stageData.State == StageData.StageState.InitFinish || stageData.passStageAnimState != StageData.PassStageAnimState.None)
+            if (stageData.State == StageData.StageState.InitFinish || stageData.passStageAnimState != StageData.PassStageAnimState.Idle)
             {
                 isScrolling = false;
                 isTouching = false;
@@ -90,7 +87,7 @@ namespace Torrevan.Display
             else if (Fenleno.Utils.InputTool.GetTouchState(TouchPhase.Ended))
             {
                 isTouching = false;
-                timeTouchPhaseEnded = Time.time;
+                timeTouchPhaseEnded = UnityEngine.Time.time;
             }
 
             var inputStateData = _SingletonEntityQuery_InputStateData_70.GetSingleton<InputStateData>();
@@ -121,7 +118,7 @@ namespace Torrevan.Display
                         touchCurPosition = GetPosition(touchMoveHitInfo.point);
                         // Velocity is smoothed with an 80/20 weighting. A previous 10/s and a new
                         // 20/s give 18/s, which damps single-frame spikes.
-                        float deltaVelocity = (touchCurPosition - touchLastPosition) / Time.deltaTime;
+                        float deltaVelocity = (touchCurPosition - touchLastPosition) / UnityEngine.Time.deltaTime;
                         scrollVelocity = 0.8f * deltaVelocity + 0.2f * scrollVelocity;
                         touchLastPosition = touchCurPosition;
                         // The offset is taken from the start of the drag, not summed frame by
@@ -152,9 +149,9 @@ namespace Torrevan.Display
                 {
                     // Elapsed time since release over 0.95 s: 0.475 s after release gives t = 0.5,
                     // so half the release velocity is applied.
-                    float t = (float)(Time.time - timeTouchPhaseEnded) / inertiaDuration;
+                    float t = (float)(UnityEngine.Time.time - timeTouchPhaseEnded) / inertiaDuration;
                     float delta = Mathf.Lerp(scrollVelocity, 0, t);
-                    targetDstPosition += delta * Time.deltaTime;
+                    targetDstPosition += delta * UnityEngine.Time.deltaTime;
                     if (isDebug)
                     {
                         Debug.Log("Scroll to targetDstPosition:" + targetDstPosition);

@@ -39,7 +39,7 @@ namespace Torrevan.Display
 				stageClearAnimator = goStageClear.GetComponent<UI.StageClear>();
 				stageClearAnimator.Init();
 			}
-			else if (torrevanWorld.themeType == ThemeType.Normal)
+			else if (torrevanWorld.themeType == Data.Enum.ThemeType.Main)
 			{
 				Debug.LogError("Cannot find StageClear GameObject!");
 			}

@@ -41,7 +41,7 @@ namespace Torrevan.Display
             // Level
             if (!levelDisplayer)
             {
-                levelDisplayer = (LevelDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.Level);
+                levelDisplayer = (LevelDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_LEVEL);
                 // The level displayer is kept across recycles and rebound to each new entity.
                 levelDisplayer.SetParent(transform);
             }
@@ -53,7 +53,7 @@ namespace Torrevan.Display
             {
                 // The flag is taken from the pool hidden. LateUpdate shows it only while carrying
                 // toward the unload point and back.
-                flagDisplayer = (FlagDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Cell, (int)CellType.Flag);
+                flagDisplayer = (FlagDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Cell, EntityID.CELL_FLAG);
                 flagDisplayer.gameObject.SetActive(false);
             }
         }
@@ -115,7 +115,7 @@ namespace Torrevan.Display
                 {
                     if (!mergeableCellDisplayer)
                     {
-                        mergeableCellDisplayer = (CellDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Cell, (int)CellType.MergeableCell);
+                        mergeableCellDisplayer = (CellDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Cell, EntityID.CELL_MERGEABLE);
                         mergeableCellDisplayer.CachedTransform.SetParent(CachedTransform);
                         mergeableCellDisplayer.CachedTransform.localPosition = Vector3.zero;
                         mergeableCellDisplayer.CachedTransform.localRotation = Quaternion.identity;
@@ -133,7 +133,7 @@ namespace Torrevan.Display
             if (flagDisplayer && flagDisplayer.gameObject.activeSelf)
             {
                 DragEntityData dragEntityData = torrevanWorld.GetSingleton<DragEntityData>();
-                flagDisplayer.SetFlagVisible(dragEntityData.state != DragEntityData.State.DRAG_CELL);
+                flagDisplayer.SetFlagVisible(dragEntityData.state != DragEntityData.State.Dragging);
                 flagDisplayer.SetMergeable(false);
                 RotateFlagToTarget();
             }

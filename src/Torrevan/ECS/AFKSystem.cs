@@ -50,6 +50,7 @@ namespace Torrevan.ECS
             var config = GetSingletonEntity<AFKData>();
             var afkData = GetComponent<AFKData>(config);
             afkData.isAFK = true;
+            afkData.pauseGameTimestampS = timestampSystem.GetTimestampS();
             SetComponent(config, afkData);
 
             var timestamp = timestampSystem.GetTimestampS();
@@ -148,9 +149,12 @@ namespace Torrevan.ECS
                         // rewardGoldCount is scaled by durationFactor just once, when the state
                         // moves to CanGetReward. Later resumes before claiming do not scale it
                         // again.
+                        // The reward is afkRewardGoldFactor of the auto buildings' gold per second.
+                        afkData.rewardGoldCount = buildingProduceSystem.GetAutoGoldSpeed() * torrevanWorld.cfgData.constCfgData.afkRewardGoldFactor;
                         afkData.rewardGoldCount *= new BigNumber(afkData
                             .durationFactor); //先基于 durationFactor 放大一次，进入领取界面展示。在用完即领里面计算奖励
-                        afkData.rewardState = AFKData.RewardState.CanGetReward;
+                        afkData.rewardState = AFKData.RewardState.WaitForGet;
+                        afkData.isDirty = true;
                     }
 
                     // curTimestamp is capped to the end of the effective window, so skipDuration

@@ -20,7 +20,7 @@ namespace Torrevan.ECS
             // playing.
             if (torrevanWorld?.IsPlaying ?? false)
             {
-                AntiAddictionMgr.RecordPlayedTime(Time.deltaTime, timestampSystem.GetTimestamp());
+                AntiAddictionMgr.RecordPlayedTime(UnityEngine.Time.deltaTime, timestampSystem.GetTimestamp());
             }
         }
         

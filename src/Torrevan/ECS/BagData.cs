@@ -65,15 +65,15 @@ namespace Torrevan.ECS
                 return false;
             switch (bagItemData.id)
             {
-                case (int) CurrencyType.Gold:
+                case ItemID.CURRENCY_GOLD:
                     // BigNumber.Max keeps the balance non-negative; negative deltas come from the
                     // Remove methods.
                     gold = BigNumber.Max(0, gold + deltaCount);
                     break;
-                case (int) CurrencyType.TechPoint:
+                case ItemID.CURRENCY_TECH:
                     techPoint = BigNumber.Max(0, techPoint + deltaCount);
                     break;
-                case (int) CurrencyType.Diamond:
+                case ItemID.CURRENCY_DIAMOND:
                     diamond = BigNumber.Max(0, diamond + deltaCount);
                     break;
                 default:

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torrevan.Data;
 using Torrevan.Data.Enum;
-using Torrevan.Utility.Log;
 using Unity.Burst;
 using Unity.Entities;
 using Unity.Mathematics;

@@ -58,7 +58,7 @@ namespace Torrevan.ECS
             var gameState = GetComponent<StageData>(cachedSingleton).State;
             // At home the whole state is rebuilt from the owned cards: the buff pocket and effects
             // are cleared, card buffs are re-added, and all effects are recomputed.
-            if (gameState == GameState.Home)
+            if (gameState == StageData.StageState.InitFinish)
             {
                 ClearBuffBagItems();
                 ClearBuffEffects();
@@ -228,7 +228,7 @@ namespace Torrevan.ECS
 
             switch (buffCfgData.buffType)
             {
-                case BuffType.Rate:
+                case BuffType.BuyWorkerDiscount:
                 {
                     var buffValue = buffCfgData.GetParamBigNumberValue(level);
                     if (count > 1)
@@ -261,9 +261,9 @@ namespace Torrevan.ECS
 
                     break;
                 }
-                case BuffType.Count:
-                case BuffType.Cost:
-                case BuffType.BaseConstant:
+                case BuffType.MineGold:
+                case BuffType.BaseFieldSpawnWorkerTime:
+                case BuffType.BuildingProduceGoldSpeed:
                 {
                     var buffValue = buffCfgData.GetParamBigNumberValue(level);
                     if (count > 1)

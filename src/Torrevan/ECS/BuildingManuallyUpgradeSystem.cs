@@ -1,7 +1,4 @@
-using Fenleno.Core;
 using Fenleno.Data;
-using Fenleno.ECS;
-using Torrevan.Data.Event;
 using Torrevan.Data.Config;
 using Torrevan.Data.Enum;
 using Unity.Collections;
@@ -13,6 +10,14 @@ namespace Torrevan.ECS
     [UpdateInGroup(typeof(LateSimulationSystemGroup))]
     public class BuildingManuallyUpgradeSystem : TorrevanSystem
     {
+        protected override void OnUpdate()
+        {
+            Entities.ForEach((Entity entity, ref BuildingData buildingData, ref LevelData levelData, in EntityTypeData entityTypeData) =>
+            {
+                UpdateManualUpgrade(entity, ref buildingData, ref levelData, in entityTypeData);
+            }).WithoutBurst().Run();
+        }
+
         /// <summary>
         /// Works out how many levels the current gold can buy in one go, capped below the advance
         /// tier's highest level. levelCost ends as the price of the last level counted, not the sum

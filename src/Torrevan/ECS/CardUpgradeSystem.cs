@@ -1,8 +1,5 @@
-using Fenleno.Core;
 using Torrevan.Data.Config;
 using Fenleno.Data;
-using Fenleno.ECS;
-using Torrevan.Data.Event;
 using Unity.Entities;
 using UnityEngine;
 using Torrevan.Data.Enum;

@@ -36,7 +36,7 @@ namespace Torrevan.ECS
             {
                 // A closed checkpoint only moves to Ready here; the move from Ready to StartOpen
                 // is made outside this switch.
-                case CheckPointData.State.Closed:
+                case CheckPointData.State.NotReady:
                     if (healthData.currentHealth <= 0)
                         checkPointData.state = CheckPointData.State.Ready;
                     break;

@@ -1,3 +1,4 @@
+using Torrevan.Display;
 using Torrevan.UI;
 using Unity.Entities;
 using UnityEngine;

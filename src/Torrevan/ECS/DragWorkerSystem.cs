@@ -52,7 +52,7 @@ namespace Torrevan.ECS
         {
             this.GetSingleton<DragEntityData>(out var singletonEntity, out var dragEntityData);
 
-            if (dragEntityData.state != DragEntityData.State.Null && GetEntityType(dragEntityData.draggingEntity) == EntityType.Worker)
+            if (dragEntityData.state != DragEntityData.State.Idle && GetEntityType(dragEntityData.draggingEntity) == EntityType.Worker)
             {
                 var draggingLevelData = GetComponent<LevelData>(dragEntityData.draggingEntity);
                 var draggingMergeData = GetComponent<MergeData>(dragEntityData.draggingEntity);
@@ -84,7 +84,7 @@ namespace Torrevan.ECS
                         var unloadData = GetComponent<UnloadData>(entity);
                         // Workers whose UnloadData is Null or WaitForUnload are not used as hover
                         // targets.
-                        if (unloadData.state == UnloadData.State.Null || unloadData.state == UnloadData.State.WaitForUnload) continue;
+                        if (unloadData.state == UnloadData.State.Idle || unloadData.state == UnloadData.State.WaitForUnload) continue;
                         var distance = math.distance(unloadData.curGridPos, dragEntityData.hoverPos);
                         // Without a valid hover entity, only workers within one cell of the
                         // pointer are taken.
@@ -246,7 +246,7 @@ namespace Torrevan.ECS
         /// </summary>
         public bool IsMergeable(DragEntityData dragEntityData, Entity otherEntity)
         {
-            if (dragEntityData.state == DragEntityData.State.Null)
+            if (dragEntityData.state == DragEntityData.State.Idle)
                 return false;
             var mergeable = true;
             if (otherEntity != dragEntityData.hoverEntity)

@@ -23,7 +23,7 @@ namespace Torrevan.ECS
         {
             var dragEntity = GetSingletonEntity<DragEntityData>();
             var dragData = GetComponent<DragEntityData>(dragEntity);
-            if (dragData.state != DragEntityData.State.None)
+            if (dragData.state != DragEntityData.State.Idle)
             {
                 if (!droppableCell)
                 {

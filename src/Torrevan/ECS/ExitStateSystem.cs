@@ -18,6 +18,14 @@ namespace Torrevan.ECS
             passStageSystem = World.GetExistingSystem<PassStageSystem>();
         }
 
+        protected override void OnUpdate()
+        {
+            Entities.ForEach((Entity entity, ref ExitData exitData, ref PassStageData passStageData, ref TimerData timerData, in HealthData healthData, in DeathRewardData deathRewardData) =>
+            {
+                OnUpdate_LambdaJob0(entity, ref exitData, ref passStageData, ref timerData, in healthData, in deathRewardData);
+            }).WithoutBurst().Run();
+        }
+
         void OnUpdate_LambdaJob0(
             Entity entity, 
             ref ExitData exitData, 
@@ -27,7 +35,7 @@ namespace Torrevan.ECS
             in DeathRewardData deathRewardData
             )
         {
-            if (exitData.state == ExitData.State.Wait)
+            if (exitData.state == ExitData.State.NotReady)
             {
                 // Zero or negative health both count as destroyed, so overkill damage still
                 // readies the exit.

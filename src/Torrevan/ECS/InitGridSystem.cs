@@ -51,7 +51,7 @@ namespace Torrevan.ECS
                         cellDataBuffer.Add(cellData);
 
                         // A displayer is fetched per cell so each visual cell gets its own.
-                        CellDisplayer cellDisplayer = torrevanWorld.entityController.GetDisplayer(EntityType.Cell) as CellDisplayer;
+                        CellDisplayer cellDisplayer = torrevanWorld.entityController.GetDisplayer(EntityType.Cell, EntityID.CELL_GRID) as CellDisplayer;
                         Cell cell = gridDisplayer.GetCell(i, j);
                         cellDisplayer.SetCell(cell);
                     }

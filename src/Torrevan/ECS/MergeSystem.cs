@@ -9,6 +9,14 @@ namespace Torrevan.ECS
     [UpdateAfter(typeof(DragWorkerSystem))]
     public class MergeSystem : TorrevanSystem
     {
+        protected override void OnUpdate()
+        {
+            Entities.ForEach((Entity entity, ref MergeData mergeData, ref LevelData levelData) =>
+            {
+                OnUpdate_LambdaJob0(entity, ref mergeData, ref levelData);
+            }).WithoutBurst().Run();
+        }
+
         void OnUpdate_LambdaJob0(
             Entity entity, 
             ref MergeData mergeData,

@@ -163,7 +163,7 @@ namespace Torrevan.ECS
                             // A mine dies in two frames. The first frame only marks it Dying and
                             // returns, leaving targets, rewards and recycling for the next frame,
                             // when it becomes Dead.
-                            if (mineData.state == MineData.State.Alive)
+                            if (mineData.state == MineData.State.Idle)
                             {
                                 mineData.state = MineData.State.Dying;
                                 SetComponent(entity, mineData);
@@ -226,7 +226,7 @@ namespace Torrevan.ECS
                                 break;
                             case EntityType.MineWells:
                                 MineWellsData mineWellsData = GetComponent<MineWellsData>(entity);
-                                if (mineWellsData.state == MineWellsData.State.Alive)
+                                if (mineWellsData.state == MineWellsData.State.Idle)
                                 {
                                     mineWellsData.state = MineWellsData.State.ReadyToOpen;
                                     SetComponent(entity, mineWellsData);

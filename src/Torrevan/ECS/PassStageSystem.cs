@@ -3,7 +3,6 @@ using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
 using Unity.Mathematics;
-using Fenleno.Config;
 
 namespace Torrevan.ECS
 {
@@ -20,7 +19,7 @@ namespace Torrevan.ECS
 		/// Resets the anim to Idle and advances it once, so the sequence starts at its first real
 		/// step.
 		/// </summary>
-		public void StartShowPassStageAnim(bool isPassSubStage) {
+		public void StartShowPassStageAnim(bool isPassSubStage = false) {
 			var stageData = GetSingleton<StageData>();
 			stageData.isPassSubStage = isPassSubStage;
 			stageData.passStageAnimState = StageData.PassStageAnimState.Idle;

@@ -103,7 +103,7 @@ namespace Torrevan.ECS {
 			PlayerPrefs.Save();
 		}
 
-		public string GetString(string key, string defaultValue, bool appendWorldEnum=true) {
+		public string GetString(string key, string defaultValue = "", bool appendWorldEnum=true) {
 			key = HandleKey(key, appendWorldEnum);
 			return PlayerPrefs.GetString(key, defaultValue);
 		}

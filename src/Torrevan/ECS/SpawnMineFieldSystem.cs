@@ -57,5 +57,24 @@ namespace Torrevan.ECS
                 buffer.RemoveAt(i);
             }
         }
+
+        /// <summary>
+        /// Queues the mine field an opened mine well turns into, on the well's own cells.
+        /// </summary>
+        public void AppendSpawnMineFieldData(Entity mineWellsEntity, bool isNotPlayBornAnimation)
+        {
+            var mineWellsData = GetComponent<MineWellsData>(mineWellsEntity);
+            var cellPosData = GetComponent<CellPosData>(mineWellsEntity);
+            GetBuffer<SpawnMineFieldData>(GetSingletonEntity<SingletonTag>()).Add(new SpawnMineFieldData()
+            {
+                row = cellPosData.row,
+                col = cellPosData.col,
+                width = cellPosData.width,
+                height = cellPosData.height,
+                mineFieldId = mineWellsData.mineWellsId,
+                mineFieldCardAutoLevel = mineWellsData.mineFieldCardAutoLevel,
+                isNotPlayBornAnimation = isNotPlayBornAnimation
+            });
+        }
     }
 }

@@ -4,7 +4,6 @@ using Torrevan.Data.Enum;
 using Unity.Transforms;
 using UnityEngine;
 using Torrevan.DataReport;
-using Torrevan.EntityAction;
 using Unity.Mathematics;
 
 namespace Torrevan.ECS

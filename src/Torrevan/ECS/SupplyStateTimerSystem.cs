@@ -11,6 +11,14 @@ namespace Torrevan.ECS
     [UpdateBefore(typeof(OpenSupplySystem))]
     public class SupplyStateTimerSystem : TorrevanSystem
     {
+        protected override void OnUpdate()
+        {
+            Entities.ForEach((Entity entity, ref SupplyData supplyData, ref TimerData timerData) =>
+            {
+                CheckBackToDock(entity, ref supplyData, ref timerData);
+            }).WithoutBurst().Run();
+        }
+
         /// <summary>
         /// A crate in TryOpen releases its cell only if it still holds it. When the timer runs out,
         /// a Born crate becomes Idle and an Opening crate is recycled.

@@ -11,10 +11,9 @@ using Torrevan.UI;
 using Unity.Entities;
 using UnityEngine;
 using Fenleno.Audio;
-using Fenleno.Code.Core;
-using Fenleno.Data.ConfigData;
 using Fenleno.Utils;
 using GameObject = UnityEngine.GameObject;
+using Grid = Torrevan.Display.Grid;
 
 namespace Torrevan.ECS
 {
@@ -47,6 +46,7 @@ namespace Torrevan.ECS
         /// player data
         /// </summary>
         public TorrevanPlayerData playerData;
+        public TimerData skipSimTimer;
 
         /// <summary>
         /// The world currently in use

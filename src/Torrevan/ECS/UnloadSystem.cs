@@ -5,7 +5,6 @@ using Unity.Entities;
 using Unity.Jobs;
 using Unity.Mathematics;
 using Torrevan.PathFinding;
-using Torrevan.Story;
 using UnityEngine;
 using Fenleno.Data;
 

@@ -3,7 +3,6 @@ using Torrevan.Audio;
 using Torrevan.Data.Config;
 using Fenleno;
 using Fenleno.Data;
-using Fenleno.Scene;
 using Fenleno.Utils;
 
 namespace Torrevan.UI

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Torrevan.Audio;
 using Torrevan.Data.Enum;
 using Torrevan.ECS;
-using Fenleno.Tools;
 using Fenleno.Utils;
 
 namespace Torrevan.UI
@@ -67,7 +66,7 @@ namespace Torrevan.UI
             {
                 // When no item is idle, a new displayer is fetched and kept in the list, so the
                 // pool grows to the largest number of effects playing at once and never shrinks.
-                goldAnimItem = (GoldAnimItem)TorrevanWorld.ActiveWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.GoldAnimPrefab);
+                goldAnimItem = (GoldAnimItem)TorrevanWorld.ActiveWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_GOLD_ANIM_ITEM);
                 goldAnimItem.transform.SetParent(transform);
                 goldAnimItems.Add(goldAnimItem);
             }
@@ -79,13 +78,13 @@ namespace Torrevan.UI
                 // previous target and sprite.
                 switch (goldAnimData.itemID)
                 {
-                    case (int)GoldItemID.Gold:
+                    case ItemID.CURRENCY_GOLD:
                         goldAnimItem.Init(goldImage, goldImage.GetComponent<UnityEngine.UI.Image>().sprite);
                         break;
-                    case (int)GoldItemID.Tech:
+                    case ItemID.CURRENCY_TECH:
                         goldAnimItem.Init(techImage, techImage.GetComponent<UnityEngine.UI.Image>().sprite);
                         break;
-                    case (int)GoldItemID.Diamond:
+                    case ItemID.CURRENCY_DIAMOND:
                         goldAnimItem.Init(diamondImage, diamondImage.GetComponent<UnityEngine.UI.Image>().sprite);
                         break;
                 }
@@ -120,7 +119,7 @@ namespace Torrevan.UI
             }
             if (!hasFindIdle)
             {
-                itemBuildingAdvanceGoldMultiple = (ItemBuildingAdvanceGoldMultiple)TorrevanWorld.ActiveWorld.entityController.GetDisplayer(EntityType.UIElement, (int)UIElementType.ItemBuildingAdvanceGoldMultiple);
+                itemBuildingAdvanceGoldMultiple = (ItemBuildingAdvanceGoldMultiple)TorrevanWorld.ActiveWorld.entityController.GetDisplayer(EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_ADVANCE_GOLDMULTIPLE);
                 itemBuildingAdvanceGoldMultiple.transform.SetParent(transform);
                 itemBuildingAdvanceGoldMultiples.Add(itemBuildingAdvanceGoldMultiple);
             }

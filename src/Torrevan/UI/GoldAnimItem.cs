@@ -3,7 +3,6 @@ using Torrevan.Audio;
 using Torrevan.Display;
 using Torrevan.ECS;
 using Fenleno.Audio;
-using Fenleno.Tools;
 using Fenleno.Utils;
 
 namespace Torrevan.UI
@@ -115,24 +114,24 @@ namespace Torrevan.UI
 
             switch (goldAnimData.itemID)
             {
-                case (int)Data.Enum.GoldItemID.Gold:
+                case Data.Enum.ItemID.CURRENCY_GOLD:
                     if (goldAnimData.isShowNum)
                     {
                         animator.Play("AM_GetResources_Gold", -1, 0);
                     }
                     // A full reward (percentage at 1 or more) plays a different sound from a
                     // partial one.
-                    Singleton<AudioMgr>.Instance.PlaySound(goldAnimData.goldCountPercentage >= 1 ? (int)AudioClips.PopupEmpireMade : (int)AudioClips.GoldPoor);
+                    Singleton<AudioMgr>.Instance.PlaySound(goldAnimData.goldCountPercentage >= 1 ? AudioID.SOUND_GET_GOLD : AudioID.SOUND_GET_FEW_GOLD);
                     break;
-                case (int)Data.Enum.GoldItemID.Diamond:
-                    Singleton<AudioMgr>.Instance.PlaySound((int)AudioClips.GoldenDiamond);
+                case Data.Enum.ItemID.CURRENCY_DIAMOND:
+                    Singleton<AudioMgr>.Instance.PlaySound(AudioID.SOUND_GET_DIAMOND);
                     break;
-                case (int)Data.Enum.GoldItemID.Tech:
+                case Data.Enum.ItemID.CURRENCY_TECH:
                     if (goldAnimData.isShowNum)
                     {
                         animator.Play("AM_GetResources_TechPoin", -1, 0);
                     }
-                    Singleton<AudioMgr>.Instance.PlaySound((int)AudioClips.GetTechPoin);
+                    Singleton<AudioMgr>.Instance.PlaySound(AudioID.SOUND_GET_TECH_POINT);
                     break;
             }
 

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Torrevan.Display;
-using Fenleno.Tools;
 using Fenleno.Utils;
 
 namespace Torrevan.UI

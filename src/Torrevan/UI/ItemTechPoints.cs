@@ -11,7 +11,7 @@ namespace Torrevan.UI
 
         protected override void UpdateLanguageText()
         {
-            nameText.text = TorrevanWorld.cfgData.GetItemString(TorrevanWorld.cfgData.GetItemCfgData(ItemType.Currency, (int)CurrencyID.Tech).NameKey);
+            nameText.text = TorrevanWorld.cfgData.GetItemString(TorrevanWorld.cfgData.GetItemCfgData(ItemType.Currency, ItemID.CURRENCY_TECH).NameKey);
         }
     }
 }

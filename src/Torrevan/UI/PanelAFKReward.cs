@@ -1,5 +1,4 @@
 using Torrevan.ECS;
-using Fenleno.Tools;
 using Fenleno.Utils;
 
 namespace Torrevan.UI

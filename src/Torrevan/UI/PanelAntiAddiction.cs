@@ -1,5 +1,4 @@
 using Torrevan.Audio;
-using Fenleno.Scene;
 using Fenleno.Utils;
 
 namespace Torrevan.UI

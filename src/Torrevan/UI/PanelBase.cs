@@ -226,7 +226,7 @@ namespace Torrevan.UI
             Close(false);
         }
 
-        public virtual void Close(bool isAnim)
+        public virtual void Close(bool isAnim = true)
         {
             // Also rejects panels already inactive, so a close on a hidden panel never fires the
             // callback twice.

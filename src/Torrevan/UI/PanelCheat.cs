@@ -138,7 +138,7 @@ namespace Torrevan.UI
                 // Load progress is reset before the switch. The callback then pushes the new
                 // language to every UI item, inactive ones included, and then broadcasts the
                 // change event.
-                TorrevanWorld.cfgData.ResetLoadProgress();
+                TorrevanWorld.cfgData.ResetLoadProgress(null);
                 TorrevanWorld.cfgData.SwitchLanguage(language, () =>
                 {
                     foreach (var item in Singleton<UIMgr>.Instance.GetCanvas().gameObject.GetComponentsInChildren<UiItemBase>(true))

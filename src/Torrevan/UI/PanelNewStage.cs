@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Fenleno.Utils;
 using Torrevan.Audio;
-using Torrevan.ECS.EntityController;
 using Torrevan.Data.Enum;
 
 namespace Torrevan.UI

@@ -61,7 +61,7 @@ namespace Torrevan.UI
                         chestDisplayer.animator.enabled = true;
                         chestDisplayer.animator.Play(0, -1, 0);
                         chestDisplayer.animator.Update(0);
-                        AudioMgr.Instance.PlaySound(AudioName.OpenChest);
+                        AudioMgr.Instance.PlaySound(AudioID.OPEN_CHEST);
                     }
                 }
             });

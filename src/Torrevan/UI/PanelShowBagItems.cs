@@ -66,7 +66,7 @@ namespace Torrevan.UI
                     itemTran.SetParent(singleGoodsParent);
                     itemTran.localPosition = Vector3.zero;
                     itemTran.localScale = Vector3.one;
-                    item.anim = usage == ItemCard.Usage.Unlock ? ItemBagItem.Anim.ShowUnlock : ItemBagItem.Anim.ShowMechReward;
+                    item.anim = usage == ItemCard.Usage.Unlock ? ItemBagItem.Anim.Unlock : ItemBagItem.Anim.ShowSingle;
                     item.Init(bagItemDataList[i], param);
                     item.numText.gameObject.SetActive(isShowNumText);
 
@@ -149,7 +149,7 @@ namespace Torrevan.UI
                 singleGoodsParent.GetChild(0).gameObject.SetActive(true);
                 if (usage != ItemCard.Usage.Unlock)
                 {
-                    AudioMgr.Instance.PlaySound(AudioName.OpenGoodCard,null);
+                    AudioMgr.Instance.PlaySound(AudioID.GET_CHEST_REWARD);
                 }
             }
         }
@@ -168,7 +168,7 @@ namespace Torrevan.UI
                 singleGoodsParent.GetChild(0).gameObject.SetActive(true);
                 if (usage != ItemCard.Usage.Unlock)
                 {
-                    AudioMgr.Instance.PlaySound(AudioName.OpenGoodCard, null);
+                    AudioMgr.Instance.PlaySound(AudioID.GET_CHEST_REWARD);
                 }
             }
             else

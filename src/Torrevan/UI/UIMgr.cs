@@ -110,7 +110,7 @@ namespace Torrevan.UI
 			return SceneManager.GetActiveScene().name;
 		}
 
-		public void SwitchScene(string sceneName, Action callback)
+		public void SwitchScene(string sceneName, Action callback = null)
 		{
 			// The cached canvas belongs to the old scene, so it is looked up again once loading
 			// completes and before the callback runs.

@@ -101,20 +101,20 @@ namespace Torrevan.UI
             }
         }
 
-        public static string GetLeftTimeString(long seconds, bool withSpace, bool containsSeconds)
+        public static string GetLeftTimeString(long seconds, bool withSpace = false, bool containsSeconds = true)
         {
             // Each field is one part of the time, not a total: 90061 s gives 1 day, 1 h, 1 min, 1
             // s. Zero or negative input falls through to the seconds-only format.
             var leftSecond = new System.TimeSpan(seconds * System.TimeSpan.TicksPerSecond);
             if (leftSecond.Days > 0)
             {
-                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeDayHourMinuteSecondWithSpace : TipType.LeftTimeDayHourMinuteWithSpace) : (containsSeconds ? TipType.LeftTimeDayHourMinuteSecond : TipType.LeftTimeDayHourMinute);
+                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeWithSpaceDayHourMinuteSecond : TipType.LeftTimeWithSpaceDayHourMinute) : (containsSeconds ? TipType.LeftTimeDayHourMinuteSecond : TipType.LeftTimeDayHourMinute);
                 return string.Format(WorldMgr.Instance.World.cfgData.GetTip(tipType), leftSecond.Days, leftSecond.Hours, leftSecond.Minutes, leftSecond.Seconds);
             }
             
             if (leftSecond.Hours > 0)
             {
-                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeHourMinuteSecondWithSpace : TipType.LeftTimeHourMinuteWithSpace) : (containsSeconds ? TipType.LeftTimeHourMinuteSecond : TipType.LeftTimeHourMinute);
+                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeWithSpaceHourMinuteSecond : TipType.LeftTimeWithSpaceHourMinute) : (containsSeconds ? TipType.LeftTimeHourMinuteSecond : TipType.LeftTimeHourMinute);
                 return string.Format(WorldMgr.Instance.World.cfgData.GetTip(tipType), leftSecond.Hours, leftSecond.Minutes, leftSecond.Seconds);            
             }
             
@@ -122,7 +122,7 @@ namespace Torrevan.UI
             {
                 // With spaces and no seconds, this uses LeftTimeMinute, the same key as without
                 // spaces.
-                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeMinuteSecondWithSpace : TipType.LeftTimeMinute) : (containsSeconds ? TipType.LeftTimeMinuteSecond : TipType.LeftTimeMinute);
+                var tipType = withSpace ? (containsSeconds ? TipType.LeftTimeWithSpaceMinuteSecond : TipType.LeftTimeMinute) : (containsSeconds ? TipType.LeftTimeMinuteSecond : TipType.LeftTimeMinute);
                 return string.Format(WorldMgr.Instance.World.cfgData.GetTip(tipType), leftSecond.Minutes, leftSecond.Seconds);            
             }
             

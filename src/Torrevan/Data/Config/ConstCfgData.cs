@@ -46,6 +46,14 @@ namespace Torrevan.Data.Config
 		/// </summary>
 		public int afkRewardThresholdSeconds;
 		/// <summary>
+		/// Longest offline span (s) the reward counts.
+		/// </summary>
+		public long afkRewardEffectiveTimeS;
+		/// <summary>
+		/// Offline seconds times this give the production time simulated on resume.
+		/// </summary>
+		public float afkRewardSimTimeMultiplier;
+		/// <summary>
 		/// 3:0.02  
 		/// </summary>
 		public float afkRewardGoldFactor;

@@ -3,11 +3,7 @@ using UnityEngine;
 using Torrevan.Audio;
 using Torrevan.Common;
 using Torrevan.Data.Enum;
-using Torrevan.Tutorial;
-using Torrevan.UI.Panel.ResourceTip;
-using Torrevan.Utils;
 using Fenleno.Data;
-using Fenleno.Resource;
 using Fenleno.Utils;
 
 namespace Torrevan.Data.Config

@@ -3,7 +3,6 @@ using UnityEngine;
 using Torrevan.Audio;
 using Torrevan.Common;
 using Torrevan.Data.Enum;
-using Fenleno.Resource;
 
 namespace Torrevan.Data.Config
 {

@@ -22,7 +22,7 @@ namespace Torrevan.Data.Config
         /// Write-only: assigning the raw text fills checkPointBuffArray, split by '|' into
         /// checkpoints, ';' into buffs and ',' into ints.
         /// </summary>
-        public string checkPointBuffs { set { this.checkPointBuffArray = StringTool.SplitToIntArray3(value, separator1: '|', separator2: ';', separator3: ','); } }
+        public string checkPointBuffs { set { this.checkPointBuffArray = StringTool.SplitToIntArray3(value, splitor1: '|', splitor2: ';', splitor3: ','); } }
         public int[][][] checkPointBuffArray;
         
         

@@ -9,7 +9,6 @@ using System.Reflection;
 using UnityEngine;
 using Fenleno.Data;
 using Fenleno.Utils;
-using Fenleno.WXAdapter;
 
 namespace Torrevan.Data.Config
 {
@@ -192,7 +191,7 @@ namespace Torrevan.Data.Config
         /// Loads the tip and item-string tables for a language. finishCallback fires once both have
         /// loaded; calling again before that replaces the pending callback.
         /// </summary>
-        public void SwitchLanguage(Language language, Action finishCallback, bool updateLoadCfgProgress)
+        public void SwitchLanguage(Language language, Action finishCallback, bool updateLoadCfgProgress = false)
         {
             languageCfgDataTotalCount = 0;
             languageCfgDataFinishedCount = 0;

@@ -1,0 +1,9 @@
+namespace Torrevan.ECS
+{
+    /// <summary>
+    /// Systems marked with this are also updated from TorrevanWorld.LateUpdate.
+    /// </summary>
+    public interface ILateUpdateSystem
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Unity.Entities;
+
+namespace Torrevan.ECS
+{
+    /// <summary>
+    /// Marks an obstacle entity.
+    /// </summary>
+    public struct ObstacleData : IComponentData
+    {
+    }
+}

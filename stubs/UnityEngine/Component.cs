@@ -1,0 +1,109 @@
+// Stand-in for UnityEngine (Unity engine): Component and Behaviour base classes.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject m_GameObject;
+
+        internal virtual void AttachTo(GameObject go) { m_GameObject = go; }
+
+        public GameObject gameObject
+        {
+            get
+            {
+                if (m_GameObject == null) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                return m_GameObject;
+            }
+        }
+        public Transform transform { get { return gameObject.transform; } }
+
+        public override string name { get { return m_GameObject != null ? m_GameObject.name : base.name; } set { gameObject.name = value; } }
+        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+        public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
+
+        public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
+        public Component GetComponent(string type) { return gameObject.GetComponent(type); }
+        public bool TryGetComponent<T>(out T component) { return gameObject.TryGetComponent(out component); }
+        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+        public void GetComponents<T>(List<T> results) { gameObject.GetComponents(results); }
+        public Component[] GetComponents(Type type) { return gameObject.GetComponents(type); }
+        public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
+        public Component GetComponentInChildren(Type t, bool includeInactive = false) { return gameObject.GetComponentInChildren(t, includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { gameObject.GetComponentsInChildren(includeInactive, result); }
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) { return gameObject.GetComponentsInChildren(t, includeInactive); }
+        public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
+        public T GetComponentInParent<T>(bool includeInactive) { return gameObject.GetComponentInParent<T>(includeInactive); }
+        public Component GetComponentInParent(Type t) { return gameObject.GetComponentInParent(t); }
+        public T[] GetComponentsInParent<T>() { return gameObject.GetComponentsInParent<T>(false); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return gameObject.GetComponentsInParent<T>(includeInactive); }
+
+        public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
+        public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
+        public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
+        public void SendMessageUpwards(string methodName) { gameObject.SendMessageUpwards(methodName); }
+        public void SendMessageUpwards(string methodName, object value) { gameObject.SendMessageUpwards(methodName, value); }
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) { gameObject.SendMessageUpwards(methodName, options); }
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { gameObject.SendMessageUpwards(methodName, value, options); }
+        public void BroadcastMessage(string methodName) { gameObject.BroadcastMessage(methodName); }
+        public void BroadcastMessage(string methodName, object parameter) { gameObject.BroadcastMessage(methodName, parameter); }
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, options); }
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, parameter, options); }
+
+        internal override void DestroyNow() { StandIn.Lifecycle.DestroyComponent(this); }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool m_Enabled = true;
+        // Set once Awake ran (the GameObject was active); OnEnable/OnDisable follow m_EnabledCalled.
+        internal bool m_Awoken;
+        internal bool m_EnabledCalled;
+        internal bool m_Started;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                if (m_Destroyed || m_GameObject == null) return;
+                if (value && m_Awoken && m_GameObject.activeInHierarchy) StandIn.Lifecycle.Enable(this);
+                else if (!value) StandIn.Lifecycle.Disable(this);
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy; } }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        internal Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class DisallowMultipleComponent : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class PropertyAttribute : Attribute { }
+
+    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+}

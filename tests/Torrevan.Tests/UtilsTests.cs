@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Text;
+using Fenleno.Data;
+using Fenleno.Utils;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Torrevan.Tests
+{
+    public class BigNumberTests
+    {
+        [Fact]
+        public void ArithmeticStaysExactForCurrency()
+        {
+            BigNumber gold = BigNumber.Parse("1000");
+            gold = gold - 250 + new BigNumber(0.5) * 3;
+            Assert.Equal(BigNumber.Parse("751.5"), gold);
+            Assert.True(gold > 751 && gold < 752);
+            gold++;
+            Assert.Equal("752.5", gold.ToString("G"));
+            Assert.Equal(BigNumber.Parse("1.5e12"), BigNumber.Parse("1.5e12").ToString("G") is string s ? BigNumber.Parse(s) : BigNumber.Zero);
+        }
+
+        [Fact]
+        public void DisplayAbbreviatesFromTheStartupDigit()
+        {
+            BigNumber.AbbrStartupDigit = 6;
+            BigNumber.DigitsPerUnit = 3;
+            Assert.Equal("12345", new BigNumber(12345).ToDisplayString());
+            Assert.Equal("150.00 A", new BigNumber(1.5e7).ToDisplayString());
+            Assert.Equal("1.50 B", new BigNumber(1.5e8).ToDisplayString());
+            // unitExp 26 follows Z with AA.
+            Assert.Equal("1.00 AA", new BigNumber(1, 5 + 26 * 3).ToDisplayString());
+        }
+    }
+
+    public class EventCenterTests
+    {
+        private enum TestEvent { A, B }
+
+        [Fact]
+        public void BroadcastReachesListenersUntilRemoved()
+        {
+            var center = new EventCenter<TestEvent>();
+            var got = new List<string>();
+            CallBack<int> onA = v => got.Add("a" + v);
+            center.AddListener(TestEvent.A, onA);
+            center.AddListenerOnce(TestEvent.B, () => got.Add("b"));
+            center.Broadcast(TestEvent.A, 1);
+            center.Broadcast(TestEvent.B);
+            center.Broadcast(TestEvent.B);
+            center.RemoveListener(TestEvent.A, onA);
+            center.Broadcast(TestEvent.A, 2);
+            Assert.Equal(new[] { "a1", "b" }, got);
+        }
+    }
+
+    public class ToolTests
+    {
+        [Fact]
+        public void StringToolSplitsNestedLists()
+        {
+            int[][][] groups = StringTool.SplitToIntArray3("1,2;3,4|5,6");
+            Assert.Equal(2, groups.Length);
+            Assert.Equal(new[] { 3, 4 }, groups[0][1]);
+            Assert.Equal(new[] { 5, 6 }, groups[1][0]);
+            Assert.Equal(new[] { 7, 8 }, "7,8".SplitToIntArray(','));
+            Assert.Equal("2500K", StringTool.NumToThousand(2500000));
+        }
+
+        [Fact]
+        public void TimeToolTellsADaySpan()
+        {
+            long t0 = TimeTool.GetThisTimestampS(2026, 12, 13, 23, 59, 0) * 10000000;
+            Assert.False(TimeTool.IsDaySpan(t0, t0 + 30 * 10000000L));
+            Assert.True(TimeTool.IsDaySpan(t0, t0 + 120 * 10000000L));
+        }
+
+        [Fact]
+        public void DataToolRoundTripsAndChecksums()
+        {
+            string json = "{\"gold\":\"1000\",\"name\":\"矿\"}";
+            byte[] packed = DataTool.CompressAndEncodeStringIntoBytes(json);
+            Assert.Equal(json, DataTool.DecodeAndDecompressBytesIntoString(packed));
+            Assert.Equal(0xCBF43926L, DataTool.GetCrc32(Encoding.ASCII.GetBytes("123456789")));
+            Assert.Equal("e10adc3949ba59abbe56e057f20f883e", DataTool.GetMd5String(Encoding.ASCII.GetBytes("123456")));
+        }
+    }
+}
