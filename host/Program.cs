@@ -3,7 +3,7 @@
 //   frames      stop after this many frames (default: run until the game calls Application.Quit)
 //   --realtime  wait between frames so that game time follows the wall clock
 // Settings (folders, platform, frame step, server host) come from TORREVAN_* environment variables,
-// see StandIn.Settings. The log goes to stdout.
+// see StandIn.Settings; TORREVAN_LOCAL_SERVERS=1 starts the local server stand-ins. The log goes to stdout.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -27,20 +27,25 @@ namespace Torrevan.Host
 
             // Unity loads the game's script assembly before the first scene; the views name its types.
             System.Reflection.Assembly.Load("Torrevan");
-            UnityEngine.SceneManagement.SceneManager.LoadScene(BootScene);
 
-            var clock = Stopwatch.StartNew();
-            for (int i = 0; (frames < 0 || i < frames) && !StandIn.Engine.QuitRequested; i++)
+            // The local stand-ins of the servers the game talks to (TORREVAN_LOCAL_SERVERS=1).
+            using (StandIn.Servers.LocalServer.StartIfAsked())
             {
-                StandIn.Engine.Frame();
-                if (realtime)
-                {
-                    var wait = TimeSpan.FromSeconds(UnityEngine.Time.realtimeSinceStartup) - clock.Elapsed;
-                    if (wait > TimeSpan.Zero) Thread.Sleep(wait);
-                }
-            }
+                UnityEngine.SceneManagement.SceneManager.LoadScene(BootScene);
 
-            StandIn.Engine.Quit();
+                var clock = Stopwatch.StartNew();
+                for (int i = 0; (frames < 0 || i < frames) && !StandIn.Engine.QuitRequested; i++)
+                {
+                    StandIn.Engine.Frame();
+                    if (realtime)
+                    {
+                        var wait = TimeSpan.FromSeconds(UnityEngine.Time.realtimeSinceStartup) - clock.Elapsed;
+                        if (wait > TimeSpan.Zero) Thread.Sleep(wait);
+                    }
+                }
+
+                StandIn.Engine.Quit();
+            }
             return 0;
         }
     }

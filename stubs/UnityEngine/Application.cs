@@ -25,21 +25,16 @@ namespace UnityEngine
         public static string persistentDataPath { get { Directory.CreateDirectory(StandIn.Settings.DataPath); return StandIn.Settings.DataPath.Replace('\\', '/'); } }
         public static string streamingAssetsPath { get { return StandIn.Settings.StreamingAssetsPath.Replace('\\', '/'); } }
         public static string dataPath { get { return StandIn.Settings.AssetsPath.Replace('\\', '/'); } }
-        public static string temporaryCachePath { get { var p = Path.Combine(StandIn.Settings.DataPath, "Cache"); Directory.CreateDirectory(p); return p.Replace('\\', '/'); } }
         public static RuntimePlatform platform { get { return StandIn.Settings.Platform; } }
         public static bool isMobilePlatform { get { var p = platform; return p == RuntimePlatform.Android || p == RuntimePlatform.IPhonePlayer; } }
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
         public static string version { get { return StandIn.Settings.Version; } }
         public static SystemLanguage systemLanguage { get { return StandIn.Settings.Language; } }
         public static NetworkReachability internetReachability { get { return StandIn.Settings.Reachability; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         public static void Quit() { StandIn.Engine.QuitRequested = true; }
-        public static void Quit(int exitCode) { StandIn.Engine.QuitRequested = true; }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
@@ -58,6 +53,5 @@ namespace UnityEngine
         public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static bool fullScreen { get; set; } = true;
     }
 }

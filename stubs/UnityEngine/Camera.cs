@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity engine): Camera with one plain projection (perspective or orthographic) onto the 1080x1920 screen.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -13,22 +12,17 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
         // Normalized viewport rectangle on the screen.
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public Rect pixelRect { get { var r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); } }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
 
         public float aspect
         {
             get { if (m_Aspect > 0f) return m_Aspect; var p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
             set { m_Aspect = value; }
         }
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // The first enabled camera tagged MainCamera.
         public static Camera main
@@ -41,17 +35,6 @@ namespace UnityEngine
                     foreach (var c in go.m_Components) if (c is Camera cam && !cam.m_Destroyed && cam.enabled) return cam;
                 }
                 return null;
-            }
-        }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                var l = new List<Camera>();
-                foreach (var go in StandIn.Engine.AllGameObjects())
-                    if (go.activeInHierarchy) foreach (var c in go.m_Components) if (c is Camera cam && !cam.m_Destroyed && cam.enabled) l.Add(cam);
-                return l.ToArray();
             }
         }
 

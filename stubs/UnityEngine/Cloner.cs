@@ -27,7 +27,7 @@ namespace StandIn
             {
                 var copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
                 var map0 = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance) { [original] = copy };
-                CopyFields(original, copy, map0, 0, true);
+                CopyFields(original, copy, map0);
                 copy.m_Destroyed = false;
                 copy.m_InstanceID = Object.NewId();
                 copy.name = original.name + "(Clone)";
@@ -38,8 +38,7 @@ namespace StandIn
             var root = CopyTree(srcGo, map);
             root.name = srcGo.name + "(Clone)";
             foreach (var pair in new List<KeyValuePair<Object, Object>>(map))
-                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map, 0, false);
-                else if (pair.Key is RectTransform rt) CopyFields(rt, pair.Value, map, 0, false);
+                if (pair.Key is Component c && (!(c is Transform) || c is RectTransform)) CopyFields(c, pair.Value, map);
 
             var t = root.m_Transform;
             if (parent != null)
@@ -50,11 +49,17 @@ namespace StandIn
                     t.position = srcGo.m_Transform.position; t.rotation = srcGo.m_Transform.rotation;
                 }
             }
+            else if (srcGo.m_Transform.m_Parent != null)
+            {
+                // A copy of a child object goes to the root where the original is in the world.
+                var st = srcGo.m_Transform;
+                t.m_LocalPosition = st.position; t.m_LocalRotation = st.rotation; t.m_LocalScale = st.lossyScale;
+            }
             if (position.HasValue) t.position = position.Value;
             if (rotation.HasValue) t.rotation = rotation.Value;
 
             // Awake/OnEnable now, if the copy is active.
-            if (root.activeInHierarchy) WakeTree(root);
+            if (root.activeInHierarchy) Lifecycle.Activate(root);
             return map[original];
         }
 
@@ -91,11 +96,6 @@ namespace StandIn
                 go.m_Transform.m_Children.Add(cgo.m_Transform);
             }
             return go;
-        }
-
-        static void WakeTree(GameObject go)
-        {
-            Lifecycle.Activate(go);
         }
 
         static bool IsEngineBase(Type t)
@@ -150,10 +150,10 @@ namespace StandIn
             return t.IsSerializable;
         }
 
-        static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth, bool all)
+        static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
             foreach (var f in FieldsOf(src.GetType()))
-                f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
+                f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
         }
 
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth)

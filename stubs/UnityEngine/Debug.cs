@@ -22,23 +22,18 @@ namespace UnityEngine
         static string Str(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Write(LogType.Log, Str(message)); }
-        public static void Log(object message, Object context) { Write(LogType.Log, Str(message)); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, Str(message)); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, Str(message)); }
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, Str(message)); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, Str(message)); }
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception.ToString()); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
     public static class Gizmos
     {
-        public static Color color { get; set; }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }

@@ -43,17 +43,6 @@ namespace StandIn
             return l;
         }
 
-        internal static int RootIndex(GameObject go)
-        {
-            int i = 0;
-            foreach (var g in AllGameObjects())
-            {
-                if (g == (object)go) return i;
-                if (g.m_Transform.m_Parent == null) i++;
-            }
-            return -1;
-        }
-
         internal static void ScheduleDestroy(Object obj, float delay) { s_Destroys.Add((obj, Time.time + Math.Max(0f, delay))); }
 
         // Runs pending await continuations (the main thread's SynchronizationContext).

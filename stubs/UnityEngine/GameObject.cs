@@ -43,7 +43,6 @@ namespace UnityEngine
             set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         }
         public bool isStatic { get; set; }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
 
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
@@ -95,18 +94,13 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components) if (!c.m_Destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results)
         {
             results.Clear();
             foreach (var c in m_Components) if (!c.m_Destroyed && c is T t) results.Add(t);
         }
+
         public Component[] GetComponents(Type type)
         {
             var l = new List<Component>();
@@ -138,11 +132,6 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!c.m_Destroyed && c is T t) results.Add(t);
             foreach (var ch in m_Transform.m_Children) ch.gameObject.CollectInChildren(includeInactive, results);
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>(); CollectInChildren(includeInactive, l);
-            return l.FindAll(type.IsInstanceOfType).ToArray();
-        }
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
@@ -157,17 +146,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return null;
-        }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; t != null; t = t.parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                foreach (var c in t.gameObject.m_Components) if (!c.m_Destroyed && c is T x) l.Add(x);
-            }
-            return l.ToArray();
         }
 
         // ---- messages ----
@@ -205,23 +183,6 @@ namespace UnityEngine
         }
 
         // ---- find ----
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            string path = name.TrimStart('/');
-            int slash = path.IndexOf('/');
-            string first = slash < 0 ? path : path.Substring(0, slash);
-            foreach (var go in StandIn.Engine.AllGameObjects())
-            {
-                if (go.m_Transform.parent != null && name.StartsWith("/")) continue;
-                if (!go.activeInHierarchy) continue;
-                if (slash < 0) { if (go.name == first) return go; continue; }
-                if (go.name != first) continue;
-                var t = go.m_Transform.Find(path.Substring(slash + 1));
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            return null;
-        }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)
         {

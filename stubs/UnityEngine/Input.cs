@@ -10,10 +10,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -24,9 +21,6 @@ namespace UnityEngine
 
         public static int touchCount { get { return s_Touches.Count; } }
         public static Touch[] touches { get { return s_Touches.ToArray(); } }
-        public static bool touchSupported { get { return true; } }
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool mousePresent { get { return !Application.isMobilePlatform; } }
 
         public static Touch GetTouch(int index)
         {
@@ -53,7 +47,7 @@ namespace UnityEngine
             {
                 var t = s_Touches[i];
                 if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) { s_Touches.RemoveAt(i); continue; }
-                t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; t.deltaTime = Time.unscaledDeltaTime;
+                t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero;
                 s_Touches[i] = t;
             }
             var applied = new HashSet<int>();
@@ -65,9 +59,9 @@ namespace UnityEngine
                 applied.Add(e.finger);
                 queue.RemoveAt(q--);
                 int idx = s_Touches.FindIndex(x => x.fingerId == e.finger);
-                var t = idx >= 0 ? s_Touches[idx] : new Touch { fingerId = e.finger, position = e.point, tapCount = 1 };
+                var t = idx >= 0 ? s_Touches[idx] : new Touch { fingerId = e.finger, position = e.point };
                 t.deltaPosition = e.phase == TouchPhase.Began ? Vector2.zero : e.point - t.position;
-                t.position = e.point; t.rawPosition = e.point; t.phase = e.phase; t.deltaTime = Time.unscaledDeltaTime;
+                t.position = e.point; t.phase = e.phase;
                 if (idx >= 0) s_Touches[idx] = t; else s_Touches.Add(t);
             }
             if (s_Touches.Count > 0) s_MousePosition = new Vector3(s_Touches[0].position.x, s_Touches[0].position.y, 0f);

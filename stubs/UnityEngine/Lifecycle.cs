@@ -37,12 +37,14 @@ namespace StandIn
         {
             try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); return null; }
+            catch (ArgumentException e) { Debug.LogException(e, target); return null; }
         }
 
-        // SendMessage to every script on the GameObject; true if one had the method.
+        // SendMessage to every script on the GameObject (disabled ones too; none on an inactive object); true if one had the method.
         internal static bool Send(GameObject go, string name, object value)
         {
             bool any = false;
+            if (!go.activeInHierarchy) return false;
             foreach (var c in go.m_Components.ToArray())
             {
                 if (c.m_Destroyed || !(c is MonoBehaviour)) continue;
@@ -114,9 +116,12 @@ namespace StandIn
         {
             if (!go.activeInHierarchy) return;
             foreach (var c in go.m_Components.ToArray())
-                if (c is Behaviour b && !b.m_Destroyed && b.m_GameObject == go) AwakeAndEnable(b);
+            {
+                if (!go.activeInHierarchy) return; // an Awake/OnEnable turned it off again
+                if (c is Behaviour b && !b.m_Destroyed && ReferenceEquals(b.m_GameObject, go)) AwakeAndEnable(b);
+            }
             foreach (var ch in go.m_Transform.m_Children.ToArray())
-                if (ch.m_GameObject.m_ActiveSelf) Activate(ch.m_GameObject);
+                if (ch.m_GameObject.m_ActiveSelf && go.activeInHierarchy) Activate(ch.m_GameObject);
         }
 
         // The GameObject just became inactive in the hierarchy: disable its subtree, stop its coroutines.
@@ -180,22 +185,22 @@ namespace StandIn
         internal static void Call(Behaviour b, string name) { Message(b, name); }
     }
 
-    // Invoke/InvokeRepeating timers (scaled time).
+    // Invoke timers (scaled time).
     internal static class Invoker
     {
-        class Entry { public MonoBehaviour owner; public string name; public float at; public float repeat; public bool dead; }
+        class Entry { public MonoBehaviour owner; public string name; public float at; public bool dead; }
         static readonly List<Entry> s_Entries = new List<Entry>();
 
         internal static void Reset() { s_Entries.Clear(); }
 
-        internal static void Add(MonoBehaviour owner, string name, float delay, float repeat)
+        internal static void Add(MonoBehaviour owner, string name, float delay)
         {
             if (Messages.Find(owner.GetType(), name, 0) == null)
             {
                 Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + name + " couldn't be called.");
                 return;
             }
-            s_Entries.Add(new Entry { owner = owner, name = name, at = Time.time + Math.Max(0f, delay), repeat = repeat });
+            s_Entries.Add(new Entry { owner = owner, name = name, at = Time.time + Math.Max(0f, delay) });
         }
 
         internal static void Cancel(MonoBehaviour owner, string name)
@@ -215,7 +220,7 @@ namespace StandIn
             {
                 if (e.dead || e.at > Time.time) continue;
                 if (Object.IsNull(e.owner)) { e.dead = true; continue; }
-                if (e.repeat > 0f) e.at += e.repeat; else e.dead = true;
+                e.dead = true;
                 var m = Messages.Find(e.owner.GetType(), e.name, 0);
                 if (m != null) Messages.Call(e.owner, m);
             }

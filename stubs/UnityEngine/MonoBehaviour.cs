@@ -17,30 +17,15 @@ namespace UnityEngine
             return StandIn.Coroutines.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = StandIn.Messages.Find(GetType(), methodName, value != null ? 1 : 0);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var r = m.Invoke(this, value != null ? new[] { value } : null) as IEnumerator;
-            if (r == null) return null;
-            var c = StartCoroutine(r);
-            if (c != null) c.m_MethodName = methodName;
-            return c;
-        }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) StandIn.Coroutines.Stop(this, routine); }
         public void StopCoroutine(IEnumerator routine) { if (routine != null) StandIn.Coroutines.Stop(this, routine); }
-        public void StopCoroutine(string methodName) { StandIn.Coroutines.Stop(this, methodName); }
         public void StopAllCoroutines() { StandIn.Coroutines.StopAll(this); }
 
-        public void Invoke(string methodName, float time) { StandIn.Invoker.Add(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { StandIn.Invoker.Add(this, methodName, time, repeatRate); }
+        public void Invoke(string methodName, float time) { StandIn.Invoker.Add(this, methodName, time); }
         public void CancelInvoke() { StandIn.Invoker.Cancel(this, null); }
         public void CancelInvoke(string methodName) { StandIn.Invoker.Cancel(this, methodName); }
         public bool IsInvoking() { return StandIn.Invoker.IsInvoking(this, null); }
         public bool IsInvoking(string methodName) { return StandIn.Invoker.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -117,6 +117,9 @@ namespace Torrevan.ECS {
         }
 
         public void OnInitStageDidFinish() {
+            // A fresh game has no saved base field to restore.
+            if (storageData == null)
+                return;
             Entities.ForEach((ref BaseFieldData baseFieldData, ref DynamicBuffer<MultiTimerData> timerDataBuffer, in CellPosData cellPosData) => {
                 baseFieldData.curHoldSpawnWorkerSupplyCount = storageData["curHoldSpawnWorkerSupplyCount"].Value<int>();
                 baseFieldData.spawnedWorkerCount = storageData["spawnedWorkerCount"].Value<int>();
