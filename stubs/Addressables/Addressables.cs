@@ -105,6 +105,7 @@ namespace UnityEngine.AddressableAssets
                     locator.m_Locations[p.Name] = new ResourceLocation(p.Name, p.Name, type, o);
                 }
             }
+            Debug.Log("[StandIn] catalog " + path + ": " + locator.m_Locations.Count + " addresses");
             return locator;
         }
 

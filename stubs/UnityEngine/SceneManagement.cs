@@ -103,6 +103,7 @@ namespace UnityEngine.SceneManagement
                 StandIn.Engine.ActiveSceneHandle = scene.m_Handle;
                 activeSceneChanged?.Invoke(old, scene);
             }
+            Debug.Log("[StandIn] scene " + sceneName + " loaded");
             sceneLoaded?.Invoke(scene, mode);
             return scene;
         }

@@ -1,0 +1,75 @@
+using System.Linq;
+using Torrevan.Data.Enum;
+using Torrevan.ECS;
+using Unity.Entities;
+using Xunit;
+using static Torrevan.Tests.GameBoot;
+
+namespace Torrevan.Tests
+{
+    /// <summary>The game's own systems in the world DefaultWorldInitialization makes as the game boots.</summary>
+    public class EcsTests
+    {
+        [Fact]
+        public void TimerSystemTicksEnabledTimersAndBufferTimers()
+        {
+            var em = Start().entityManager;
+            Entity on = em.CreateEntity(typeof(TimerData)), off = em.CreateEntity(typeof(TimerData)), multi = em.CreateEntity();
+            em.SetComponentData(on, new TimerData { enabled = true, duration = 100 });
+            em.SetComponentData(off, new TimerData { enabled = false, duration = 100, elapsed = 3 });
+            var timers = em.AddBuffer<MultiTimerData>(multi);
+            timers.Add(new MultiTimerData { enabled = false, duration = 100 });
+            timers.Add(new MultiTimerData { enabled = true, duration = 100 });
+
+            Frames(30);
+
+            float dt = 30 * StandIn.Settings.FrameStep;
+            Assert.Equal(dt, Get<TimerData>(on).elapsed, 3);
+            Assert.Equal(3f, Get<TimerData>(off).elapsed);
+            Assert.Equal(0f, em.GetBuffer<MultiTimerData>(multi)[0].elapsed);
+            Assert.Equal(dt, em.GetBuffer<MultiTimerData>(multi)[1].elapsed, 3);
+        }
+
+        [Fact]
+        public void MiningSystemTakesHealthFromAMineBesideAWorker()
+        {
+            var w = Start();
+            // A full mine with an empty cell beside it (left or right, same row).
+            var (mine, cell) = All<MineData>()
+                .SelectMany(m => new[] { -1, 1 }.Select(d => (m, Get<CellPosData>(m).row, Get<CellPosData>(m).col + d)))
+                .Where(t => t.Item3 >= 0 && t.Item3 < w.GetGridData().columnCount && Cell(t.row, t.Item3).IsEmpty())
+                .Select(t => (t.m, Cell(t.row, t.Item3))).First();
+            var full = Get<HealthData>(mine).currentHealth;
+
+            Entity worker = SpawnWorker(cell, 1, Cell(Get<CellPosData>(mine).row, Get<CellPosData>(mine).col));
+            var attack = Get<AttackData>(worker).attack;
+            FramesUntil(() => !w.entityManager.Exists(mine) || Get<HealthData>(mine).currentHealth < full, "hit on the mine",
+                (int)(3 * w.cfgData.constCfgData.attackInterval / StandIn.Settings.FrameStep) + 2);
+
+            Assert.Equal(mine, Get<TargetData>(worker).mineTarget);
+            Assert.Equal(full > attack ? full - attack : 0, Get<HealthData>(mine).currentHealth);
+        }
+
+        [Fact]
+        public void ConvertedPrefabIsInstantiatedWithoutItsPrefabTag()
+        {
+            var w = Start();
+            var em = w.entityManager;
+            var prefab = em.CreateEntityQuery(typeof(Prefab), typeof(WorkerData)).GetSingletonEntity();
+
+            Entity clone = w.entityController.GetEntity(EntityType.Worker, 0);
+
+            Assert.False(em.HasComponent<Prefab>(clone));
+            Assert.True(em.HasComponent<WorkerData>(clone) && em.HasComponent<LevelData>(clone) && em.HasComponent<AttackData>(clone)
+                        && em.HasComponent<TimerData>(clone) && em.HasComponent<TargetData>(clone) && em.HasComponent<MergeData>(clone)
+                        && em.HasComponent<UnloadData>(clone) && em.HasComponent<CellPosData>(clone));
+            Assert.Equal(EntityType.Worker, Get<EntityTypeData>(clone).entityType);
+            Assert.Equal(Get<UnloadData>(prefab).maxStock, Get<UnloadData>(clone).maxStock);
+            // The clone is what the systems see; it has its own storage.
+            Assert.Contains(clone, All<WorkerData>());
+            Assert.DoesNotContain(prefab, All<WorkerData>());
+            Set(clone, new LevelData { level = 7 });
+            Assert.NotEqual(7, Get<LevelData>(prefab).level);
+        }
+    }
+}

@@ -1,0 +1,252 @@
+using System.Collections.Generic;
+using System.Linq;
+using Fenleno.Data;
+using Torrevan.Data.Enum;
+using Torrevan.ECS;
+using Unity.Entities;
+using UnityEngine;
+using Xunit;
+using static Torrevan.Tests.GameBoot;
+
+namespace Torrevan.Tests
+{
+    /// <summary>The stage rules, played in the world the game boots into (first stage, fresh save).</summary>
+    public class StageRulesTests
+    {
+        static BigNumber Gold => World.GetSingleton<BagData>().gold;
+
+        static void SetGold(BigNumber gold)
+        {
+            var bag = World.GetSingleton<BagData>();
+            bag.gold = gold;
+            World.SetSingleton(bag);
+        }
+
+        [Fact]
+        public void StageFilePlacesItsEntities()
+        {
+            var w = Start();
+            var layers = w.cfgData.stageCfgData.layers;
+            var expected = new Dictionary<EntityType, int>();
+            for (int row = 0; row < layers.height; row++)
+                for (int col = 0; col < layers.width; col++)
+                {
+                    var cell = layers.cells[row][col];
+                    if (cell.tile == null) continue;
+                    expected[cell.tile.EntityType] = expected.GetValueOrDefault(cell.tile.EntityType) + 1;
+                    Entity e = Cell(row, col).entity;
+                    Assert.Equal(cell.tile.EntityType, Get<EntityTypeData>(e).entityType);
+                    if (cell.tile.EntityType == EntityType.Mine)
+                        Assert.Equal(w.cfgData.GetMineCfgData(cell.level).health, Get<HealthData>(e).currentHealth);
+                }
+
+            var placed = All<EntityTypeData>().Select(e => Get<EntityTypeData>(e).entityType).Where(expected.ContainsKey)
+                .GroupBy(t => t).ToDictionary(g => g.Key, g => g.Count());
+            Assert.Equal(expected.OrderBy(p => p.Key), placed.OrderBy(p => p.Key));
+            Assert.Equal(w.cfgData.GetStageInfoCfgData(w.themeType, 0).workerCountLimit, w.GetSingleton<StageData>().maxWorkerSlotCount);
+        }
+
+        [Fact]
+        public void TwoWorkersOfALevelMergeIntoOneOfTheNext()
+        {
+            var w = Start();
+            var cells = EmptyCells().Take(2).ToArray();
+            Entity to = SpawnWorker(cells[0], 1), from = SpawnWorker(cells[1], 1);
+            var unload = Get<UnloadData>(to);
+            unload.curStock = unload.maxStock - 1;
+            Set(to, unload);
+
+            // What DragWorkerSystem writes when one is dropped on the other.
+            Set(from, new MergeData { state = MergeData.State.MergeFrom, mergeTarget = to });
+            Set(to, new MergeData { state = MergeData.State.MergeTo, mergeTarget = from });
+            Frames(2);
+
+            Assert.Equal(2, Get<LevelData>(to).level);
+            Assert.Equal(w.cfgData.GetWorkerCfgData(2).realAttack, Get<AttackData>(to).attack);
+            Assert.Equal(unload.maxStock, Get<UnloadData>(to).curStock);
+            Assert.Equal(MergeData.State.Idle, Get<MergeData>(to).state);
+            Assert.False(w.entityManager.Exists(from));
+            Assert.True(Cell(cells[1].row, cells[1].col).IsEmpty());
+        }
+
+        [Fact]
+        public void ExitLaunchedWithItsTimerPassesTheStage()
+        {
+            var w = Start();
+            Entity exit = All<ExitData>().Single();
+            var health = Get<HealthData>(exit);
+            health.currentHealth = 0;
+            Set(exit, health);
+            Frames(1);
+            Assert.Equal(ExitData.State.Ready, Get<ExitData>(exit).state);
+
+            // Closed mine wells below it hold the launch back.
+            Click(exit);
+            Frames(1);
+            Assert.Equal(ExitData.State.Ready, Get<ExitData>(exit).state);
+
+            foreach (var well in All<MineWellsData>())
+            {
+                var open = Get<MineWellsData>(well);
+                open.state = MineWellsData.State.Open;
+                Set(well, open);
+            }
+            Frames(1);
+            Click(exit);
+            Frames(1);
+            Assert.Equal(ExitData.State.Launching, Get<ExitData>(exit).state);
+            Assert.Equal(StageData.StageState.Passing, w.GetSingleton<StageData>().State);
+
+            Seconds(Get<ExitData>(exit).launchDuration);
+            FramesUntil(() => w.GetSingleton<StageData>().id == 1 && w.GetSingleton<StageData>().State == StageData.StageState.NotPassed, "the next stage", 300);
+            Assert.Equal(w.cfgData.GetStageInfoCfgData(w.themeType, 1).workerCountLimit, w.GetSingleton<StageData>().maxWorkerSlotCount);
+        }
+
+        [Fact]
+        public void OpenedCrateGoesAwayAfterItsTimer()
+        {
+            var w = Start();
+            var before = All<SupplyData>();
+            w.entityManager.GetBuffer<SpawnSupplyData>(w.singletonEntity).Add(new SpawnSupplyData
+            {
+                contentEntityType = EntityType.Worker, contentEntityLevel = 1
+            });
+            Frames(1);
+            Entity crate = All<SupplyData>().Except(before).Single();
+            var cell = Get<CellPosData>(crate);
+            Assert.Equal(SupplyData.State.Born, Get<SupplyData>(crate).state);
+            FramesUntil(() => Get<SupplyData>(crate).state == SupplyData.State.Idle, "crate idle after its born time");
+
+            Click(crate);
+            Frames(2);
+            Assert.Equal(SupplyData.State.Opening, Get<SupplyData>(crate).state);
+            Assert.Equal(EntityType.Worker, Get<EntityTypeData>(Cell(cell.row, cell.col).entity).entityType);
+
+            Seconds(Get<SupplyData>(crate).openDuration);
+            Assert.False(w.entityManager.Exists(crate));
+        }
+
+        [Fact]
+        public void AutoBuildingPaysEachRoundAndManualWaitsToBeCollected()
+        {
+            var w = Start();
+            Entity building = All<BaseFieldData>().Single();
+            var b = Get<BuildingData>(building);
+            b.produceState = BuildingData.ProduceState.Manual;
+            b.rewardState = BuildingData.RewardState.NoReward;
+            Set(building, b);
+            Set(building, new TimerData { enabled = true, duration = 1 });
+            Frames(1);
+            float duration = Get<TimerData>(building).duration;
+            var gold = Gold;
+
+            Seconds(2.5f * duration);
+            Assert.Equal(BuildingData.RewardState.WaitForGet, Get<BuildingData>(building).rewardState);
+            Assert.Equal(gold, Gold);
+
+            // BuildingUiDisplayer.GetGoldManual: collect.
+            b = Get<BuildingData>(building);
+            b.rewardState = BuildingData.RewardState.Get;
+            Set(building, b);
+            Frames(1);
+            Assert.Equal(gold + b.goldCount, Gold);
+
+            // PanelCardUpgrade.AutoBtClick: to auto.
+            b = Get<BuildingData>(building);
+            b.produceState = BuildingData.ProduceState.Auto;
+            Set(building, b);
+            Set(building, new TimerData { enabled = true, duration = duration });
+            gold = Gold;
+            Seconds(2.5f * duration);
+            Assert.Equal(gold + b.goldCount * 2, Gold);
+        }
+
+        [Fact]
+        public void BuyingBuildingLevelsSpendsGold()
+        {
+            var w = Start();
+            Entity building = All<BaseFieldData>().Single();
+            int level = Get<LevelData>(building).level;
+            var oldGoldCount = Get<BuildingData>(building).goldCount;
+            var cfg = w.cfgData.GetBuildingCfgData(EntityType.BaseField, Get<BuildingData>(building).id);
+            BigNumber price = cfg.upgradeCostBase * (BigNumber)Mathf.Pow(cfg.upgradeCoefficient, level);
+
+            void TryUpgrade(BigNumber gold)
+            {
+                SetGold(gold);
+                Set(building, new TimerData { enabled = true, duration = Get<TimerData>(building).duration });
+                var b = Get<BuildingData>(building);
+                b.manualUpgradeBuildingState = BuildingData.ManualUpgradeBuildingState.TryUpgrade;
+                Set(building, b);
+                Frames(1);
+            }
+
+            TryUpgrade(price * 0.99);
+            Assert.Equal(level, Get<LevelData>(building).level);
+            Assert.Equal(price * 0.99, Gold);
+            Frames(1);
+            Assert.Equal(BuildingData.ManualUpgradeBuildingState.Idle, Get<BuildingData>(building).manualUpgradeBuildingState);
+
+            TryUpgrade(price);
+            Assert.Equal(level + 1, Get<LevelData>(building).level);
+            Assert.Equal((BigNumber)0, Gold);
+            Assert.True(Get<BuildingData>(building).goldCount > oldGoldCount);
+        }
+
+        [Fact]
+        public void OpenedMineWellSpawnsItsMineField()
+        {
+            var w = Start();
+            Entity well = All<MineWellsData>().First();
+            var pos = Get<CellPosData>(well);
+            var health = Get<HealthData>(well);
+            health.currentHealth = 0;
+            Set(well, health);
+            Frames(1);
+            Assert.Equal(MineWellsData.State.ReadyToOpen, Get<MineWellsData>(well).state);
+            Assert.Equal(well, Cell(pos.row, pos.col).entity);
+
+            Click(well);
+            Frames(1);
+            Entity field = Cell(pos.row, pos.col).entity;
+            Assert.Equal(EntityType.MineField, Get<EntityTypeData>(field).entityType);
+            Assert.Equal(Get<MineWellsData>(well).mineWellsId, Get<BuildingData>(field).id);
+            Assert.Equal((pos.width, pos.height), (Get<CellPosData>(field).width, Get<CellPosData>(field).height));
+            Assert.Equal(1, Get<LevelData>(field).level);
+        }
+
+        [Fact]
+        public void AfkResumeAfterAnOfflineSpanOffersAReward()
+        {
+            var w = Start();
+            Entity building = All<BaseFieldData>().Single();
+            var b = Get<BuildingData>(building);
+            b.produceState = BuildingData.ProduceState.Auto;
+            Set(building, b);
+            Frames(1);
+            BigNumber speed = b.goldCount / (BigNumber)Get<TimerData>(building).duration;
+
+            StandIn.Engine.Pause(true);
+            var storage = w.world.GetExistingSystem<PersistentStorageSystem>();
+            long away = w.world.GetExistingSystem<TimestampSystem>().GetTimestampS() - 600;
+            storage.SetString("AFK_REWARD_TIMESTAMP", away.ToString());
+            storage.SetString("AFK_SKIP_TIME_TIMESTAMP", away.ToString());
+            StandIn.Engine.Pause(false);
+
+            var afk = w.GetSingleton<AFKData>();
+            long expected = System.Math.Min(600, w.cfgData.constCfgData.afkRewardEffectiveTimeS);
+            Assert.Equal(AFKData.RewardState.WaitForGet, afk.rewardState);
+            Assert.InRange(afk.duration, expected, expected + 1);
+            Assert.Equal(speed * w.cfgData.constCfgData.afkRewardGoldFactor * afk.duration, afk.rewardGoldCount);
+            Assert.True(Get<TimerData>(building).elapsed >= 600, "offline time goes to the building's timer");
+
+            // PanelAFKReward's plain claim.
+            afk.rewardState = AFKData.RewardState.GetNormal;
+            w.SetSingleton(afk);
+            var gold = Gold;
+            Set(building, new TimerData { enabled = true, duration = Get<TimerData>(building).duration });
+            Frames(1);
+            Assert.Equal(gold + afk.rewardGoldCount, Gold);
+        }
+    }
+}
