@@ -43,7 +43,13 @@ namespace StandIn
             return l;
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay) { s_Destroys.Add((obj, Time.time + Math.Max(0f, delay))); }
+        // Objects destroyed this frame get no further Update or LateUpdate before they go.
+        static readonly HashSet<Object> s_DestroyedThisFrame = new HashSet<Object>();
+        internal static void ScheduleDestroy(Object obj, float delay)
+        {
+            s_Destroys.Add((obj, Time.time + Math.Max(0f, delay)));
+            if (delay <= 0f) s_DestroyedThisFrame.Add(obj);
+        }
 
         // Runs pending await continuations (the main thread's SynchronizationContext).
         internal static void InstallContext()
@@ -90,7 +96,8 @@ namespace StandIn
             for (int i = 0; i < n; i++)
             {
                 var b = s_Behaviours[i];
-                if (b.m_Started && b.m_EnabledCalled && !b.m_Destroyed) Lifecycle.Call(b, message);
+                if (b.m_Started && b.m_EnabledCalled && !b.m_Destroyed
+                    && !s_DestroyedThisFrame.Contains(b) && !s_DestroyedThisFrame.Contains(b.gameObject)) Lifecycle.Call(b, message);
             }
         }
 
@@ -102,6 +109,7 @@ namespace StandIn
                 s_Destroys.RemoveAll(d => d.at <= Time.time);
                 foreach (var d in due) if (!Object.IsNull(d.obj)) d.obj.DestroyNow();
             }
+            s_DestroyedThisFrame.Clear();
             s_Objects.RemoveAll(g => g.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
         }
@@ -138,6 +146,7 @@ namespace StandIn
             s_Objects.Clear();
             s_Behaviours.Clear();
             s_Destroys.Clear();
+            s_DestroyedThisFrame.Clear();
             Coroutines.Reset();
             Invoker.Reset();
             Time.Reset();

@@ -1,51 +1,62 @@
-// TEMPORARY stand-in by K for M's GameBoot (overwritten by mistake; M writes the real one back). Same API.
-// Boots the game as host/Program.cs does and brings it into the running world, for tests that drive it.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Torrevan.Common;
 using Torrevan.ECS;
 using Torrevan.UI;
 using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
+using Xunit;
 
 namespace Torrevan.Tests
 {
+    /// <summary>
+    /// Starts the game as host/Program.cs does: Launcher scene, frames until Login, the Start button,
+    /// frames until the world has placed its stage. Each boot is a fresh one.
+    /// </summary>
     public static class GameBoot
     {
+        public const int FrameCap = 3000;
         public const string InitFinishLog = "TorrevanWorld init finish.";
 
-        // Every line the game logged since the last Start.
+        /// <summary>Every line the game logged since the last boot.</summary>
         public static readonly List<string> Log = new List<string>();
-        static bool s_Hooked;
 
-        // Launcher -> Login -> start button -> ThemeMain, until the world's init finished; a fresh data folder
-        // unless one is given.
+        static GameBoot()
+        {
+            Debug.StandInLogged += (type, text) => { lock (Log) Log.Add(type == LogType.Log ? text : type + ": " + text); };
+        }
+
+        public static TorrevanWorld Game => TorrevanWorld.ActiveWorld;
+
+        /// <summary>Boots to the Login scene with a fresh data folder, or the given one (to play on from its save).</summary>
+        public static GSLogin ToLogin(string dataPath = null, [CallerFilePath] string here = "")
+        {
+            // The last boot's world goes as the game drops it; the Launcher's once-per-process flag is cleared.
+            Game?.Destroy();
+            StandIn.Settings.AssetsPath = System.Environment.GetEnvironmentVariable("TORREVAN_ASSETS")
+                ?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "Assets"));
+            StandIn.Settings.DataPath = dataPath ?? Directory.CreateTempSubdirectory("torrevan-test-").FullName;
+            StandIn.Engine.Reset();
+            typeof(Launcher).GetField("initFlag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            lock (Log) Log.Clear();
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Launcher");
+            GSLogin login = null;
+            FramesUntil(() => (login = UnityEngine.Object.FindObjectOfType<GSLogin>()) != null, "the Login scene");
+            return login;
+        }
+
+        /// <summary>ToLogin, then the Start button, then frames until the world has finished its init.</summary>
         public static TorrevanWorld Start(string dataPath = null)
         {
-            TorrevanWorld.ActiveWorld?.Destroy();
-            StandIn.Settings.AssetsPath = Environment.GetEnvironmentVariable("TORREVAN_ASSETS") ?? RepoAssets();
-            StandIn.Settings.DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "torrevan-test-" + Guid.NewGuid().ToString("N"));
-            StandIn.Engine.Reset();
-            // The Launcher boots the app once per process (a static flag, as in Unity); a test boots it again.
-            typeof(Torrevan.Common.Launcher).GetField("initFlag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            lock (Log) Log.Clear();
-            if (!s_Hooked)
-            {
-                s_Hooked = true;
-                Debug.StandInLogged += (type, text) => { lock (Log) Log.Add(text); };
-            }
-
-            SceneManager.LoadScene("Launcher");
-            FramesUntil(() => Object.FindObjectOfType<GSLogin>() != null, "the Login scene");
-            Object.FindObjectOfType<GSLogin>().transform.Find("StartButton").GetComponent<Button>().onClick.Invoke();
+            ToLogin(dataPath).transform.Find("StartButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             FramesUntil(() => Logged(InitFinishLog), "\"" + InitFinishLog + "\"");
-            Frames(10);
-            return TorrevanWorld.ActiveWorld;
+            return Game;
         }
 
         public static bool Logged(string text)
@@ -53,30 +64,63 @@ namespace Torrevan.Tests
             lock (Log) return Log.Contains(text);
         }
 
-        public static void Frames(int n)
+        /// <summary>
+        /// Runs frames until done() holds; fails with the logged errors past the frame cap. File and web
+        /// loads finish on other threads in wall time, so past 100 frames each frame also waits 1 ms, and
+        /// the cap holds only once 10 s have passed too.
+        /// </summary>
+        public static void FramesUntil(Func<bool> done, string what, int cap = FrameCap)
         {
-            StandIn.Engine.RunFrames(n);
-        }
-
-        public static void Seconds(float s)
-        {
-            Frames(Mathf.CeilToInt(s / StandIn.Settings.FrameStep));
-        }
-
-        // Runs frames until the condition holds; fails past 3000 frames.
-        public static void FramesUntil(Func<bool> condition, string what)
-        {
-            for (int i = 0; i < 3000; i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; !done(); i++)
             {
-                if (condition()) return;
+                if (i >= cap && clock.Elapsed.TotalSeconds > 10)
+                {
+                    string log;
+                    lock (Log) log = string.Join("\n", Log.Where(l => l.StartsWith("Error:") || l.StartsWith("Exception:")).Take(10).DefaultIfEmpty("(no errors; last lines:)").Concat(Log.TakeLast(3)));
+                    Assert.Fail($"no {what} after {i} frames. Logged:\n{log}");
+                }
                 StandIn.Engine.Frame();
+                if (i >= 100) System.Threading.Thread.Sleep(1);
             }
-            if (!condition()) throw new TimeoutException("Not reached in 3000 frames: " + what);
         }
 
-        static string RepoAssets([CallerFilePath] string thisFile = "")
+        public static void Frames(int n) { StandIn.Engine.RunFrames(n); }
+
+        /// <summary>Frames for at least the given seconds of game time.</summary>
+        public static void Seconds(float s) { Frames((int)Math.Ceiling(s / StandIn.Settings.FrameStep) + 1); }
+
+        /// <summary>Live (not prefab) entities with T.</summary>
+        public static Entity[] All<T>() => Game.entityManager.CreateEntityQuery(typeof(T)).ToEntityArray(Allocator.Temp).ToArray();
+
+        public static T Get<T>(Entity e) where T : struct, IComponentData => Game.entityManager.GetComponentData<T>(e);
+
+        public static void Set<T>(Entity e, T value) where T : struct, IComponentData => Game.entityManager.SetComponentData(e, value);
+
+        public static CellData Cell(int row, int col) => Game.GetGridData().GetCellData(Game.entityManager, row, col);
+
+        /// <summary>A tap on the entity's displayer: the OnClick message ClickEntitySystem sends.</summary>
+        public static void Click(Entity e) { Game.entityController.GetDisplayer(e).SendMessage("OnClick"); }
+
+        /// <summary>Empty cells of the current stage rows.</summary>
+        public static IEnumerable<CellData> EmptyCells()
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Assets"));
+            var stage = Game.GetSingleton<StageData>();
+            for (int row = stage.currentStageRowBottom; row <= stage.currentStageRowTop; row++)
+                for (int col = 0; col < Game.GetGridData().columnCount; col++)
+                    if (Cell(row, col).IsEmpty()) yield return Cell(row, col);
+        }
+
+        /// <summary>Queues a worker as an opened crate does (aimed at target's entity, if any) and runs the frame that spawns it.</summary>
+        public static Entity SpawnWorker(CellData cell, int level, CellData target = default)
+        {
+            Game.entityManager.GetBuffer<SpawnWorkerData>(Game.singletonEntity).Add(new SpawnWorkerData
+            {
+                row = cell.row, col = cell.col, id = 0, level = level,
+                targetPosition = target.entity == Entity.Null ? new Unity.Mathematics.int2(-1, -1) : target.Position
+            });
+            Frames(1);
+            return Cell(cell.row, cell.col).entity;
         }
     }
 }

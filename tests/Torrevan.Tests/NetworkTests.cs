@@ -62,6 +62,7 @@ namespace Torrevan.Tests
             finally
             {
                 StandIn.Settings.Platform = platform;
+                CommonEnv.Channel = Channel.Fenleno;
             }
         }
 

@@ -13,13 +13,13 @@ namespace Torrevan.Tests
     /// <summary>The stage rules, played in the world the game boots into (first stage, fresh save).</summary>
     public class StageRulesTests
     {
-        static BigNumber Gold => World.GetSingleton<BagData>().gold;
+        static BigNumber Gold => Game.GetSingleton<BagData>().gold;
 
         static void SetGold(BigNumber gold)
         {
-            var bag = World.GetSingleton<BagData>();
+            var bag = Game.GetSingleton<BagData>();
             bag.gold = gold;
-            World.SetSingleton(bag);
+            Game.SetSingleton(bag);
         }
 
         [Fact]
@@ -55,6 +55,8 @@ namespace Torrevan.Tests
             var unload = Get<UnloadData>(to);
             unload.curStock = unload.maxStock - 1;
             Set(to, unload);
+            unload.curStock = 2;
+            Set(from, unload);
 
             // What DragWorkerSystem writes when one is dropped on the other.
             Set(from, new MergeData { state = MergeData.State.MergeFrom, mergeTarget = to });
@@ -94,10 +96,11 @@ namespace Torrevan.Tests
             Frames(1);
             Click(exit);
             Frames(1);
+            float launch = Get<ExitData>(exit).launchDuration;
+            Frames((int)(launch / StandIn.Settings.FrameStep / 2)); // half its launch time
             Assert.Equal(ExitData.State.Launching, Get<ExitData>(exit).state);
             Assert.Equal(StageData.StageState.Passing, w.GetSingleton<StageData>().State);
-
-            Seconds(Get<ExitData>(exit).launchDuration);
+            Seconds(launch / 2);
             FramesUntil(() => w.GetSingleton<StageData>().id == 1 && w.GetSingleton<StageData>().State == StageData.StageState.NotPassed, "the next stage", 300);
             Assert.Equal(w.cfgData.GetStageInfoCfgData(w.themeType, 1).workerCountLimit, w.GetSingleton<StageData>().maxWorkerSlotCount);
         }
@@ -106,24 +109,26 @@ namespace Torrevan.Tests
         public void OpenedCrateGoesAwayAfterItsTimer()
         {
             var w = Start();
-            var before = All<SupplyData>();
+            var cell = EmptyCells().First();
             w.entityManager.GetBuffer<SpawnSupplyData>(w.singletonEntity).Add(new SpawnSupplyData
             {
-                contentEntityType = EntityType.Worker, contentEntityLevel = 1
+                contentEntityType = EntityType.Worker, contentEntityLevel = 1, isPlaceInSpecifiedCell = true, row = cell.row, col = cell.col
             });
             Frames(1);
-            Entity crate = All<SupplyData>().Except(before).Single();
-            var cell = Get<CellPosData>(crate);
+            Entity crate = Cell(cell.row, cell.col).entity;
             Assert.Equal(SupplyData.State.Born, Get<SupplyData>(crate).state);
             FramesUntil(() => Get<SupplyData>(crate).state == SupplyData.State.Idle, "crate idle after its born time");
 
             Click(crate);
-            Frames(2);
+            Frames(1);
             Assert.Equal(SupplyData.State.Opening, Get<SupplyData>(crate).state);
-            Assert.Equal(EntityType.Worker, Get<EntityTypeData>(Cell(cell.row, cell.col).entity).entityType);
+            float open = Get<SupplyData>(crate).openDuration;
+            Frames((int)(open / StandIn.Settings.FrameStep / 2));
+            Assert.True(w.entityManager.Exists(crate));
 
-            Seconds(Get<SupplyData>(crate).openDuration);
+            Seconds(open / 2);
             Assert.False(w.entityManager.Exists(crate));
+            Assert.Equal(EntityType.Worker, Get<EntityTypeData>(Cell(cell.row, cell.col).entity).entityType);
         }
 
         [Fact]

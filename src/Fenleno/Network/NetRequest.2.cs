@@ -102,11 +102,11 @@ namespace Fenleno.Network
          }
          catch (System.Exception ex)
          {
-            // Any failure while reading, decrypting or parsing makes this method return null
-            // instead of a partial response.
+            // Any failure while reading, decrypting or parsing returns the empty response flagged
+            // IsDecryptException, which HandleRawData turns into a decode error.
             response.IsDecryptException = true;
             UnityEngine.Debug.LogError(ex.StackTrace);
-            return null;
+            return response;
          }
          return response;
       }
