@@ -35,7 +35,9 @@ namespace Torrevan.ECS
             }
             if (timerData.state == TimerState.TimeUp)
             {
+                // Back to 0, as OpenSupplySystem's Enable(openDuration) keeps the elapsed time.
                 timerData.Disable();
+                timerData.elapsed = 0;
                 if (supplyData.state == SupplyData.State.Born)
                 {
                     supplyData.state = SupplyData.State.Idle;
