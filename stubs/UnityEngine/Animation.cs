@@ -50,12 +50,13 @@ namespace UnityEngine
             }
         }
 
-        // The last clip passed to PlayOneShot (recorded only).
+        // The last clip passed to PlayOneShot, and the last 32 of them, oldest first (recorded only).
         public AudioClip StandInLastOneShot { get; private set; }
+        public System.Collections.Generic.List<AudioClip> StandInOneShots { get; } = new System.Collections.Generic.List<AudioClip>();
 
         public void Play() { m_Playing = true; m_StartTime = Time.time; }
         public void Stop() { m_Playing = false; }
-        public void PlayOneShot(AudioClip clip) { StandInLastOneShot = clip; }
+        public void PlayOneShot(AudioClip clip) { StandInLastOneShot = clip; StandInOneShots.Add(clip); if (StandInOneShots.Count > 32) StandInOneShots.RemoveAt(0); }
     }
 
     public sealed class AudioListener : Behaviour { }

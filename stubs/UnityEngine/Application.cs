@@ -47,8 +47,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get { return 1080; } }
-        public static int height { get { return 1920; } }
+        public static int width { get { return StandIn.Settings.ScreenWidth; } }
+        public static int height { get { return StandIn.Settings.ScreenHeight; } }
         public static float dpi { get { return 440f; } }
         public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;

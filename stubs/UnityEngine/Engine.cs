@@ -90,12 +90,25 @@ namespace StandIn
             for (int i = 0; i < n && !QuitRequested; i++) Frame();
         }
 
+        // Unity's Script Execution Order (project settings): type full name -> order, lower first,
+        // default 0, read from <Assets>/ScriptExecutionOrder.json.
+        static Dictionary<string, int> s_ExecutionOrder;
+        static int ExecutionOrder(Behaviour b)
+        {
+            if (s_ExecutionOrder == null)
+            {
+                string path = System.IO.Path.Combine(Settings.AssetsPath, "ScriptExecutionOrder.json");
+                s_ExecutionOrder = System.IO.File.Exists(path)
+                    ? Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(path)).ToObject<Dictionary<string, int>>()
+                    : new Dictionary<string, int>();
+            }
+            return s_ExecutionOrder.TryGetValue(b.GetType().FullName, out var order) ? order : 0;
+        }
+
         static void Each(string message)
         {
-            int n = s_Behaviours.Count;
-            for (int i = 0; i < n; i++)
+            foreach (var b in System.Linq.Enumerable.OrderBy(s_Behaviours, ExecutionOrder))
             {
-                var b = s_Behaviours[i];
                 if (b.m_Started && b.m_EnabledCalled && !b.m_Destroyed
                     && !s_DestroyedThisFrame.Contains(b) && !s_DestroyedThisFrame.Contains(b.gameObject)) Lifecycle.Call(b, message);
             }
@@ -147,6 +160,7 @@ namespace StandIn
             s_Behaviours.Clear();
             s_Destroys.Clear();
             s_DestroyedThisFrame.Clear();
+            s_ExecutionOrder = null;
             Coroutines.Reset();
             Invoker.Reset();
             Time.Reset();

@@ -113,9 +113,11 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return null;
+            // As in Unity, the object's own component is found even while it is inactive (a closed
+            // panel found by name is reopened this way); inactive children are skipped.
             var c = GetComponent(type);
             if (c != null) return c;
+            if (!includeInactive && !activeInHierarchy) return null;
             foreach (var ch in m_Transform.m_Children)
             {
                 var r = ch.gameObject.GetComponentInChildren(type, includeInactive);

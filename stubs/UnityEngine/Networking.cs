@@ -214,6 +214,10 @@ namespace StandIn
 
         static string FilePath(string url)
         {
+            // Android: a file inside the package, jar:file://<dataPath>!/assets/<file>, is a StreamingAssets file.
+            int assets = url.IndexOf("!/assets/", StringComparison.Ordinal);
+            if (url.StartsWith("jar:file://", StringComparison.OrdinalIgnoreCase) && assets > 0)
+                return Path.Combine(Settings.StreamingAssetsPath, Uri.UnescapeDataString(url.Substring(assets + 9)));
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
                 return Uri.TryCreate(url, UriKind.Absolute, out var u) ? Uri.UnescapeDataString(u.AbsolutePath) : url.Substring(7);
             if (Uri.TryCreate(url, UriKind.Absolute, out var a) && a.Scheme.Length > 1 && !a.IsFile) return null; // another scheme

@@ -23,6 +23,9 @@ namespace StandIn
         public static string Version { get; set; } = Env("TORREVAN_VERSION") ?? "1.0.0";
         // Application.internetReachability. TORREVAN_REACHABILITY (NetworkReachability name).
         public static NetworkReachability Reachability { get; set; } = ParseEnum("TORREVAN_REACHABILITY", NetworkReachability.ReachableViaLocalAreaNetwork);
+        // Screen.width/height in pixels. TORREVAN_SCREEN_WIDTH, TORREVAN_SCREEN_HEIGHT (a phone's 1080x1920 by default).
+        public static int ScreenWidth { get; set; } = (int)ParseFloat("TORREVAN_SCREEN_WIDTH", 1080f);
+        public static int ScreenHeight { get; set; } = (int)ParseFloat("TORREVAN_SCREEN_HEIGHT", 1920f);
 
         public static string StreamingAssetsPath { get { return Path.Combine(AssetsPath, "StreamingAssets"); } }
 

@@ -15,9 +15,15 @@ namespace Torrevan.Tests
         public void BuyWorkerButtonPlacesACrateOrShowsTheGoldTip()
         {
             var world = GameBoot.Start();
+            // The base field fills the free worker slots with crates in the first frames.
+            GameBoot.Seconds(1);
             var button = Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton");
             var crates = world.entityManager.CreateEntityQuery(typeof(SupplyData));
 
+            // Room for one more worker: the base field first fills new slots with the crates it holds back.
+            var stageData = world.GetSingleton<StageData>();
+            stageData.maxWorkerSlotCount += world.GetSingletonWithEntityQuery<BaseFieldData>().curHoldSpawnWorkerSupplyCount + 1;
+            world.SetSingleton(stageData);
             SetGold(world, BigNumber.Parse("1e9"));
             int count = crates.CalculateEntityCount();
             int spawned = world.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount;
@@ -42,7 +48,7 @@ namespace Torrevan.Tests
             bagData.gold = gold;
             bagData.isCurrencyDirty = true;
             world.SetSingleton(bagData);
-            GameBoot.Frames(2);
+            GameBoot.Frames(5);
         }
 
         // A tap at the button's place (overlay canvas: world position = screen pixels).

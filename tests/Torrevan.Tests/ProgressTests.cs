@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using Fenleno.Data;
+using Newtonsoft.Json.Linq;
 using Torrevan.Data.Config;
 using Torrevan.Data.Enum;
 using Torrevan.ECS;
@@ -11,39 +13,354 @@ using static Torrevan.Tests.GameBoot;
 
 namespace Torrevan.Tests
 {
+    /// <summary>
+    /// Cards, the AFK reward, the guides and the save, played through the panels, the world's buttons and the
+    /// touch screen of the running game.
+    /// </summary>
     public class ProgressTests
     {
-        static void Tap(Transform uiObject)
+        // ---- Cards ----
+
+        // The cards button lists the cards in their groups; a card's upgrade spends its cards and tech points,
+        // raises its level and the gold of its building; a second upgrade short of cards only shows the tip.
+        [Fact]
+        public void CardsPanelGroupsCardsAndUpgradeRaisesTheCardAndItsBuildingGold()
         {
-            var p = uiObject.position;
-            StandIn.Touchscreen.Tap(new Vector2(p.x, p.y));
+            var w = Start();
+            Give("2,1,3,0,1"); // three Base Camp cards (the base field's building card), level 1
+            SetTech(100);
+            var baseField = All<BaseFieldData>()[0];
+            var goldAtLevel1 = Get<BuildingData>(baseField).goldCount;
+
+            Tap(Object.FindObjectOfType<GSGame>().content.transform.Find("CardsButton"));
+            var cards = UIMgr.Instance.GetPopPanel<PanelCards>();
+            Assert.Equal(new[] { 1, 6, 1 }, new[] { cards.foundParent.childCount, cards.notFoundParent.childCount, cards.lockedParent.childCount });
+            Assert.Equal("1/8", cards.foundNumText.text);
+            var card = cards.foundParent.GetChild(0).GetComponent<ItemCard>();
+            Assert.Equal("LV 1", card.levelText.text);
+            Assert.Equal("3/2", card.progressNumText.text);
+
+            Press(card.cardBtClick); // the cards lie on each other (no layout in the views), so the card's own button
+            var upgrade = UIMgr.Instance.GetPopPanel<PanelCardUpgrade>();
+            Assert.Equal(w.cfgData.GetItemString(w.cfgData.GetCardCfgData(1, 0).NameKey), upgrade.cardNameText.text);
+            Tap(upgrade.upgradeBt.transform);
+            Assert.True(upgrade.upgradeSuccess.activeSelf);
+            Assert.Equal("LV 2", upgrade.levelText.text);
+            Assert.Equal((BigNumber)90, w.GetSingleton<BagData>().techPoint);
+            Assert.Equal(1, (int)CardInBag(1, 0).count.ToDouble());
+            Assert.Equal(goldAtLevel1 * w.cfgData.GetCardBuildingBuffCfgData(0, 2), Get<BuildingData>(baseField).goldCount);
+
+            Tap(upgrade.upgradeSuccess.transform);
+            Assert.False(upgrade.upgradeSuccess.activeSelf);
+            Tap(upgrade.upgradeBt.transform); // 1 card, level 2 needs 4
+            Assert.Equal(w.cfgData.GetTip(TipType.UpgradeCardNotEnoughCards), UIMgr.Instance.GetPopPanel<PanelTip>().tipStr.text);
+            Assert.Equal(2, CardInBag(1, 0).level);
+            Assert.Equal((BigNumber)90, w.GetSingleton<BagData>().techPoint);
+        }
+
+        // A discount card short of tech points shows the tech tip; its buff divides the crate price by the
+        // level's rate, and the upgraded level's rate replaces the old one.
+        [Fact]
+        public void WorkerDiscountCardDividesTheCratePriceByItsLevelsRate()
+        {
+            var w = Start();
+            ToSecondStage(w); // a fresh game's first stage starts with every worker slot filled by crates
+            Give("2,5,2,1,1"); // two Cheap Hire cards (worker discount, rarity 1), level 1
+            var rates = w.cfgData.GetBuffCfgData(0);
+            var (paid1, price1) = CratePricePaid(w);
+            System.Console.WriteLine($"XX {paid1.ToDouble()} {price1.ToDouble()} {rates.GetParamBigNumberValue(1).ToDouble()} {w.GetBuffEffectData(BuffType.BuyWorkerDiscount).value.ToDouble()}");
+            Assert.Equal(rates.GetParamBigNumberValue(1).ToDouble(), (price1 / paid1).ToDouble(), 6);
+
+            OpenCardUpgrade(5, 1);
+            var upgrade = UIMgr.Instance.GetPopPanel<PanelCardUpgrade>();
+            Tap(upgrade.upgradeBt.transform); // 0 tech points, 20 needed
+            Assert.Equal(w.cfgData.GetTip(TipType.UpgradeCardNotEnoughTechPoints), UIMgr.Instance.GetPopPanel<PanelTip>().tipStr.text);
+            Assert.Equal(1, CardInBag(5, 1).level);
+
+            SetTech(20);
+            Tap(upgrade.upgradeBt.transform);
+            Assert.Equal(2, CardInBag(5, 1).level);
+            Tap(upgrade.upgradeSuccess.transform);
+            Tap(upgrade.transform.Find("CloseButton"));
+            Tap(UIMgr.Instance.GetPopPanel<PanelCards>().transform.Find("CloseButton"));
+            var (paid2, price2) = CratePricePaid(w);
+            Assert.Equal(rates.GetParamBigNumberValue(2).ToDouble(), (price2 / paid2).ToDouble(), 6);
+        }
+
+        // With both short, the tech points are named (they are checked first).
+        [Fact]
+        public void CardUpgradeShortOfCardsAndTechNamesTheTech()
+        {
+            var w = Start();
+            Give("2,3,1,0,1"); // one Gold Rush card; level 1 needs 2 and 10 tech
+            OpenCardUpgrade(3, 0);
+            Tap(UIMgr.Instance.GetPopPanel<PanelCardUpgrade>().upgradeBt.transform);
+            Assert.Equal(w.cfgData.GetTip(TipType.UpgradeCardNotEnoughTechPoints), UIMgr.Instance.GetPopPanel<PanelTip>().tipStr.text);
+            Assert.Equal(1, CardInBag(3, 0).level);
+        }
+
+        // An opened mine well's field produces by hand; its auto icon opens the card's panel, whose Auto button
+        // (the card at the field's auto level) turns the field to auto production.
+        [Fact]
+        public void MineFieldAutoIconAndAutoButtonTurnTheFieldToAuto()
+        {
+            var w = Start();
+            Give("2,2,1,0,1"); // Mine Field A's card, level 1 = the well's auto level in Stage_0_0
+            var well = All<MineWellsData>().First(e => Get<MineWellsData>(e).mineWellsId == 0);
+            var wellData = Get<MineWellsData>(well);
+            wellData.state = MineWellsData.State.ReadyToOpen; // as the workers leave it when its health is gone
+            Set(well, wellData);
+            Frames(2);
+            TapWorld(w.entityController.GetDisplayer(well).transform.position);
+            FramesUntil(() => All<MineFieldData>().Length == 1 && Get<BuildingData>(All<MineFieldData>()[0]).produceState == BuildingData.ProduceState.Manual, "a manual mine field");
+            var field = All<MineFieldData>()[0];
+
+            var ui = ((Torrevan.Display.MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer;
+            TapWorld(ui.autoIcon.transform.position);
+            var upgrade = UIMgr.Instance.GetPopPanel<PanelCardUpgrade>();
+            Assert.True(upgrade.autoBt.activeSelf);
+            Assert.False(upgrade.upgradeBt.activeSelf);
+            Tap(upgrade.autoBt.transform);
+            Assert.Equal(BuildingData.ProduceState.Auto, Get<BuildingData>(field).produceState);
+            Frames(30);
+            Assert.False(UIMgr.Instance.HasPopPanel<PanelCardUpgrade>());
+        }
+
+        // ---- AFK ----
+
+        // Quit, an hour passes, start again: the reward panel offers the hour's reward; a tap beside its
+        // buttons leaves it open and unpaid, the normal button pays it. Again: the double button pays it times the ad factor.
+        [Fact]
+        public void AnHourAwayOffersTheAfkRewardPaidNormalOrDouble()
+        {
+            var data = Directory.CreateTempSubdirectory("torrevan-afk-").FullName;
+            Start(data);
+            foreach (var factor in new[] { 1f, Game.cfgData.constCfgData.afkRewardGoldAdvertiseFactor })
+            {
+                QuitAndMoveClock(data, 3600);
+                var w = Start(data);
+                FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelAFKReward>(), "the AFK reward panel");
+                var panel = UIMgr.Instance.GetPopPanel<PanelAFKReward>();
+                var afk = w.GetSingleton<AFKData>();
+                Assert.InRange(afk.duration, 3600, 3610);
+                Assert.Equal(afk.rewardGoldCount.ToString(), panel.rewardContentText.text);
+                Assert.Equal(string.Format(w.cfgData.GetTip(TipType.AfkDuration), UITool.GetLeftTimeString(afk.duration, true, false)), panel.afkDurationText.text);
+
+                var gold = w.GetSingleton<BagData>().gold;
+                StandIn.Touchscreen.Tap(new Vector2(100, 100)); // beside the buttons: only a reward closes it
+                Frames(5);
+                Assert.Equal(AFKData.RewardState.WaitForGet, w.GetSingleton<AFKData>().rewardState);
+                Tap((factor == 1 ? panel.getButtonText : panel.getDoubleButtonText).transform.parent);
+                Assert.Equal(AFKData.RewardState.NoReward, w.GetSingleton<AFKData>().rewardState);
+                Assert.True(w.GetSingleton<BagData>().gold >= gold + afk.rewardGoldCount * factor);
+                Assert.True(w.GetSingleton<BagData>().gold < gold + afk.rewardGoldCount * factor + 10);
+            }
+        }
+
+        // ---- Guides ----
+
+        // A fresh game points at a worker crate; opening it finishes that guide and points at the worker; a drop
+        // on a cell far from the mines leaves that guide open, a drop beside a mine finishes it; a second worker
+        // of the same level opens the merge guide, which the merge finishes.
+        [Fact]
+        public void SupplyMiningAndMergeGuidesOpenAndFinish()
+        {
+            var w = Start();
+            FramesUntil(() => State(GuideType.OpenSupplyGuide) == SpawnGuideData.State.Opened && UIMgr.Instance.HasPopPanel<PanelGuide>(), "the supply guide");
+            var crates = All<SupplyData>();
+            TapWorld(w.entityController.GetDisplayer(crates[0]).transform.position);
+            FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Opened, "the mining guide");
+            Assert.Equal(SpawnGuideData.State.Triggered, State(GuideType.OpenSupplyGuide));
+            Frames(10);
+            var guide = UIMgr.Instance.GetPopPanel<PanelGuide>();
+            Assert.Equal(w.cfgData.GetTip(TipType.MiningGuideText), guide.guideText.text);
+
+            var worker = All<WorkerData>().Single();
+            DragTo(worker, EmptyCells().First(c => !NextToMine(c)));
+            Assert.Equal(SpawnGuideData.State.Opened, State(GuideType.MiningGuide));
+            DragTo(worker, EmptyCells().First(NextToMine));
+            FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Triggered, "the mining guide finished");
+
+            TapWorld(w.entityController.GetDisplayer(crates[1]).transform.position);
+            FramesUntil(() => State(GuideType.WorkerSynthesisGuide) == SpawnGuideData.State.Opened, "the merge guide");
+            Frames(10);
+            Assert.Equal(w.cfgData.GetTip(TipType.WorkerSynthesisGuideText), UIMgr.Instance.GetPopPanel<PanelGuide>().guideText.text);
+            var second = All<WorkerData>().Single(e => e != worker);
+            Drag(w.entityController.GetDisplayer(second).transform.position, w.entityController.GetDisplayer(worker).transform.position);
+            FramesUntil(() => State(GuideType.WorkerSynthesisGuide) == SpawnGuideData.State.Triggered && !UIMgr.Instance.HasPopPanel<PanelGuide>(), "the merge guide finished");
+            FramesUntil(() => All<WorkerData>().Length == 1, "the merge");
+            Assert.Equal(2, Get<LevelData>(All<WorkerData>()[0]).level);
+        }
+
+        // ---- Save and load ----
+
+        // Quit and start again: the stage, the gold, the workers, the buildings' levels and the finished guides
+        // come back as they were.
+        [Fact]
+        public void QuitAndStartAgainKeepsStageGoldWorkersBuildingsAndGuides()
+        {
+            var data = Directory.CreateTempSubdirectory("torrevan-save-").FullName;
+            var w = Start(data);
+            ToSecondStage(w);
+            SetGold(BigNumber.Parse("1e6"));
+            var buy = Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton");
+            for (int i = 0; i < 3; i++) Tap(buy);
+            FramesUntil(() => All<SupplyData>().Count(e => Get<SupplyData>(e).state == SupplyData.State.Idle) == 3, "three crates");
+            foreach (var crate in All<SupplyData>())
+                TapWorld(w.entityController.GetDisplayer(crate).transform.position);
+            FramesUntil(() => All<WorkerData>().Length == 3, "three workers");
+            var baseField = All<BaseFieldData>()[0];
+            TapWorld(((Torrevan.Display.BaseFieldDisplayer)w.entityController.GetDisplayer(baseField)).buildingUiDisplayer.levelUpBt.transform.position);
+            Assert.True(Get<LevelData>(baseField).level > 1);
+            Frames(30);
+            string before = Snapshot(w);
+
+            StandIn.Engine.Quit();
+            Game.Destroy();
+            w = Start(data);
+            FramesUntil(() => All<WorkerData>().Length == 3, "the saved workers");
+            Assert.Equal(before, Snapshot(w));
+        }
+
+        static string Snapshot(TorrevanWorld w)
+        {
+            var stage = w.GetSingleton<StageData>();
+            string Entities<T>(System.Func<Entity, string> what) => string.Join(" ", All<T>().Select(e => (string)Get<CellPosData>(e) + ":" + what(e)).OrderBy(s => s));
+            return $"stage {stage.id} gold {w.GetSingleton<BagData>().gold.ToString()}\n" +
+                   $"workers {Entities<WorkerData>(e => Get<LevelData>(e).level.ToString())}\n" +
+                   $"buildings {Entities<BuildingData>(e => Get<LevelData>(e).level + "/" + Get<BuildingData>(e).produceState)}\n" +
+                   $"guides {string.Join(" ", System.Enum.GetValues<GuideType>().Where(g => State(g) == SpawnGuideData.State.Triggered))}";
+        }
+
+        // ---- helpers ----
+
+        static void Give(string card)
+        {
+            Game.GetSingleton<BagData>().AddBagItemData(Game.entityManager, (BagItemData)card);
             Frames(2);
         }
 
-        [Fact]
-        public void ExploreCards()
+        static void SetTech(BigNumber tech)
         {
-            var w = Start();
-            var bag = w.GetSingleton<BagData>();
-            bag.AddBagItemData(w.entityManager, (BagItemData)"2,1,3,0,1");
-            bag = w.GetSingleton<BagData>();
-            bag.techPoint = 100; w.SetSingleton(bag);
-            Frames(3);
+            var bag = Game.GetSingleton<BagData>();
+            bag.techPoint = tech;
+            Game.SetSingleton(bag);
+        }
+
+        static void SetGold(BigNumber gold)
+        {
+            var bag = Game.GetSingleton<BagData>();
+            bag.gold = gold;
+            Game.SetSingleton(bag);
+        }
+
+        static BagItemData CardInBag(int id, int rarity) =>
+            Game.GetSingleton<BagData>().GetBagItemData(Game.entityManager, ItemType.Card, id, rarity);
+
+        /// <summary>The cards panel, then the card's own button.</summary>
+        static void OpenCardUpgrade(int id, int rarity)
+        {
             Tap(Object.FindObjectOfType<GSGame>().content.transform.Find("CardsButton"));
-            Frames(30);
             var cards = UIMgr.Instance.GetPopPanel<PanelCards>();
-            System.Console.WriteLine("cards " + (cards != null));
-            System.Console.WriteLine($"found {cards.foundParent.childCount} notfound {cards.notFoundParent.childCount} locked {cards.lockedParent.childCount} '{cards.foundNumText.text}'");
-            var first = cards.foundParent.GetChild(0).GetComponent<ItemCard>();
-            System.Console.WriteLine($"first {first.nameText.text} {first.levelText.text} {first.progressNumText.text} pos {first.cardBtClick.transform.position}");
-            Tap(first.cardBtClick.transform);
-            Frames(30);
-            var up = UIMgr.Instance.GetPopPanel<PanelCardUpgrade>();
-            System.Console.WriteLine("up " + (up != null) + " " + up?.cardNameText.text + " " + up?.levelText.text + " bt " + up?.upgradeBt.activeInHierarchy + " pos " + up?.upgradeBt.transform.position);
-            Tap(up.upgradeBt.transform);
+            var card = cards.itemCardList[cards.itemCardList.FindIndex(c => c.bagItemData.id == id && c.bagItemData.rarity == rarity)];
+            Press(card.cardBtClick);
+        }
+
+        /// <summary>Buys a worker crate with the buy button: (gold paid, the crate's table price).</summary>
+        static (BigNumber, BigNumber) CratePricePaid(TorrevanWorld w)
+        {
+            SetGold(BigNumber.Parse("1e6"));
+            int n = w.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount + 1;
+            Tap(Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton"));
+            Assert.Equal(n, w.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount);
+            return (BigNumber.Parse("1e6") - w.GetSingleton<BagData>().gold, w.cfgData.GetSpawnWorkerCfgData(n).cost);
+        }
+
+        /// <summary>To the second stage (no crates yet) through the developer panel's stage switch, opened as the currency bar does.</summary>
+        static void ToSecondStage(TorrevanWorld w)
+        {
+            UIMgr.Instance.AddPanelAsync<PanelCheat>(null);
+            Frames(5);
+            var cheat = UIMgr.Instance.GetPopPanel<PanelCheat>();
+            cheat.stageIdDropdown.value = cheat.stageIdDropdown.options.FindIndex(o => o.text.EndsWith("(ID:1)"));
+            Tap(cheat.transform.Find("SwitchStageButton"));
+            FramesUntil(() => w.GetSingleton<StageData>().id == 1 && w.GetSingleton<StageData>().IsInteractive, "stage 1");
+        }
+
+        static SpawnGuideData.State? State(GuideType type)
+        {
+            var buffer = Game.entityManager.GetBuffer<SpawnGuideData>(Game.singletonEntity);
+            for (int i = 0; i < buffer.Length; i++)
+                if (buffer[i].guideType == type) return buffer[i].state;
+            return null;
+        }
+
+        static bool NextToMine(CellData c) =>
+            new[] { (1, 0), (-1, 0), (0, 1), (0, -1) }.Any(d =>
+            {
+                int row = c.row + d.Item1, col = c.col + d.Item2;
+                if (row < 0 || col < 0 || col >= Game.GetGridData().columnCount) return false;
+                var n = Cell(row, col);
+                return !n.IsEmpty() && Game.entityManager.HasComponent<MineData>(n.entity);
+            });
+
+        static void DragTo(Entity worker, CellData cell)
+        {
+            var world = Game.grid.planet.PolarToCartesian(Game.grid.GetCell(cell.row, cell.col).stickPosition, Game.grid.planet.radius);
+            Drag(Game.entityController.GetDisplayer(worker).transform.position, world);
             Frames(10);
-            System.Console.WriteLine("after " + up.levelText.text + " success " + up.upgradeSuccess.activeSelf + " tech " + w.GetSingleton<BagData>().techPoint);
-            lock (Log) System.IO.File.WriteAllLines("/tmp/q/cards.log", Log);
+        }
+
+        static Vector2 ScreenPoint(Vector3 world)
+        {
+            var p = Camera.main.WorldToScreenPoint(world);
+            return new Vector2(p.x, p.y);
+        }
+
+        /// <summary>A finger down on one world point, moved over ten frames to another, lifted.</summary>
+        static void Drag(Vector3 from, Vector3 to)
+        {
+            Vector2 a = ScreenPoint(from), b = ScreenPoint(to);
+            StandIn.Touchscreen.Touch(TouchPhase.Began, a);
+            Frames(1);
+            for (int i = 1; i <= 10; i++)
+            {
+                StandIn.Touchscreen.Touch(TouchPhase.Moved, Vector2.Lerp(a, b, i / 10f));
+                Frames(1);
+            }
+            StandIn.Touchscreen.Touch(TouchPhase.Ended, b);
+            Frames(3);
+        }
+
+        static void TapWorld(Vector3 world)
+        {
+            StandIn.Touchscreen.Tap(ScreenPoint(world));
+            Frames(5);
+        }
+
+        /// <summary>A tap at a UI object (overlay canvas: its position is in screen pixels).</summary>
+        static void Tap(Transform ui)
+        {
+            StandIn.Touchscreen.Tap(new Vector2(ui.position.x, ui.position.y));
+            Frames(5);
+        }
+
+        static void Press(GameObject button)
+        {
+            button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Frames(5);
+        }
+
+        /// <summary>Quits the game, then moves the saved pause timestamps back as if the clock had moved on.</summary>
+        static void QuitAndMoveClock(string data, long seconds)
+        {
+            StandIn.Engine.Quit();
+            Game.Destroy();
+            var file = Path.Combine(data, "PlayerPrefs.json");
+            var prefs = JObject.Parse(File.ReadAllText(file));
+            foreach (var key in new[] { "Main_AFK_REWARD_TIMESTAMP", "Main_AFK_SKIP_TIME_TIMESTAMP" })
+                prefs[key] = (long.Parse((string)prefs[key]) - seconds).ToString();
+            File.WriteAllText(file, prefs.ToString());
         }
     }
 }

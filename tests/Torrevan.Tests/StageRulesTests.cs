@@ -243,12 +243,16 @@ namespace Torrevan.Tests
             Assert.Equal(AFKData.RewardState.WaitForGet, afk.rewardState);
             Assert.InRange(afk.duration, expected, expected + 1);
             Assert.Equal(speed * w.cfgData.constCfgData.afkRewardGoldFactor * afk.duration, afk.rewardGoldCount);
-            Assert.True(Get<TimerData>(building).elapsed >= 600, "offline time goes to the building's timer");
+            // The building worked on while away: its rounds are paid in the next frame.
+            var gold = Gold;
+            Frames(1);
+            Assert.True(Gold - gold >= b.goldCount * (long)(600 / Get<TimerData>(building).duration));
 
             // PanelAFKReward's plain claim.
+            afk = w.GetSingleton<AFKData>();
             afk.rewardState = AFKData.RewardState.GetNormal;
             w.SetSingleton(afk);
-            var gold = Gold;
+            gold = Gold;
             Set(building, new TimerData { enabled = true, duration = Get<TimerData>(building).duration });
             Frames(1);
             Assert.Equal(gold + afk.rewardGoldCount, Gold);

@@ -51,6 +51,7 @@ namespace Torrevan.ECS
             var afkData = GetComponent<AFKData>(config);
             afkData.isAFK = true;
             afkData.pauseGameTimestampS = timestampSystem.GetTimestampS();
+            afkData.isNotNewLaunched = true;
             SetComponent(config, afkData);
 
             var timestamp = timestampSystem.GetTimestampS();
@@ -165,8 +166,8 @@ namespace Torrevan.ECS
             }
             else
             {
-                //runtime data
-                duration = curTimestamp - afkData.pauseGameTimestampS;
+                //runtime data; a newly launched game has paused nowhere yet
+                duration = afkData.isNotNewLaunched ? curTimestamp - afkData.pauseGameTimestampS : 0;
             }
 
             key = SkipTimeTimestampStorageKey;
