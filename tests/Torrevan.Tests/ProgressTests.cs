@@ -64,11 +64,9 @@ namespace Torrevan.Tests
         public void WorkerDiscountCardDividesTheCratePriceByItsLevelsRate()
         {
             var w = Start();
-            ToSecondStage(w); // a fresh game's first stage starts with every worker slot filled by crates
             Give("2,5,2,1,1"); // two Cheap Hire cards (worker discount, rarity 1), level 1
             var rates = w.cfgData.GetBuffCfgData(0);
             var (paid1, price1) = CratePricePaid(w);
-            System.Console.WriteLine($"XX {paid1.ToDouble()} {price1.ToDouble()} {rates.GetParamBigNumberValue(1).ToDouble()} {w.GetBuffEffectData(BuffType.BuyWorkerDiscount).value.ToDouble()}");
             Assert.Equal(rates.GetParamBigNumberValue(1).ToDouble(), (price1 / paid1).ToDouble(), 6);
 
             OpenCardUpgrade(5, 1);
@@ -99,13 +97,13 @@ namespace Torrevan.Tests
             Assert.Equal(1, CardInBag(3, 0).level);
         }
 
-        // An opened mine well's field produces by hand; its auto icon opens the card's panel, whose Auto button
-        // (the card at the field's auto level) turns the field to auto production.
+        // An opened mine well's field produces by hand; its auto icon opens the card's panel: without the card it
+        // shows the level needed and no Auto button; with the card at the field's auto level, Auto turns the field
+        // to auto production.
         [Fact]
         public void MineFieldAutoIconAndAutoButtonTurnTheFieldToAuto()
         {
             var w = Start();
-            Give("2,2,1,0,1"); // Mine Field A's card, level 1 = the well's auto level in Stage_0_0
             var well = All<MineWellsData>().First(e => Get<MineWellsData>(e).mineWellsId == 0);
             var wellData = Get<MineWellsData>(well);
             wellData.state = MineWellsData.State.ReadyToOpen; // as the workers leave it when its health is gone
@@ -118,6 +116,15 @@ namespace Torrevan.Tests
             var ui = ((Torrevan.Display.MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer;
             TapWorld(ui.autoIcon.transform.position);
             var upgrade = UIMgr.Instance.GetPopPanel<PanelCardUpgrade>();
+            Assert.False(upgrade.autoBt.activeSelf);
+            Assert.True(upgrade.notFoundTipText.activeSelf);
+            Assert.Equal(string.Format(w.cfgData.GetTip(TipType.LevelText), 1), upgrade.manualText.text);
+            Tap(upgrade.transform.Find("CloseButton"));
+            Frames(30);
+
+            Give("2,2,1,0,1"); // Mine Field A's card, level 1 = the well's auto level in Stage_0_0
+            TapWorld(ui.autoIcon.transform.position);
+            Assert.Same(upgrade, UIMgr.Instance.GetPopPanel<PanelCardUpgrade>());
             Assert.True(upgrade.autoBt.activeSelf);
             Assert.False(upgrade.upgradeBt.activeSelf);
             Tap(upgrade.autoBt.transform);
@@ -157,15 +164,31 @@ namespace Torrevan.Tests
             }
         }
 
+        // Quit again before claiming: the next offer still counts from the first pause, not the last one.
+        [Fact]
+        public void AnUnclaimedAfkRewardCountsFromTheFirstPause()
+        {
+            var data = Directory.CreateTempSubdirectory("torrevan-afk-").FullName;
+            Start(data);
+            QuitAndMoveClock(data, 1800);
+            Start(data);
+            FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelAFKReward>(), "the AFK reward panel");
+            QuitAndMoveClock(data, 1800);
+            var w = Start(data);
+            FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelAFKReward>(), "the AFK reward panel again");
+            Assert.InRange(w.GetSingleton<AFKData>().duration, 3600, 3620);
+        }
+
         // ---- Guides ----
 
-        // A fresh game points at a worker crate; opening it finishes that guide and points at the worker; a drop
+        // A bought worker crate gets the supply guide; opening it finishes that guide and points at the worker; a drop
         // on a cell far from the mines leaves that guide open, a drop beside a mine finishes it; a second worker
         // of the same level opens the merge guide, which the merge finishes.
         [Fact]
         public void SupplyMiningAndMergeGuidesOpenAndFinish()
         {
             var w = Start();
+            BuyCrates(2);
             FramesUntil(() => State(GuideType.OpenSupplyGuide) == SpawnGuideData.State.Opened && UIMgr.Instance.HasPopPanel<PanelGuide>(), "the supply guide");
             var crates = All<SupplyData>();
             TapWorld(w.entityController.GetDisplayer(crates[0]).transform.position);
@@ -203,8 +226,7 @@ namespace Torrevan.Tests
             var w = Start(data);
             ToSecondStage(w);
             SetGold(BigNumber.Parse("1e6"));
-            var buy = Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton");
-            for (int i = 0; i < 3; i++) Tap(buy);
+            BuyCrates(3);
             FramesUntil(() => All<SupplyData>().Count(e => Get<SupplyData>(e).state == SupplyData.State.Idle) == 3, "three crates");
             foreach (var crate in All<SupplyData>())
                 TapWorld(w.entityController.GetDisplayer(crate).transform.position);
@@ -222,11 +244,31 @@ namespace Torrevan.Tests
             Assert.Equal(before, Snapshot(w));
         }
 
+        // Only finished guides are saved: after a restart the finished supply guide stays finished, the mining
+        // guide that was still open opens again for the saved worker.
+        [Fact]
+        public void AnUnfinishedGuideOpensAgainAfterARestart()
+        {
+            var data = Directory.CreateTempSubdirectory("torrevan-save-").FullName;
+            var w = Start(data);
+            BuyCrates(1);
+            FramesUntil(() => State(GuideType.OpenSupplyGuide) == SpawnGuideData.State.Opened, "the supply guide");
+            TapWorld(w.entityController.GetDisplayer(All<SupplyData>()[0]).transform.position);
+            FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Opened, "the mining guide");
+
+            StandIn.Engine.Quit();
+            Game.Destroy();
+            Start(data);
+            FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Opened && UIMgr.Instance.HasPopPanel<PanelGuide>(), "the mining guide again");
+            Assert.Equal(SpawnGuideData.State.Triggered, State(GuideType.OpenSupplyGuide));
+            Assert.Equal(Game.cfgData.GetTip(TipType.MiningGuideText), UIMgr.Instance.GetPopPanel<PanelGuide>().guideText.text);
+        }
+
         static string Snapshot(TorrevanWorld w)
         {
             var stage = w.GetSingleton<StageData>();
             string Entities<T>(System.Func<Entity, string> what) => string.Join(" ", All<T>().Select(e => (string)Get<CellPosData>(e) + ":" + what(e)).OrderBy(s => s));
-            return $"stage {stage.id} gold {w.GetSingleton<BagData>().gold.ToString()}\n" +
+            return $"stage {stage.id} gold {w.GetSingleton<BagData>().gold.ToDouble():R}\n" +
                    $"workers {Entities<WorkerData>(e => Get<LevelData>(e).level.ToString())}\n" +
                    $"buildings {Entities<BuildingData>(e => Get<LevelData>(e).level + "/" + Get<BuildingData>(e).produceState)}\n" +
                    $"guides {string.Join(" ", System.Enum.GetValues<GuideType>().Where(g => State(g) == SpawnGuideData.State.Triggered))}";
@@ -271,7 +313,7 @@ namespace Torrevan.Tests
         {
             SetGold(BigNumber.Parse("1e6"));
             int n = w.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount + 1;
-            Tap(Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton"));
+            BuyCrates(1);
             Assert.Equal(n, w.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount);
             return (BigNumber.Parse("1e6") - w.GetSingleton<BagData>().gold, w.cfgData.GetSpawnWorkerCfgData(n).cost);
         }
@@ -285,6 +327,13 @@ namespace Torrevan.Tests
             cheat.stageIdDropdown.value = cheat.stageIdDropdown.options.FindIndex(o => o.text.EndsWith("(ID:1)"));
             Tap(cheat.transform.Find("SwitchStageButton"));
             FramesUntil(() => w.GetSingleton<StageData>().id == 1 && w.GetSingleton<StageData>().IsInteractive, "stage 1");
+        }
+
+        /// <summary>Taps the buy-worker button n times.</summary>
+        static void BuyCrates(int n)
+        {
+            for (int i = 0; i < n; i++)
+                Tap(Object.FindObjectOfType<GSGame>().content.transform.Find("BuyWorkerButton"));
         }
 
         static SpawnGuideData.State? State(GuideType type)
