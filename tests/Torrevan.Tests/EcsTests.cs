@@ -34,16 +34,17 @@ namespace Torrevan.Tests
         public void MiningSystemTakesHealthFromAMineBesideAWorker()
         {
             var w = Start();
-            // A full mine with an empty cell beside it (left or right, same row).
-            var (mine, cell) = All<MineData>()
-                .SelectMany(m => new[] { -1, 1 }.Select(d => (m, Get<CellPosData>(m).row, Get<CellPosData>(m).col + d)))
-                .Where(t => t.Item3 >= 0 && t.Item3 < w.GetGridData().columnCount && Cell(t.row, t.Item3).IsEmpty())
-                .Select(t => (t.m, Cell(t.row, t.Item3))).First();
+            // A mine with an empty cell beside it.
+            var (mineCell, cell) = All<MineData>().Select(m => Get<CellPosData>(m))
+                .SelectMany(p => new[] { p.col - 1, p.col + 1 }.Where(c => c >= 0 && c < w.GetGridData().columnCount)
+                    .Select(c => (Cell(p.row, p.col), Cell(p.row, c))))
+                .First(t => t.Item2.IsEmpty());
+            Entity mine = mineCell.entity;
             var full = Get<HealthData>(mine).currentHealth;
 
-            Entity worker = SpawnWorker(cell, 1, Cell(Get<CellPosData>(mine).row, Get<CellPosData>(mine).col));
+            Entity worker = SpawnWorker(cell, 1, mineCell);
             var attack = Get<AttackData>(worker).attack;
-            FramesUntil(() => !w.entityManager.Exists(mine) || Get<HealthData>(mine).currentHealth < full, "hit on the mine",
+            FramesUntil(() => Get<HealthData>(mine).currentHealth < full, "a hit on the mine",
                 (int)(3 * w.cfgData.constCfgData.attackInterval / StandIn.Settings.FrameStep) + 2);
 
             Assert.Equal(mine, Get<TargetData>(worker).mineTarget);

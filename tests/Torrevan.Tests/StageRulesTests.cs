@@ -22,6 +22,15 @@ namespace Torrevan.Tests
             Game.SetSingleton(bag);
         }
 
+        /// <summary>What the workers' digging ends in.</summary>
+        static void DigOut(Entity e)
+        {
+            var health = Get<HealthData>(e);
+            health.currentHealth = 0;
+            Set(e, health);
+            Frames(1);
+        }
+
         [Fact]
         public void StageFilePlacesItsEntities()
         {
@@ -76,10 +85,7 @@ namespace Torrevan.Tests
         {
             var w = Start();
             Entity exit = All<ExitData>().Single();
-            var health = Get<HealthData>(exit);
-            health.currentHealth = 0;
-            Set(exit, health);
-            Frames(1);
+            DigOut(exit);
             Assert.Equal(ExitData.State.Ready, Get<ExitData>(exit).state);
 
             // Closed mine wells below it hold the launch back.
@@ -204,10 +210,7 @@ namespace Torrevan.Tests
             var w = Start();
             Entity well = All<MineWellsData>().First();
             var pos = Get<CellPosData>(well);
-            var health = Get<HealthData>(well);
-            health.currentHealth = 0;
-            Set(well, health);
-            Frames(1);
+            DigOut(well);
             Assert.Equal(MineWellsData.State.ReadyToOpen, Get<MineWellsData>(well).state);
             Assert.Equal(well, Cell(pos.row, pos.col).entity);
 
