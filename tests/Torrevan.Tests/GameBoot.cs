@@ -99,6 +99,13 @@ namespace Torrevan.Tests
 
         public static CellData Cell(int row, int col) => Game.GetGridData().GetCellData(Game.entityManager, row, col);
 
+        /// <summary>A tap on a UI object (overlay canvas: its position is in screen pixels), then the frames it takes (3).</summary>
+        public static void Tap(Transform uiObject)
+        {
+            StandIn.Touchscreen.Tap(new Vector2(uiObject.position.x, uiObject.position.y));
+            Frames(3);
+        }
+
         /// <summary>A tap on the entity's displayer: the OnClick message ClickEntitySystem sends.</summary>
         public static void Click(Entity e) { Game.entityController.GetDisplayer(e).SendMessage("OnClick"); }
 

@@ -42,7 +42,7 @@ namespace Torrevan.Tests
             cheat.skipTimeInputField.text = "600";
             Tap(cheat, "SkipTimeButton");
             Assert.True(world.world.Time.ElapsedTime - time >= 600);
-            Assert.Equal("跳过了" + UITool.GetLeftTimeString(600), LastTip());
+            SeeTip("跳过了" + UITool.GetLeftTimeString(600));
 
             int level4 = WorkersOfLevel(4);
             cheat.spawnWorkerLevelInputField.text = "4";
@@ -61,6 +61,7 @@ namespace Torrevan.Tests
             cheat.stageIdDropdown.value = 0;
             Tap(cheat, "SwitchStageButton");
             GameBoot.FramesUntil(() => world.GetSingleton<StageData>().id == 0 && StagesReady() == 3, "stage 1 again");
+            lock (GameBoot.Log) Assert.DoesNotContain(GameBoot.Log, l => l.StartsWith("Exception:"));
         }
 
         // The reset button wipes the save file and PlayerPrefs, and the quit that follows writes nothing back.
@@ -76,7 +77,7 @@ namespace Torrevan.Tests
             Assert.Equal("9", GameBoot.Start(data).GetSingleton<BagData>().diamond.ToString());
 
             Tap(OpenCheat(), "ResetPlayerDataButton");
-            Assert.Equal("数据已重置，重启游戏后生效！", LastTip());
+            SeeTip("数据已重置，重启游戏后生效！");
             Assert.Empty(Directory.GetFiles(data, "*.data"));
             StandIn.Engine.Quit();
             Assert.Empty(Directory.GetFiles(data, "*.data"));
@@ -100,7 +101,7 @@ namespace Torrevan.Tests
             var cheat = OpenCheat();
             cheat.languageDropdown.value = (int)other;
             Tap(cheat, "SwitchLanguageButton");
-            GameBoot.FramesUntil(() => LastTip() == "切换成功", "the switch tip");
+            SeeTip("切换成功");
 
             Assert.Equal(other, CommonEnv.Language);
             Assert.NotEqual(tip, world.cfgData.GetTip(TipType.FlyToNextPlanet));
@@ -146,12 +147,11 @@ namespace Torrevan.Tests
                 Assert.Equal(TorrevanWorld.ActiveWorld.cfgData.GetTip(TipType.FlyToNextPlanet), shutter.text.text);
 
                 UIMgr.Instance.ShowTip("提示一");
-                GameBoot.Frames(2);
-                var tip = UIMgr.Instance.GetPopPanel<PanelTip>();
-                Assert.Equal("提示一", tip.tipStr.text);
+                SeeTip("提示一");
+                var tip = UIMgr.Instance.popPanelList.OfType<PanelTip>().First(t => t.tipStr.text == "提示一");
                 GameBoot.Seconds(3);
                 Assert.True(tip.isClosed);
-                Assert.False(UIMgr.Instance.HasPopPanel<PanelTip>());
+                Assert.DoesNotContain(tip, UIMgr.Instance.popPanelList);
 
                 var cheat = OpenCheat();
                 Tap(cheat, "Background/CloseButton");
@@ -173,14 +173,14 @@ namespace Torrevan.Tests
         {
             var world = GameBoot.Start();
             GameBoot.FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelCurrency>(), "the currency bar");
-            Tap(UIMgr.Instance.GetPopPanel<PanelCurrency>().diamondNode.transform);
+            GameBoot.Tap(UIMgr.Instance.GetPopPanel<PanelCurrency>().diamondNode.transform);
             GameBoot.Frames(5);
             Assert.False(UIMgr.Instance.HasPopPanel<PanelCheat>());
 
             var cheat = OpenCheat();
             cheat.itemsInputField.text = "";
             Tap(cheat, "AddBagItemsButton");
-            Assert.Equal("道具字符串格式为：ItemType,ItemID,Count,Rarity", LastTip());
+            SeeTip("道具字符串格式为：ItemType,ItemID,Count,Rarity");
             Assert.Equal("0", world.GetSingleton<BagData>().diamond.ToString());
 
             var time = world.world.Time.ElapsedTime;
@@ -195,7 +195,7 @@ namespace Torrevan.Tests
 
             var tip = world.cfgData.GetTip(TipType.FlyToNextPlanet);
             Tap(cheat, "SwitchLanguageButton");
-            Assert.Equal("选择的语言与当前语言相同", LastTip());
+            SeeTip("选择的语言与当前语言相同");
             Assert.Equal(tip, world.cfgData.GetTip(TipType.FlyToNextPlanet));
         }
 
@@ -208,8 +208,8 @@ namespace Torrevan.Tests
             var sources = AudioMgr.Instance.GetComponents<AudioSource>();
             GameBoot.Frames(2);
             sources[1].StandInOneShots.Clear();
-            AudioMgr.Instance.PlaySound(AudioID.SOUND_MINE_BLAST);
-            AudioMgr.Instance.PlaySound(AudioID.SOUND_MINE_BLAST);
+            AudioMgr.Instance.PlaySound(AudioID.OPEN_CHEST);
+            AudioMgr.Instance.PlaySound(AudioID.OPEN_CHEST);
             AudioMgr.Instance.PlaySound(99);
             Assert.Single(sources[1].StandInOneShots);
             Assert.True(GameBoot.Logged("Error: GetAudioClip failed with audioID:99"));
@@ -226,19 +226,19 @@ namespace Torrevan.Tests
         {
             GameBoot.Start();
             UIMgr.Instance.ShowTip("一");
-            GameBoot.Frames(2);
+            SeeTip("一");
             UIMgr.Instance.ShowTip("二");
-            GameBoot.Frames(2);
-            var tips = UIMgr.Instance.popPanelList.OfType<PanelTip>().ToArray();
+            SeeTip("二");
+            var tips = UIMgr.Instance.popPanelList.OfType<PanelTip>().Where(t => t.tipStr.text == "一" || t.tipStr.text == "二").ToArray();
             Assert.Equal(new[] { "一", "二" }, tips.Select(t => t.tipStr.text));
             GameBoot.Seconds(3);
             Assert.True(tips[0]);
             Assert.False(tips[1]);
 
             UIMgr.Instance.ShowTip("三", false, true);
+            SeeTip("三");
             GameBoot.Seconds(3);
-            var stay = UIMgr.Instance.GetPopPanel<PanelTip>();
-            Assert.Equal("三", stay.tipStr.text);
+            var stay = UIMgr.Instance.popPanelList.OfType<PanelTip>().First(t => t.tipStr.text == "三");
             Assert.True(stay.shutterNode.activeSelf);
             Assert.True(stay.canvasGroup.blocksRaycasts);
             UIMgr.Instance.ClearTip();
@@ -246,9 +246,8 @@ namespace Torrevan.Tests
             Assert.False(UIMgr.Instance.HasPopPanel<PanelTip>());
 
             UIMgr.Instance.ShowTip(TipType.Null);
-            GameBoot.Frames(2);
-            Assert.Equal("", LastTip());
-            Assert.DoesNotContain(GameBoot.Log, l => l.StartsWith("Error: GetTip"));
+            SeeTip("");
+            lock (GameBoot.Log) Assert.DoesNotContain(GameBoot.Log, l => l.StartsWith("Error: GetTip"));
         }
 
         // The rim on a screen taller than 9:20 sizes its top and bottom bars; at 9:16 no rim is made and the
@@ -277,20 +276,15 @@ namespace Torrevan.Tests
             return UIMgr.Instance.GetPopPanel<PanelCheat>();
         }
 
-        static string LastTip() => UIMgr.Instance.popPanelList.OfType<PanelTip>().LastOrDefault()?.tipStr.text;
+        // The texts of the tips on screen (the game may show its own tips at the same time).
+        static void SeeTip(string text) => GameBoot.FramesUntil(() => Tips().Contains(text), "the tip \"" + text + "\"");
+
+        static string[] Tips() => UIMgr.Instance.popPanelList.OfType<PanelTip>().Where(t => !t.isClosed).Select(t => t.tipStr.text).ToArray();
 
         static int StagesReady() { lock (GameBoot.Log) return GameBoot.Log.Count(l => l == "EnterNewStageSystem 新关卡准备完毕"); }
 
         static int WorkersOfLevel(int level) => GameBoot.All<WorkerData>().Count(e => GameBoot.Get<LevelData>(e).level == level);
 
-        static void Tap(PanelCheat cheat, string button) => Tap(cheat.transform.Find(button));
-
-        // A tap at the object's place (overlay canvas: world position = screen pixels).
-        static void Tap(Transform uiObject)
-        {
-            var p = uiObject.position;
-            StandIn.Touchscreen.Tap(new Vector2(p.x, p.y));
-            GameBoot.Frames(3);
-        }
+        static void Tap(PanelCheat cheat, string button) => GameBoot.Tap(cheat.transform.Find(button));
     }
 }

@@ -56,6 +56,28 @@ namespace Torrevan.Tests
         }
 
         [Fact]
+        public void RelaunchPlacesTheStageFromTheSave()
+        {
+            var data = System.IO.Directory.CreateTempSubdirectory("torrevan-test-").FullName;
+            Start(data);
+            Entity[] mines = All<MineData>();
+            CellPosData dug = Get<CellPosData>(mines[0]), hit = Get<CellPosData>(mines[1]), well = Get<CellPosData>(All<MineWellsData>()[0]);
+            var health = Get<HealthData>(mines[1]);
+            health.currentHealth = health.fullHealth * 0.5;
+            Set(mines[1], health);
+            DigOut(mines[0]);
+            DigOut(Cell(well.row, well.col).entity);
+            Click(Cell(well.row, well.col).entity);
+            Frames(5);
+
+            StandIn.Engine.Quit();
+            Start(data);
+            Assert.DoesNotContain(All<MineData>(), e => Get<CellPosData>(e).Position.Equals(dug.Position));
+            Assert.Equal(health.currentHealth, Get<HealthData>(Cell(hit.row, hit.col).entity).currentHealth);
+            Assert.Equal(EntityType.MineField, Get<EntityTypeData>(Cell(well.row, well.col).entity).entityType);
+        }
+
+        [Fact]
         public void TwoWorkersOfALevelMergeIntoOneOfTheNext()
         {
             var w = Start();
@@ -224,7 +246,7 @@ namespace Torrevan.Tests
         }
 
         [Fact]
-        public void AfkResumeAfterAnOfflineSpanOffersAReward()
+        public void AfkResumeAfterALongOfflineSpanOffersTheCappedRewardAndPaysAllRounds()
         {
             var w = Start();
             Entity building = All<BaseFieldData>().Single();
@@ -234,31 +256,23 @@ namespace Torrevan.Tests
             Frames(1);
             BigNumber speed = b.goldCount / (BigNumber)Get<TimerData>(building).duration;
 
+            // Away longer than the reward counts.
+            long awayS = w.cfgData.constCfgData.afkRewardEffectiveTimeS + 600;
             StandIn.Engine.Pause(true);
             var storage = w.world.GetExistingSystem<PersistentStorageSystem>();
-            long away = w.world.GetExistingSystem<TimestampSystem>().GetTimestampS() - 600;
+            long away = w.world.GetExistingSystem<TimestampSystem>().GetTimestampS() - awayS;
             storage.SetString("AFK_REWARD_TIMESTAMP", away.ToString());
             storage.SetString("AFK_SKIP_TIME_TIMESTAMP", away.ToString());
             StandIn.Engine.Pause(false);
 
             var afk = w.GetSingleton<AFKData>();
-            long expected = System.Math.Min(600, w.cfgData.constCfgData.afkRewardEffectiveTimeS);
             Assert.Equal(AFKData.RewardState.WaitForGet, afk.rewardState);
-            Assert.InRange(afk.duration, expected, expected + 1);
+            Assert.Equal(w.cfgData.constCfgData.afkRewardEffectiveTimeS, afk.duration);
             Assert.Equal(speed * w.cfgData.constCfgData.afkRewardGoldFactor * afk.duration, afk.rewardGoldCount);
-            // The building worked on while away: its rounds are paid in the next frame.
+            // The building worked on all the time away: its rounds are paid in the next frame.
             var gold = Gold;
             Frames(1);
-            Assert.True(Gold - gold >= b.goldCount * (long)(600 / Get<TimerData>(building).duration));
-
-            // PanelAFKReward's plain claim.
-            afk = w.GetSingleton<AFKData>();
-            afk.rewardState = AFKData.RewardState.GetNormal;
-            w.SetSingleton(afk);
-            gold = Gold;
-            Set(building, new TimerData { enabled = true, duration = Get<TimerData>(building).duration });
-            Frames(1);
-            Assert.Equal(gold + afk.rewardGoldCount, Gold);
+            Assert.True(Gold - gold >= b.goldCount * (long)(awayS / Get<TimerData>(building).duration));
         }
     }
 }

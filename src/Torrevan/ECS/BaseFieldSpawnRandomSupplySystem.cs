@@ -160,7 +160,7 @@ namespace Torrevan.ECS
                     // rearmed on the next update.
                     if (!randomSupplyCdTimer.enabled)
                     {
-                        randomSupplyCdTimer.Enable(random.NextFloat(timeRange[0], timeRange[1]));
+                        randomSupplyCdTimer.Enable(random.NextFloat(timeRange[0], timeRange[1]), 0);
                         timerDataBuffer[TimerIndex] = randomSupplyCdTimer;
                     }
                     else if (randomSupplyCdTimer.state == TimerState.TimeUp)
