@@ -59,22 +59,34 @@ namespace Torrevan.Tests
         public void RelaunchPlacesTheStageFromTheSave()
         {
             var data = System.IO.Directory.CreateTempSubdirectory("torrevan-test-").FullName;
-            Start(data);
+            var w = Start(data);
+            // A dug-out mine, a hit one, the check point opened after the mine wells below it.
             Entity[] mines = All<MineData>();
-            CellPosData dug = Get<CellPosData>(mines[0]), hit = Get<CellPosData>(mines[1]), well = Get<CellPosData>(All<MineWellsData>()[0]);
+            CellPosData dug = Get<CellPosData>(mines[0]), hit = Get<CellPosData>(mines[1]), cp = Get<CellPosData>(All<CheckPointData>()[0]);
             var health = Get<HealthData>(mines[1]);
             health.currentHealth = health.fullHealth * 0.5;
             Set(mines[1], health);
             DigOut(mines[0]);
-            DigOut(Cell(well.row, well.col).entity);
-            Click(Cell(well.row, well.col).entity);
+            var wells = All<MineWellsData>().Where(e => Get<CellPosData>(e).row <= cp.row).Select(e => Get<CellPosData>(e)).ToArray();
+            foreach (var well in wells)
+            {
+                DigOut(Cell(well.row, well.col).entity);
+                Click(Cell(well.row, well.col).entity);
+            }
+            DigOut(Cell(cp.row, cp.col).entity);
+            Click(Cell(cp.row, cp.col).entity);
+            FramesUntil(() => Cell(cp.row, cp.col).IsEmpty(), "the check point open");
             Frames(5);
+            var stage = w.GetSingleton<StageData>();
 
             StandIn.Engine.Quit();
-            Start(data);
+            w = Start(data);
             Assert.DoesNotContain(All<MineData>(), e => Get<CellPosData>(e).Position.Equals(dug.Position));
             Assert.Equal(health.currentHealth, Get<HealthData>(Cell(hit.row, hit.col).entity).currentHealth);
-            Assert.Equal(EntityType.MineField, Get<EntityTypeData>(Cell(well.row, well.col).entity).entityType);
+            Assert.All(wells, well => Assert.Equal(EntityType.MineField, Get<EntityTypeData>(Cell(well.row, well.col).entity).entityType));
+            Assert.True(Cell(cp.row, cp.col).IsEmpty());
+            Assert.Equal((stage.currentStageRowBottom, stage.currentStageRowTop),
+                (w.GetSingleton<StageData>().currentStageRowBottom, w.GetSingleton<StageData>().currentStageRowTop));
         }
 
         [Fact]
@@ -110,11 +122,7 @@ namespace Torrevan.Tests
             DigOut(exit);
             Assert.Equal(ExitData.State.Ready, Get<ExitData>(exit).state);
 
-            // Closed mine wells below it hold the launch back.
-            Click(exit);
-            Frames(1);
-            Assert.Equal(ExitData.State.Ready, Get<ExitData>(exit).state);
-
+            // Every mine well open, as the launch needs (WorldPlayTests taps the refusal).
             foreach (var well in All<MineWellsData>())
             {
                 var open = Get<MineWellsData>(well);

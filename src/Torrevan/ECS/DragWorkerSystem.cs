@@ -82,9 +82,9 @@ namespace Torrevan.ECS
                         if (entity == dragEntityData.draggingEntity || entity == dragEntityData.hoverEntity || GetComponent<LevelData>(entity).level != draggingLevelData.level)
                             continue;
                         var unloadData = GetComponent<UnloadData>(entity);
-                        // Workers whose UnloadData is Null or WaitForUnload are not used as hover
+                        // Workers whose UnloadData is Idle or WaitForUnload are not used as hover
                         // targets.
-                        if (unloadData.state == UnloadData.State.Null || unloadData.state == UnloadData.State.WaitForUnload) continue;
+                        if (unloadData.state == UnloadData.State.Idle || unloadData.state == UnloadData.State.WaitForUnload) continue;
                         var distance = math.distance(unloadData.curGridPos, dragEntityData.hoverPos);
                         // Without a valid hover entity, only workers within one cell of the
                         // pointer are taken.

@@ -154,7 +154,10 @@ namespace Torrevan.ECS
                     .ForEach((Entity entity, in HealthData healthData) =>
                     {
                         if (healthData.currentHealth > 0)
+                        {
+                            SetMineDamage(entity);
                             return;
+                        }
 
                         if (GetEntityType(entity) == EntityType.Mine)
                         {

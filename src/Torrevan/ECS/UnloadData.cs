@@ -82,7 +82,7 @@ namespace Torrevan.ECS
 
         public enum State
         {
-            Idle, Loading, WaitForUnload, MoveToUnloadPoint, Unloading, MoveBack, Null
+            Idle, Loading, WaitForUnload, MoveToUnloadPoint, Unloading, MoveBack
         }
     }
 }
