@@ -20,6 +20,7 @@ namespace UnityEngine
                 s_Values = new Dictionary<string, JToken>();
                 if (File.Exists(FilePath))
                     foreach (var p in JObject.Parse(File.ReadAllText(FilePath)).Properties()) s_Values[p.Name] = p.Value;
+                Debug.Log("[StandIn] PlayerPrefs " + FilePath + ": " + s_Values.Count + " keys");
                 return s_Values;
             }
         }

@@ -10,7 +10,8 @@ namespace Torrevan.Tests
     public class GSGameTests
     {
         // The in-game screen's buy-worker button, tapped on the screen of the running game: with enough gold the
-        // base field places a worker crate and takes its cost; with too little it places none and shows the tip.
+        // base field places a worker crate and takes its cost (the currency bar shows the gold left); with too little
+        // it places none and shows the tip.
         [Fact]
         public void BuyWorkerButtonPlacesACrateOrShowsTheGoldTip()
         {
@@ -24,39 +25,26 @@ namespace Torrevan.Tests
             var stageData = world.GetSingleton<StageData>();
             stageData.maxWorkerSlotCount += world.GetSingletonWithEntityQuery<BaseFieldData>().curHoldSpawnWorkerSupplyCount + 1;
             world.SetSingleton(stageData);
-            SetGold(world, BigNumber.Parse("1e9"));
+            GameBoot.SetGold(BigNumber.Parse("1e9"));
+            GameBoot.Frames(5);
             int count = crates.CalculateEntityCount();
             int spawned = world.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount;
-            Tap(button);
+            GameBoot.Tap(button);
             GameBoot.Frames(5);
             Assert.Equal(count + 1, crates.CalculateEntityCount());
             Assert.Equal(spawned + 1, world.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount);
             Assert.True(world.GetSingleton<BagData>().gold < BigNumber.Parse("1e9"));
+            // The currency bar shows the bag's gold.
+            Assert.Equal(world.GetSingleton<BagData>().gold.ToString(), UIMgr.Instance.GetPopPanel<PanelCurrency>().goldText.text);
 
-            SetGold(world, 0);
-            Tap(button);
+            GameBoot.SetGold(0);
+            GameBoot.Frames(5);
+            GameBoot.Tap(button);
             GameBoot.Frames(5);
             Assert.Equal(count + 1, crates.CalculateEntityCount());
             var tip = UIMgr.Instance.GetPopPanel<PanelTip>();
             Assert.NotNull(tip);
             Assert.Equal(world.cfgData.GetTip(TipType.SpawnWorkerSupplyNotEnoughGold), tip.tipStr.text);
-        }
-
-        static void SetGold(TorrevanWorld world, BigNumber gold)
-        {
-            var bagData = world.GetSingleton<BagData>();
-            bagData.gold = gold;
-            bagData.isCurrencyDirty = true;
-            world.SetSingleton(bagData);
-            GameBoot.Frames(5);
-        }
-
-        // A tap at the button's place (overlay canvas: world position = screen pixels).
-        static void Tap(Transform uiObject)
-        {
-            var p = uiObject.position;
-            StandIn.Touchscreen.Tap(new Vector2(p.x, p.y));
-            GameBoot.Frames(2);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Fenleno.Data;
 using Torrevan.Common;
 using Torrevan.ECS;
 using Torrevan.UI;
@@ -99,10 +100,46 @@ namespace Torrevan.Tests
 
         public static CellData Cell(int row, int col) => Game.GetGridData().GetCellData(Game.entityManager, row, col);
 
-        /// <summary>A tap on a UI object (overlay canvas: its position is in screen pixels), then the frames it takes (3).</summary>
-        public static void Tap(Transform uiObject)
+        public static BigNumber Gold => Game.GetSingleton<BagData>().gold;
+
+        /// <summary>Sets the bag's gold and marks the currency dirty, as the game's own gold changes do.</summary>
+        public static void SetGold(BigNumber gold)
         {
-            StandIn.Touchscreen.Tap(new Vector2(uiObject.position.x, uiObject.position.y));
+            var bag = Game.GetSingleton<BagData>();
+            bag.gold = gold;
+            bag.isCurrencyDirty = true;
+            Game.SetSingleton(bag);
+        }
+
+        /// <summary>The screen point of a world position (main camera).</summary>
+        public static Vector2 ScreenPoint(Vector3 world) { var p = Camera.main.WorldToScreenPoint(world); return new Vector2(p.x, p.y); }
+        public static Vector2 ScreenPoint(Entity e) => ScreenPoint(((Component)Game.entityController.GetDisplayer(e)).transform.position);
+        public static Vector2 ScreenPoint(int row, int col) => ScreenPoint(Game.grid.planet.PolarToCartesian(Game.grid.GetCell(row, col).stickPosition, Game.grid.planet.radius));
+
+        /// <summary>A tap at a screen point, then the frames it takes (3).</summary>
+        public static void Tap(Vector2 screenPoint) { StandIn.Touchscreen.Tap(screenPoint); Frames(3); }
+
+        /// <summary>A tap on a UI object (overlay canvas: its position is in screen pixels).</summary>
+        public static void Tap(Transform uiObject) => Tap(new Vector2(uiObject.position.x, uiObject.position.y));
+
+        /// <summary>A tap on the entity's displayer, through the touch screen.</summary>
+        public static void Tap(Entity e) => Tap(ScreenPoint(e));
+
+        /// <summary>A tap on a world object (e.g. a building's world-space button).</summary>
+        public static void TapWorld(Vector3 world) => Tap(ScreenPoint(world));
+
+        /// <summary>
+        /// Touch the worker, move the finger to the screen point over ten frames, hold it there (frames), lift. The
+        /// workers keep working meanwhile: a drop on a worker that may walk off wants a short hold.
+        /// </summary>
+        public static void Drag(Entity worker, Vector2 to, int hold = 30)
+        {
+            Vector2 from = ScreenPoint(worker);
+            StandIn.Touchscreen.Touch(TouchPhase.Began, from);
+            Frames(1);
+            for (int i = 1; i <= 10; i++) { StandIn.Touchscreen.Touch(TouchPhase.Moved, Vector2.Lerp(from, to, i / 10f)); Frames(1); }
+            Frames(hold);
+            StandIn.Touchscreen.Touch(TouchPhase.Ended, to);
             Frames(3);
         }
 

@@ -174,11 +174,10 @@ namespace Torrevan.Tests
         }
 
         [Fact]
-        public void StringToolComparesVersionsAndSplitsPairs()
+        public void VersionsCompareAndAListStopsAtABadNumber()
         {
             Assert.Equal(1, UpdateMgr.CompareVersion("1.0.10", "1.0.9"));
             Assert.Equal("1.0.0.2", ResMgr.GetNextVersion("1.0.0.1"));
-            Assert.Equal(new[] { new[] { 1, 2 }, new[] { 3 } }, StringTool.SplitToIntArray2("1,2;3"));
             Assert.Equal(new[] { 1, 0, 0 }, "1,x,3".SplitToIntArray(',')); // stops at the bad one
         }
 

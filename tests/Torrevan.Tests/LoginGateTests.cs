@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Torrevan.AntiAddiction;
 using Torrevan.UI;
 using UnityEngine;
@@ -19,15 +15,8 @@ namespace Torrevan.Tests
             StandIn.Settings.Platform = RuntimePlatform.Android; // a phone: the gate applies
             try
             {
-                StandIn.Settings.AssetsPath = Environment.GetEnvironmentVariable("TORREVAN_ASSETS") ?? RepoAssets();
-                StandIn.Settings.DataPath = Path.Combine(Path.GetTempPath(), "torrevan-test-" + Guid.NewGuid().ToString("N"));
-                StandIn.Engine.Reset();
-                typeof(Torrevan.Common.Launcher).GetField("initFlag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-                UnityEngine.SceneManagement.SceneManager.LoadScene("Launcher");
-                Until(() => UnityEngine.Object.FindObjectOfType<GSLogin>() != null);
-
-                UnityEngine.Object.FindObjectOfType<GSLogin>().transform.Find("StartButton").GetComponent<Button>().onClick.Invoke();
-                Until(() => UnityEngine.Object.FindObjectOfType<PanelRealNameAuth>() != null);
+                GameBoot.ToLogin().transform.Find("StartButton").GetComponent<Button>().onClick.Invoke();
+                GameBoot.FramesUntil(() => UnityEngine.Object.FindObjectOfType<PanelRealNameAuth>() != null, "the real-name panel");
                 var panel = UnityEngine.Object.FindObjectOfType<PanelRealNameAuth>();
                 var submit = panel.transform.Find("SubmitButton").GetComponent<Button>();
 
@@ -49,17 +38,6 @@ namespace Torrevan.Tests
             {
                 StandIn.Settings.Platform = platform;
             }
-        }
-
-        static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++) StandIn.Engine.Frame();
-            Assert.True(condition());
-        }
-
-        static string RepoAssets([CallerFilePath] string thisFile = "")
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Assets"));
         }
     }
 }

@@ -109,7 +109,7 @@ namespace Torrevan.Tests
             wellData.state = MineWellsData.State.ReadyToOpen; // as the workers leave it when its health is gone
             Set(well, wellData);
             Frames(2);
-            TapWorld(w.entityController.GetDisplayer(well).transform.position);
+            Tap(well);
             FramesUntil(() => All<MineFieldData>().Length == 1 && Get<BuildingData>(All<MineFieldData>()[0]).produceState == BuildingData.ProduceState.Manual, "a manual mine field");
             var field = All<MineFieldData>()[0];
 
@@ -191,7 +191,7 @@ namespace Torrevan.Tests
             BuyCrates(2);
             FramesUntil(() => State(GuideType.OpenSupplyGuide) == SpawnGuideData.State.Opened && UIMgr.Instance.HasPopPanel<PanelGuide>(), "the supply guide");
             var crates = All<SupplyData>();
-            TapWorld(w.entityController.GetDisplayer(crates[0]).transform.position);
+            Tap(crates[0]);
             FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Opened, "the mining guide");
             Assert.Equal(SpawnGuideData.State.Triggered, State(GuideType.OpenSupplyGuide));
             Frames(10);
@@ -199,17 +199,20 @@ namespace Torrevan.Tests
             Assert.Equal(w.cfgData.GetTip(TipType.MiningGuideText), guide.guideText.text);
 
             var worker = All<WorkerData>().Single();
-            DragTo(worker, EmptyCells().First(c => !NextToMine(c)));
+            var far = EmptyCells().First(c => !NextToMine(c));
+            Drag(worker, ScreenPoint(far.row, far.col), 0);
+            Frames(10);
             Assert.Equal(SpawnGuideData.State.Opened, State(GuideType.MiningGuide));
-            DragTo(worker, EmptyCells().First(NextToMine));
+            var near = EmptyCells().First(NextToMine);
+            Drag(worker, ScreenPoint(near.row, near.col), 0);
             FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Triggered, "the mining guide finished");
 
-            TapWorld(w.entityController.GetDisplayer(crates[1]).transform.position);
+            Tap(crates[1]);
             FramesUntil(() => State(GuideType.WorkerSynthesisGuide) == SpawnGuideData.State.Opened, "the merge guide");
             Frames(10);
             Assert.Equal(w.cfgData.GetTip(TipType.WorkerSynthesisGuideText), UIMgr.Instance.GetPopPanel<PanelGuide>().guideText.text);
             var second = All<WorkerData>().Single(e => e != worker);
-            Drag(w.entityController.GetDisplayer(second).transform.position, w.entityController.GetDisplayer(worker).transform.position);
+            Drag(second, ScreenPoint(worker), 0);
             FramesUntil(() => State(GuideType.WorkerSynthesisGuide) == SpawnGuideData.State.Triggered && !UIMgr.Instance.HasPopPanel<PanelGuide>(), "the merge guide finished");
             FramesUntil(() => All<WorkerData>().Length == 1, "the merge");
             Assert.Equal(2, Get<LevelData>(All<WorkerData>()[0]).level);
@@ -229,7 +232,7 @@ namespace Torrevan.Tests
             BuyCrates(3);
             FramesUntil(() => All<SupplyData>().Count(e => Get<SupplyData>(e).state == SupplyData.State.Idle) == 3, "three crates");
             foreach (var crate in All<SupplyData>())
-                TapWorld(w.entityController.GetDisplayer(crate).transform.position);
+                Tap(crate);
             FramesUntil(() => All<WorkerData>().Length == 3, "three workers");
             var baseField = All<BaseFieldData>()[0];
             TapWorld(((Torrevan.Display.BaseFieldDisplayer)w.entityController.GetDisplayer(baseField)).buildingUiDisplayer.levelUpBt.transform.position);
@@ -253,7 +256,7 @@ namespace Torrevan.Tests
             var w = Start(data);
             BuyCrates(1);
             FramesUntil(() => State(GuideType.OpenSupplyGuide) == SpawnGuideData.State.Opened, "the supply guide");
-            TapWorld(w.entityController.GetDisplayer(All<SupplyData>()[0]).transform.position);
+            Tap(All<SupplyData>()[0]);
             FramesUntil(() => State(GuideType.MiningGuide) == SpawnGuideData.State.Opened, "the mining guide");
 
             StandIn.Engine.Quit();
@@ -286,13 +289,6 @@ namespace Torrevan.Tests
         {
             var bag = Game.GetSingleton<BagData>();
             bag.techPoint = tech;
-            Game.SetSingleton(bag);
-        }
-
-        static void SetGold(BigNumber gold)
-        {
-            var bag = Game.GetSingleton<BagData>();
-            bag.gold = gold;
             Game.SetSingleton(bag);
         }
 
@@ -352,47 +348,6 @@ namespace Torrevan.Tests
                 var n = Cell(row, col);
                 return !n.IsEmpty() && Game.entityManager.HasComponent<MineData>(n.entity);
             });
-
-        static void DragTo(Entity worker, CellData cell)
-        {
-            var world = Game.grid.planet.PolarToCartesian(Game.grid.GetCell(cell.row, cell.col).stickPosition, Game.grid.planet.radius);
-            Drag(Game.entityController.GetDisplayer(worker).transform.position, world);
-            Frames(10);
-        }
-
-        static Vector2 ScreenPoint(Vector3 world)
-        {
-            var p = Camera.main.WorldToScreenPoint(world);
-            return new Vector2(p.x, p.y);
-        }
-
-        /// <summary>A finger down on one world point, moved over ten frames to another, lifted.</summary>
-        static void Drag(Vector3 from, Vector3 to)
-        {
-            Vector2 a = ScreenPoint(from), b = ScreenPoint(to);
-            StandIn.Touchscreen.Touch(TouchPhase.Began, a);
-            Frames(1);
-            for (int i = 1; i <= 10; i++)
-            {
-                StandIn.Touchscreen.Touch(TouchPhase.Moved, Vector2.Lerp(a, b, i / 10f));
-                Frames(1);
-            }
-            StandIn.Touchscreen.Touch(TouchPhase.Ended, b);
-            Frames(3);
-        }
-
-        static void TapWorld(Vector3 world)
-        {
-            StandIn.Touchscreen.Tap(ScreenPoint(world));
-            Frames(5);
-        }
-
-        /// <summary>A tap at a UI object (overlay canvas: its position is in screen pixels).</summary>
-        static void Tap(Transform ui)
-        {
-            StandIn.Touchscreen.Tap(new Vector2(ui.position.x, ui.position.y));
-            Frames(5);
-        }
 
         static void Press(GameObject button)
         {

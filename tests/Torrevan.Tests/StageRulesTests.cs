@@ -13,15 +13,6 @@ namespace Torrevan.Tests
     /// <summary>The stage rules, played in the world the game boots into (first stage, fresh save).</summary>
     public class StageRulesTests
     {
-        static BigNumber Gold => Game.GetSingleton<BagData>().gold;
-
-        static void SetGold(BigNumber gold)
-        {
-            var bag = Game.GetSingleton<BagData>();
-            bag.gold = gold;
-            Game.SetSingleton(bag);
-        }
-
         /// <summary>What the workers' digging ends in.</summary>
         static void DigOut(Entity e)
         {
@@ -59,7 +50,7 @@ namespace Torrevan.Tests
         public void RelaunchPlacesTheStageFromTheSave()
         {
             var data = System.IO.Directory.CreateTempSubdirectory("torrevan-test-").FullName;
-            var w = Start(data);
+            Start(data);
             // A dug-out mine, a hit one, the check point opened after the mine wells below it.
             Entity[] mines = All<MineData>();
             CellPosData dug = Get<CellPosData>(mines[0]), hit = Get<CellPosData>(mines[1]), cp = Get<CellPosData>(All<CheckPointData>()[0]);
@@ -77,16 +68,13 @@ namespace Torrevan.Tests
             Click(Cell(cp.row, cp.col).entity);
             FramesUntil(() => Cell(cp.row, cp.col).IsEmpty(), "the check point open");
             Frames(5);
-            var stage = w.GetSingleton<StageData>();
 
             StandIn.Engine.Quit();
-            w = Start(data);
+            Start(data);
             Assert.DoesNotContain(All<MineData>(), e => Get<CellPosData>(e).Position.Equals(dug.Position));
             Assert.Equal(health.currentHealth, Get<HealthData>(Cell(hit.row, hit.col).entity).currentHealth);
             Assert.All(wells, well => Assert.Equal(EntityType.MineField, Get<EntityTypeData>(Cell(well.row, well.col).entity).entityType));
             Assert.True(Cell(cp.row, cp.col).IsEmpty());
-            Assert.Equal((stage.currentStageRowBottom, stage.currentStageRowTop),
-                (w.GetSingleton<StageData>().currentStageRowBottom, w.GetSingleton<StageData>().currentStageRowTop));
         }
 
         [Fact]

@@ -19,36 +19,7 @@ namespace Torrevan.Tests
     public class WorldPlayTests
     {
         static EntityManager Em => Game.entityManager;
-        static BigNumber Gold => Game.GetSingleton<BagData>().gold;
         static StageData Stage => Game.GetSingleton<StageData>();
-
-        static void SetGold(BigNumber gold)
-        {
-            var bag = Game.GetSingleton<BagData>();
-            bag.gold = gold;
-            Game.SetSingleton(bag);
-        }
-
-        static Vector2 Screen(Vector3 world) { var p = Camera.main.WorldToScreenPoint(world); return new Vector2(p.x, p.y); }
-        static Vector2 Screen(Entity e) => Screen(((Component)Game.entityController.GetDisplayer(e)).transform.position);
-        static Vector2 Screen(int row, int col) => Screen(Game.grid.planet.PolarToCartesian(Game.grid.GetCell(row, col).stickPosition, Game.grid.planet.radius));
-
-        static void Tap(Vector2 point) { StandIn.Touchscreen.Tap(point); Frames(3); }
-        static void Tap(Entity e) => Tap(Screen(e));
-        static void Tap(Component c) => Tap(Screen(c.transform.position));
-        static void TapUi(Transform t) => Tap(new Vector2(t.position.x, t.position.y));
-
-        /// <summary>Touch the worker, move the finger to the point over ten frames, hold, lift.</summary>
-        static void Drag(Entity worker, Vector2 to)
-        {
-            Vector2 from = Screen(worker);
-            StandIn.Touchscreen.Touch(TouchPhase.Began, from);
-            Frames(2);
-            for (int i = 1; i <= 10; i++) { StandIn.Touchscreen.Touch(TouchPhase.Moved, Vector2.Lerp(from, to, i / 10f)); Frames(1); }
-            Frames(30);
-            StandIn.Touchscreen.Touch(TouchPhase.Ended, to);
-            Frames(3);
-        }
 
         static (int row, int col) At(Entity e) => (Get<CellPosData>(e).row, Get<CellPosData>(e).col);
         static string Tip => Object.FindObjectOfType<PanelTip>()?.tipStr.text;
@@ -74,7 +45,7 @@ namespace Torrevan.Tests
                 {
                     var button = panel && panel.gameObject.activeInHierarchy
                         ? panel.GetComponentsInChildren<UnityEngine.UI.Button>().LastOrDefault(b => b.gameObject.activeInHierarchy && b.interactable) : null;
-                    if (button) { TapUi(button.transform); return false; }
+                    if (button) { Tap(button.transform); return false; }
                 }
                 return false;
             }, what);
@@ -87,8 +58,8 @@ namespace Torrevan.Tests
         {
             var w = Start();
             var buy = Object.FindObjectOfType<GSGame>().transform.Find("Content/BuyWorkerButton");
-            TapUi(buy);
-            TapUi(buy);
+            Tap(buy);
+            Tap(buy);
             FramesUntil(() => All<SupplyData>().Length == 2 && All<SupplyData>().All(c => Get<SupplyData>(c).state == SupplyData.State.Idle), "two idle crates");
             foreach (var crate in All<SupplyData>())
             {
@@ -125,10 +96,10 @@ namespace Torrevan.Tests
             int level = Get<LevelData>(baseField).level;
             w.world.GetExistingSystem<BuildingManuallyUpgradeSystem>().GetUpgradeGoldCost(0, Get<LevelData>(baseField), Get<EntityTypeData>(baseField), Get<BuildingData>(baseField), out BigNumber cost, out _, out _);
             SetGold(cost * 0.5);
-            Tap(ui.levelUpBt);
+            TapWorld(ui.levelUpBt.transform.position);
             Assert.Equal(level, Get<LevelData>(baseField).level);
             SetGold(cost);
-            Tap(ui.levelUpBt);
+            TapWorld(ui.levelUpBt.transform.position);
             Assert.Equal(level + 1, Get<LevelData>(baseField).level);
             Assert.Equal(level + 1 + "", ui.level.text);
 
@@ -136,9 +107,9 @@ namespace Torrevan.Tests
             var fieldUi = ((MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer;
             FramesUntil(() => Get<BuildingData>(field).rewardState == BuildingData.RewardState.WaitForGet, "the mine field's gold to collect");
             gold = Gold;
-            Tap(fieldUi.rewardIcon);
+            TapWorld(fieldUi.rewardIcon.transform.position);
             Assert.Equal(gold + Get<BuildingData>(field).goldCount, Gold);
-            Tap(fieldUi.autoIcon);
+            TapWorld(fieldUi.autoIcon.transform.position);
             FramesUntil(() => Object.FindObjectOfType<PanelCardUpgrade>()?.gameObject.activeInHierarchy == true, "PanelCardUpgrade");
         }
 
@@ -154,16 +125,16 @@ namespace Torrevan.Tests
             Entity a = SpawnWorker(Cell(4, 2), 1), b = SpawnWorker(Cell(4, 5), 2), c = SpawnWorker(Cell(3, 3), 1);
 
             // Onto a free cell; then onto a rock, which lands it on the free cell nearest the finger.
-            Drag(a, Screen(4, 4));
+            Drag(a, ScreenPoint(4, 4));
             Assert.Equal((4, 4), At(a));
             Assert.True(Cell(4, 2).IsEmpty());
-            Drag(c, Screen(Cell(5, 0).entity));
+            Drag(c, ScreenPoint(Cell(5, 0).entity));
             Assert.Equal(EntityType.Obstacle, Get<EntityTypeData>(Cell(5, 0).entity).entityType);
             Assert.Equal((5, 1), At(c));
 
             // Onto a mine: it stands on the mine's free neighbour cell and mines it.
             Entity mine = Cell(6, 5).entity;
-            Drag(b, Screen(mine));
+            Drag(b, ScreenPoint(mine));
             Assert.Equal((5, 5), At(b));
             Assert.Equal(mine, Get<TargetData>(b).mineTarget);
             var label = ((Component)w.entityController.GetDisplayer(mine)).GetComponentInChildren<RemainTimeDisplayer>();
@@ -191,12 +162,12 @@ namespace Torrevan.Tests
             FramesUntil(() => !Em.Exists(mine), "the mine mined out");
             FramesUntil(() => Get<EntityTypeData>(Cell(6, 5).entity).entityType == EntityType.Reward, "the mine's reward");
             Entity reward = Cell(6, 5).entity;
-            Drag(a, Screen(reward));
+            Drag(a, ScreenPoint(reward));
             Assert.False(Em.Exists(reward));
             Assert.Equal((6, 5), At(a));
 
             // Onto a worker of its level: they merge into one of the next level.
-            Drag(c, Screen(a));
+            Drag(c, ScreenPoint(a));
             FramesUntil(() => !Em.Exists(a) || !Em.Exists(c), "the merge");
             Entity merged = Em.Exists(a) ? a : c;
             Assert.Equal(2, Get<LevelData>(merged).level);
@@ -278,7 +249,7 @@ namespace Torrevan.Tests
         {
             var w = Start();
             // A crate still flying out of the base field does not open.
-            TapUi(Object.FindObjectOfType<GSGame>().transform.Find("Content/BuyWorkerButton"));
+            Tap(Object.FindObjectOfType<GSGame>().transform.Find("Content/BuyWorkerButton"));
             FramesUntil(() => All<SupplyData>().Length == 1, "a crate");
             Entity crate = All<SupplyData>().Single();
             Frames(3);
@@ -313,7 +284,7 @@ namespace Torrevan.Tests
             b.produceState = BuildingData.ProduceState.Auto;
             Set(field, b);
             Frames(2);
-            Tap(((MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer.autoIcon);
+            TapWorld(((MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer.autoIcon.transform.position);
             Frames(10);
             Assert.Null(Object.FindObjectOfType<PanelCardUpgrade>());
         }
@@ -325,19 +296,19 @@ namespace Torrevan.Tests
             Entity one = SpawnWorker(Cell(4, 2), 1), two = SpawnWorker(Cell(4, 4), 2), mine = Cell(9, 2).entity;
 
             // On a worker of another level: no merge.
-            Drag(one, Screen(two));
+            Drag(one, ScreenPoint(two));
             Assert.True(Em.Exists(one) && Em.Exists(two));
             Assert.Equal(1, Get<LevelData>(one).level);
             Assert.NotEqual(At(two), At(one));
             Assert.True(Get<CellPosData>(one).row >= 3 && Get<CellPosData>(one).row <= 5 && Get<CellPosData>(one).col >= 3, $"next to the finger: {At(one)}");
 
             // On a mine walled in by other mines: no target, a free cell of its own.
-            Drag(two, Screen(mine));
+            Drag(two, ScreenPoint(mine));
             Assert.Equal(Entity.Null, Get<TargetData>(two).mineTarget);
             Assert.Equal(two, Cell(At(two).row, At(two).col).entity);
 
             // Past the stage's top row (beyond the check point): back inside the stage.
-            Drag(two, Screen(15, 3));
+            Drag(two, ScreenPoint(15, 3));
             Assert.True(At(two).row <= Stage.currentStageRowTop, $"{At(two)} within rows ..{Stage.currentStageRowTop}");
         }
 

@@ -40,6 +40,7 @@ namespace Fenleno.Utils
         {
             GameObject go = new GameObject(type.Name);
             instance = (T)go.AddComponent(type);
+            Debug.Log("Singleton " + type.Name + " created");
             if (type == typeof(SingletonParent))
             {
                 DontDestroyOnLoad(go);
