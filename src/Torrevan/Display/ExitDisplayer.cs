@@ -197,7 +197,7 @@ namespace Torrevan.Display
                     break;
                 case ExitData.State.Ready:
                     var passStageData = torrevanWorld.entityManager.GetComponentData<PassStageData>(entity);
-                    // A NotStart pass-stage state blocks launching and shows a tip. The state is
+                    // A NotReady pass-stage state blocks launching and shows a tip. The state is
                     // left unchanged, so the player can tap again.
                     if (passStageData.state == PassStageData.State.NotReady)
                     {

@@ -58,7 +58,7 @@ namespace Torrevan.Display
             buildingUiDisplayer.InitEntity(entity);
             buildingUiDisplayer.SetParent(buildingUiDisplayerNode);
             
-            // Hidden until UpdateDisplay sees a produce state other than NotWork.
+            // Hidden until UpdateDisplay sees a produce state other than Born.
             buildingUiDisplayer.gameObject.SetActive(false);
 
             var mineFieldData = torrevanWorld.entityManager.GetComponentData<MineFieldData>(entity);

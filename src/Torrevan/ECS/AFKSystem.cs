@@ -148,7 +148,7 @@ namespace Torrevan.ECS
                         afkData.duration = math.min(afkData.duration,
                             torrevanWorld.cfgData.constCfgData.afkRewardEffectiveTimeS);
                         // rewardGoldCount is scaled by durationFactor just once, when the state
-                        // moves to CanGetReward. Later resumes before claiming do not scale it
+                        // moves to WaitForGet. Later resumes before claiming do not scale it
                         // again.
                         // The reward is afkRewardGoldFactor of the auto buildings' gold per second.
                         afkData.rewardGoldCount = buildingProduceSystem.GetAutoGoldSpeed() * torrevanWorld.cfgData.constCfgData.afkRewardGoldFactor;

@@ -55,7 +55,7 @@ namespace Torrevan.ECS
         }
 
         /// <summary>
-        /// Only Currency items with a known CurrencyType id are applied. For example, gold 50 plus
+        /// Only Currency items with a known ItemID currency id are applied. For example, gold 50 plus
         /// a delta of -80 gives 0. Any other type returns false, so the caller falls through to the
         /// pocket path.
         /// </summary>
