@@ -49,13 +49,11 @@ namespace UnityEngine.AddressableAssets
         public static string RuntimePath { get { return Application.streamingAssetsPath + "/aa"; } }
         public static Func<IResourceLocation, string> InternalIdTransformFunc { get; set; }
         public static IEnumerable<IResourceLocator> ResourceLocators { get { return s_Locators; } }
-        public static ResourceManager ResourceManager { get { return s_ResourceManager; } }
 
         public static void AddResourceLocator(IResourceLocator locator, string localCatalogHash = null, IResourceLocation remoteCatalogLocation = null)
         {
             s_Locators.Add(locator);
         }
-        public static void RemoveResourceLocator(IResourceLocator locator) { s_Locators.Remove(locator); }
         public static void ClearResourceLocators() { s_Locators.Clear(); }
 
         // Loads RuntimePath/catalog.json unless a catalog is loaded already.
@@ -93,7 +91,7 @@ namespace UnityEngine.AddressableAssets
             var json = (JObject)StandIn.Views.ReadFile(path);
             string dir = path.Replace('\\', '/');
             dir = dir.Substring(0, Math.Max(0, dir.LastIndexOf('/')));
-            var locator = new CatalogLocator(path);
+            var locator = new CatalogLocator();
             foreach (var p in json.Properties())
             {
                 if (p.Value.Type == JTokenType.String)
@@ -120,11 +118,6 @@ namespace UnityEngine.AddressableAssets
             foreach (var l in s_Locators)
                 if (l.Locate(key, type, out var locs) && locs.Count > 0) return locs[0];
             return null;
-        }
-
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(IResourceLocation location)
-        {
-            return LoadAssetAsync<TObject>((object)location.PrimaryKey);
         }
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
@@ -209,7 +202,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static void Release(AsyncOperationHandle handle) { handle.m_Op?.Release(); }
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { handle.m_Op?.Release(); }
 
         // Nothing is downloaded or cached by the stand-in.
         public static void ClearDependencyCacheAsync(IEnumerable keys) { }
@@ -224,9 +216,6 @@ namespace UnityEngine.AddressableAssets
         sealed class CatalogLocator : IResourceLocator
         {
             internal readonly Dictionary<string, IResourceLocation> m_Locations = new Dictionary<string, IResourceLocation>();
-            public CatalogLocator(string id) { LocatorId = id; }
-            public string LocatorId { get; private set; }
-            public IEnumerable<object> Keys { get { foreach (var k in m_Locations.Keys) yield return k; } }
             public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
             {
                 locations = null;
@@ -247,8 +236,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
-        IEnumerable<object> Keys { get; }
         bool Locate(object key, Type type, out IList<IResourceLocation> locations);
     }
 }
@@ -275,7 +262,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
     public interface IResourceLocation
     {
         string InternalId { get; }
-        string ProviderId { get; }
         object Data { get; }
         string PrimaryKey { get; }
         Type ResourceType { get; }
@@ -288,7 +274,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
             PrimaryKey = primaryKey; InternalId = internalId; ResourceType = resourceType; Data = data;
         }
         public string InternalId { get; private set; }
-        public string ProviderId { get { return "StandIn.Views"; } }
         public object Data { get; private set; }
         public string PrimaryKey { get; private set; }
         public Type ResourceType { get; private set; }
@@ -301,7 +286,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
     public struct SceneInstance
     {
         internal Scene m_Scene;
-        public Scene Scene { get { return m_Scene; } }
     }
 
     public interface IAssetBundleResource
@@ -311,9 +295,7 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 
     public class AssetBundleRequestOptions
     {
-        public string Hash { get; set; }
         public uint Crc { get; set; }
-        public string BundleName { get; set; }
     }
 
     public struct ProvideHandle
@@ -335,7 +317,6 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
 
     public abstract class ResourceProviderBase
     {
-        public virtual string ProviderId { get { return GetType().FullName; } }
         public abstract void Provide(ProvideHandle provideHandle);
     }
 
@@ -411,10 +392,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get { return m_Op != null && m_Op.m_Result is TObject r ? r : default; } }
         public AsyncOperationStatus Status { get { return m_Op?.m_Status ?? AsyncOperationStatus.None; } }
         public Exception OperationException { get { return m_Op?.m_Exception; } }
-        public bool IsDone { get { return m_Op != null && m_Op.m_Done; } }
-        public float PercentComplete { get { return IsDone ? 1f : 0f; } }
-        public string DebugName { get { return m_Op?.m_DebugName; } }
-        public bool IsValid() { return m_Op != null && !m_Op.m_Released; }
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
@@ -434,20 +411,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(StandInOperation op) { m_Op = op; }
 
         public object Result { get { return m_Op?.m_Result; } }
-        public AsyncOperationStatus Status { get { return m_Op?.m_Status ?? AsyncOperationStatus.None; } }
-        public Exception OperationException { get { return m_Op?.m_Exception; } }
-        public bool IsDone { get { return m_Op != null && m_Op.m_Done; } }
-        public float PercentComplete { get { return IsDone ? 1f : 0f; } }
         public string DebugName { get { return m_Op?.m_DebugName; } }
-        public bool IsValid() { return m_Op != null && !m_Op.m_Released; }
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var h = this; var v = value; m_Op.AddCompleted(value, () => v(h)); }
-            remove { m_Op.RemoveCompleted(value); }
-        }
-
-        public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(m_Op); }
 
         public override int GetHashCode() { return m_Op == null ? 0 : m_Op.GetHashCode(); }
         public override bool Equals(object obj) { return obj is AsyncOperationHandle h && h.m_Op == m_Op; }

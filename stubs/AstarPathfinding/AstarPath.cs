@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Pathfinding
 {
-    public enum PathLog { None = 0, Normal = 1, Heavy = 2, InGame = 3, OnlyErrors = 4 }
+    public enum PathLog { None = 0, Normal = 1, OnlyErrors = 4 }
 
     /// <summary>A navigation graph. The stand-in keeps no nodes: agents walk straight, so scanning has nothing to build.</summary>
     [Serializable]

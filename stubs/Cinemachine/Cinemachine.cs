@@ -162,7 +162,6 @@ namespace Cinemachine
         public struct Waypoint
         {
             public Vector3 position;
-            public float roll;
         }
 
         public bool m_Looped;

@@ -8,7 +8,7 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum LoopType { Restart = 0, Yoyo = 1, Incremental = 2 }
+    public enum LoopType { Restart = 0, Yoyo = 1 }
 
     /// <summary>
     /// A tween waits its delay, takes its start value, then runs duration x loops seconds; on the last step it

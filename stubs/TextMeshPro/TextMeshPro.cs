@@ -17,7 +17,4 @@ namespace TMPro
 
     /// <summary>Text in the 3D world (a mesh renderer in Unity).</summary>
     public class TextMeshPro : TMP_Text { }
-
-    /// <summary>Text on a UI canvas.</summary>
-    public class TextMeshProUGUI : TMP_Text { }
 }

@@ -8,7 +8,6 @@ namespace Unity.Collections
     public enum Allocator
     {
         Invalid = 0,
-        None = 1,
         Temp = 2,
         TempJob = 3,
         Persistent = 4,
@@ -35,8 +34,6 @@ namespace Unity.Collections
         {
             return new NativeArray<T> { m_Array = array };
         }
-
-        public bool IsCreated => m_Array != null;
 
         public int Length => Array().Length;
 

@@ -135,8 +135,6 @@ namespace Unity.Entities
             return added;
         }
 
-        public bool RemoveComponent<T>(Entity entity) => Record(entity).Components.Remove(typeof(T));
-
         public T GetComponentData<T>(Entity entity) where T : struct, IComponentData => GetBox<T>(entity).Value;
 
         public void SetComponentData<T>(Entity entity, T componentData) where T : struct, IComponentData
@@ -157,8 +155,6 @@ namespace Unity.Entities
                 return new DynamicBuffer<T>(buffer.List);
             throw new ArgumentException($"A buffer with type:{typeof(T).Name} has not been added to the entity {entity}.");
         }
-
-        public string GetName(Entity entity) => Record(entity).Name ?? "";
 
         public void SetName(Entity entity, string name)
         {
@@ -185,8 +181,6 @@ namespace Unity.Entities
         {
             m_List = list;
         }
-
-        public bool IsCreated => m_List != null;
 
         public int Length
         {
@@ -330,10 +324,6 @@ namespace Unity.Entities
         }
 
         public int CalculateEntityCount() => Collect().Count;
-
-        public bool IsEmpty => CalculateEntityCount() == 0;
-
-        public bool IsEmptyIgnoreFilter => IsEmpty;
 
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => NativeArray<Entity>.Wrap(Collect().ToArray());
 

@@ -36,13 +36,9 @@ namespace Unity.Entities
         }
 
         public ForEachLambdaJobDescription WithAll<T>() => Require(m_Filter.All, typeof(T));
-        public ForEachLambdaJobDescription WithAll<T1, T2>() => Require(m_Filter.All, typeof(T1), typeof(T2));
-        public ForEachLambdaJobDescription WithAll<T1, T2, T3>() => Require(m_Filter.All, typeof(T1), typeof(T2), typeof(T3));
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4>() => Require(m_Filter.All, typeof(T1), typeof(T2), typeof(T3), typeof(T4));
         public ForEachLambdaJobDescription WithAny<T>() => Require(m_Filter.Any, typeof(T));
         public ForEachLambdaJobDescription WithAny<T1, T2>() => Require(m_Filter.Any, typeof(T1), typeof(T2));
-        public ForEachLambdaJobDescription WithNone<T>() => Require(m_Filter.None, typeof(T));
-        public ForEachLambdaJobDescription WithNone<T1, T2>() => Require(m_Filter.None, typeof(T1), typeof(T2));
 
         public ForEachLambdaJobDescription WithName(string name) => this;
         public ForEachLambdaJobDescription WithoutBurst() => this;
@@ -66,8 +62,6 @@ namespace Unity.Entities
         }
 
         public void Schedule() => Run();
-
-        public void ScheduleParallel() => Run();
 
         private ForEachLambdaJobDescription SetBody(Action<EntityManager, Entity> body, params Type[] parameterTypes)
         {

@@ -194,8 +194,6 @@ namespace Unity.Entities
 
         public Entity GetSingletonEntity<T>() => GetEntityQuery(ComponentType.ReadOnly<T>()).GetSingletonEntity();
 
-        public bool HasSingleton<T>() => GetEntityQuery(ComponentType.ReadOnly<T>()).CalculateEntityCount() == 1;
-
         public ComponentDataFromEntity<T> GetComponentDataFromEntity<T>(bool isReadOnly = false) where T : struct, IComponentData
             => new ComponentDataFromEntity<T>(EntityManager);
 
@@ -233,19 +231,12 @@ namespace Unity.Entities
         private readonly List<ComponentSystemBase> m_Systems = new List<ComponentSystemBase>();
         private bool m_Dirty;
 
-        public IReadOnlyList<ComponentSystemBase> Systems => m_Systems;
-
         public void AddSystemToUpdateList(ComponentSystemBase sys)
         {
             if (sys == null || m_Systems.Contains(sys)) return;
             if (sys == this) throw new ArgumentException($"Can't add {GetType().Name} to its own update list");
             m_Systems.Add(sys);
             m_Dirty = true;
-        }
-
-        public void RemoveSystemFromUpdateList(ComponentSystemBase sys)
-        {
-            if (m_Systems.Remove(sys)) m_Dirty = true;
         }
 
         public void SortSystems()

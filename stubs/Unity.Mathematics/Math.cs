@@ -6,28 +6,17 @@ namespace Unity.Mathematics
     public static class math
     {
         public static int min(int x, int y) => x < y ? x : y;
-        public static float min(float x, float y) => float.IsNaN(y) || x < y ? x : y;
         public static int max(int x, int y) => x > y ? x : y;
         public static float max(float x, float y) => float.IsNaN(y) || x > y ? x : y;
         public static long min(long x, long y) => x < y ? x : y;
-        public static long max(long x, long y) => x > y ? x : y;
-        public static double min(double x, double y) => double.IsNaN(y) || x < y ? x : y;
-        public static double max(double x, double y) => double.IsNaN(y) || x > y ? x : y;
 
         public static int clamp(int x, int a, int b) => max(a, min(b, x));
-        public static float clamp(float x, float a, float b) => max(a, min(b, x));
 
-        public static float abs(float x) => Math.Abs(x);
-        public static int abs(int x) => Math.Abs(x);
         public static float sqrt(float x) => (float)Math.Sqrt(x);
         public static float floor(float x) => (float)Math.Floor(x);
-        public static float ceil(float x) => (float)Math.Ceiling(x);
         /// <summary>Halves round to the even neighbour.</summary>
         public static float round(float x) => (float)Math.Round(x);
         public static float2 round(float2 x) => new float2(round(x.x), round(x.y));
-        public static float2 floor(float2 x) => new float2(floor(x.x), floor(x.y));
-
-        public static float lerp(float x, float y, float s) => x + s * (y - x);
 
         public static float dot(float2 x, float2 y) => x.x * y.x + x.y * y.y;
         public static float lengthsq(float2 x) => dot(x, x);

@@ -14,7 +14,6 @@ namespace Unity.Mathematics
         public static readonly float2 zero;
 
         public float2(float x, float y) { this.x = x; this.y = y; }
-        public float2(float v) { x = v; y = v; }
 
         public float this[int index]
         {
@@ -22,16 +21,7 @@ namespace Unity.Mathematics
             set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new ArgumentException("index must be between[0...1]"); } }
         }
 
-        public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
-        public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);
-        public static float2 operator /(float2 a, float2 b) => new float2(a.x / b.x, a.y / b.y);
-        public static float2 operator *(float2 a, float b) => new float2(a.x * b, a.y * b);
-        public static float2 operator *(float a, float2 b) => new float2(a * b.x, a * b.y);
-        public static float2 operator /(float2 a, float b) => new float2(a.x / b, a.y / b);
-        public static float2 operator +(float2 a, float b) => new float2(a.x + b, a.y + b);
-        public static float2 operator -(float2 a, float b) => new float2(a.x - b, a.y - b);
-        public static float2 operator -(float2 a) => new float2(-a.x, -a.y);
 
         public static implicit operator float2(int2 v) => new float2(v.x, v.y);
         public static implicit operator float2(Vector2 v) => new float2(v.x, v.y);
@@ -52,11 +42,7 @@ namespace Unity.Mathematics
         public float y;
         public float z;
 
-        public static readonly float3 zero;
-
         public float3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public float3(float2 xy, float z) { x = xy.x; y = xy.y; this.z = z; }
-        public float3(float v) { x = v; y = v; z = v; }
 
         public float this[int index]
         {
@@ -64,18 +50,6 @@ namespace Unity.Mathematics
             set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new ArgumentException("index must be between[0...2]"); } }
         }
 
-        public float2 xy => new float2(x, y);
-
-        public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
-        public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
-        public static float3 operator *(float a, float3 b) => new float3(a * b.x, a * b.y, a * b.z);
-        public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
-        public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
-
-        public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
 
         public bool Equals(float3 rhs) => x == rhs.x && y == rhs.y && z == rhs.z;
@@ -94,12 +68,7 @@ namespace Unity.Mathematics
         public float z;
         public float w;
 
-        public static readonly float4 zero;
-
         public float4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-        public static implicit operator float4(Vector4 v) => new float4(v.x, v.y, v.z, v.w);
-        public static implicit operator Vector4(float4 v) => new Vector4(v.x, v.y, v.z, v.w);
 
         public bool Equals(float4 rhs) => x == rhs.x && y == rhs.y && z == rhs.z && w == rhs.w;
         public override bool Equals(object o) => o is float4 v && Equals(v);
@@ -116,23 +85,10 @@ namespace Unity.Mathematics
         public static readonly int2 zero;
 
         public int2(int x, int y) { this.x = x; this.y = y; }
-        public int2(int v) { x = v; y = v; }
         /// <summary>Each component truncated toward zero.</summary>
         public int2(float2 v) { x = (int)v.x; y = (int)v.y; }
 
-        public int this[int index]
-        {
-            get { switch (index) { case 0: return x; case 1: return y; default: throw new ArgumentException("index must be between[0...1]"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new ArgumentException("index must be between[0...1]"); } }
-        }
-
         public static int2 operator +(int2 a, int2 b) => new int2(a.x + b.x, a.y + b.y);
-        public static int2 operator -(int2 a, int2 b) => new int2(a.x - b.x, a.y - b.y);
-        public static int2 operator *(int2 a, int2 b) => new int2(a.x * b.x, a.y * b.y);
-        public static int2 operator *(int2 a, int b) => new int2(a.x * b, a.y * b);
-        public static int2 operator -(int2 a) => new int2(-a.x, -a.y);
-
-        public static explicit operator int2(float2 v) => new int2(v);
 
         public bool Equals(int2 rhs) => x == rhs.x && y == rhs.y;
         public override bool Equals(object o) => o is int2 v && Equals(v);
@@ -149,8 +105,6 @@ namespace Unity.Mathematics
         public int y;
         public int z;
         public int w;
-
-        public static readonly int4 zero;
 
         public int4(int x, int y, int z, int w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
@@ -172,13 +126,9 @@ namespace Unity.Mathematics
     {
         public float4 value;
 
-        public static readonly quaternion identity = new quaternion(0f, 0f, 0f, 1f);
-
         public quaternion(float x, float y, float z, float w) { value = new float4(x, y, z, w); }
-        public quaternion(float4 value) { this.value = value; }
 
         public static implicit operator Quaternion(quaternion q) => new Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
-        public static implicit operator quaternion(Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
 
         public bool Equals(quaternion x) => value.Equals(x.value);
         public override bool Equals(object o) => o is quaternion q && Equals(q);

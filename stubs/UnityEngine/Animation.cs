@@ -11,7 +11,6 @@ namespace UnityEngine
         public int StandInLayer { get; private set; }
         public float StandInNormalizedTime { get; private set; }
         public float StandInTime { get; private set; }
-        public string StandInTrigger { get; private set; }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer, float normalizedTime) { Record(stateName, 0, layer, normalizedTime); }
@@ -25,8 +24,6 @@ namespace UnityEngine
 
         // Advances the recorded time (the code calls it with 0 to apply a pose at once).
         public void Update(float deltaTime) { StandInTime += deltaTime; }
-
-        public void SetTrigger(string name) { StandInTrigger = name; }
     }
 
     public sealed class ParticleSystem : Component { }

@@ -18,7 +18,7 @@ namespace UnityEngine
         Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
     }
 
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
     public static class Application
     {
@@ -32,12 +32,7 @@ namespace UnityEngine
         public static string version { get { return StandIn.Settings.Version; } }
         public static SystemLanguage systemLanguage { get { return StandIn.Settings.Language; } }
         public static NetworkReachability internetReachability { get { return StandIn.Settings.Reachability; } }
-        public static int targetFrameRate { get; set; } = -1;
-
-        public static void Quit() { StandIn.Engine.QuitRequested = true; }
     }
-
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class SleepTimeout
     {
@@ -49,9 +44,6 @@ namespace UnityEngine
     {
         public static int width { get { return StandIn.Settings.ScreenWidth; } }
         public static int height { get { return StandIn.Settings.ScreenHeight; } }
-        public static float dpi { get { return 440f; } }
-        public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
 }

@@ -10,9 +10,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureFormat { ARGB4444 = 2, RGB24 = 3, RGBA32 = 4 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
     public class Texture : Object
     {
@@ -51,17 +51,8 @@ namespace UnityEngine
             m_Pixels[y * m_Width + x] = color;
         }
 
-        public Color[] GetPixels()
-        {
-            var r = new Color[m_Width * m_Height];
-            if (m_Pixels != null) Array.Copy(m_Pixels, r, r.Length);
-            return r;
-        }
-
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
-        public bool Resize(int width, int height) { return Resize(width, height, format, false); }
         public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
         {
             m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); this.format = format; m_Pixels = null;
@@ -69,7 +60,6 @@ namespace UnityEngine
         }
 
         // Nothing is rendered by the stand-in: the screen reads back blank.
-        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
             if (m_Pixels == null) return;
@@ -89,7 +79,6 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; } // in pixels, as Unity's
-        public float pixelsPerUnit { get; private set; } = 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -101,10 +90,7 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int frequency { get; internal set; } = 44100;
-        public int channels { get; internal set; } = 2;
         public bool UnloadAudioData() { return true; }
-        public bool LoadAudioData() { return true; }
     }
 
     public sealed class Shader : Object
@@ -131,14 +117,10 @@ namespace UnityEngine
         }
         public Shader shader { get; set; }
         public void SetFloat(int nameID, float value) { m_Floats[nameID] = value; }
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public float GetFloat(int nameID) { return m_Floats.TryGetValue(nameID, out var v) ? v : 0f; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
     }
 
     public sealed class Mesh : Object { }
-
-    public class Font : Object { }
 
     public sealed class AnimationClip : Object
     {
@@ -157,7 +139,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-        public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
         public override string ToString() { return text; }
     }
 
@@ -165,8 +146,6 @@ namespace UnityEngine
     public sealed class AssetBundle : Object
     {
         internal string m_Path;
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return LoadFromFileAsync(path, 0, 0); }
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc) { return LoadFromFileAsync(path, crc, 0); }
         public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc, ulong offset)
         {
             var req = new AssetBundleCreateRequest();

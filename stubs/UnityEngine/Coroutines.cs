@@ -180,10 +180,6 @@ namespace StandIn
         {
             if (ReferenceEquals(routine.m_Owner, owner)) Finish(routine);
         }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var c in s_Running.ToArray()) if (ReferenceEquals(c.m_Owner, owner) && c.m_Routine == routine) Finish(c);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var c in s_Running.ToArray()) if (ReferenceEquals(c.m_Owner, owner)) Finish(c);

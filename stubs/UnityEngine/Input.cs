@@ -20,7 +20,6 @@ namespace UnityEngine
         static Vector3 s_MousePosition;
 
         public static int touchCount { get { return s_Touches.Count; } }
-        public static Touch[] touches { get { return s_Touches.ToArray(); } }
 
         public static Touch GetTouch(int index)
         {
@@ -30,15 +29,6 @@ namespace UnityEngine
 
         // The mouse mirrors the first touch, as on a phone.
         public static Vector3 mousePosition { get { return s_MousePosition; } }
-        public static bool GetMouseButton(int button)
-        {
-            return button == 0 && s_Touches.Count > 0 && s_Touches[0].phase != TouchPhase.Ended && s_Touches[0].phase != TouchPhase.Canceled;
-        }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && s_Touches.Count > 0 && s_Touches[0].phase == TouchPhase.Began; }
-        public static bool GetMouseButtonUp(int button)
-        {
-            return button == 0 && s_Touches.Count > 0 && (s_Touches[0].phase == TouchPhase.Ended || s_Touches[0].phase == TouchPhase.Canceled);
-        }
 
         // Frame start: held fingers turn Stationary, lifted ones go, then one queued event per finger applies.
         internal static void BeginFrame()

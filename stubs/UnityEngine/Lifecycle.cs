@@ -208,12 +208,6 @@ namespace StandIn
             foreach (var e in s_Entries) if (e.owner == (object)owner && (name == null || e.name == name)) e.dead = true;
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (var e in s_Entries) if (!e.dead && e.owner == (object)owner && (name == null || e.name == name)) return true;
-            return false;
-        }
-
         internal static void Tick()
         {
             foreach (var e in s_Entries.ToArray())

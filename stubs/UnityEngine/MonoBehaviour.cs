@@ -19,13 +19,9 @@ namespace UnityEngine
 
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) StandIn.Coroutines.Stop(this, routine); }
-        public void StopCoroutine(IEnumerator routine) { if (routine != null) StandIn.Coroutines.Stop(this, routine); }
         public void StopAllCoroutines() { StandIn.Coroutines.StopAll(this); }
 
         public void Invoke(string methodName, float time) { StandIn.Invoker.Add(this, methodName, time); }
-        public void CancelInvoke() { StandIn.Invoker.Cancel(this, null); }
         public void CancelInvoke(string methodName) { StandIn.Invoker.Cancel(this, methodName); }
-        public bool IsInvoking() { return StandIn.Invoker.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return StandIn.Invoker.IsInvoking(this, methodName); }
     }
 }

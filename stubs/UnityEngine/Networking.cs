@@ -17,7 +17,6 @@ namespace UnityEngine.Networking
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         CancellationTokenSource m_Cancel;
@@ -26,7 +25,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
@@ -110,7 +108,6 @@ namespace UnityEngine.Networking
         byte[] m_Data;
         public byte[] data { get { return m_Data; } }
         public string text { get { return m_Data == null ? null : DecodeText(m_Data); } }
-        public bool isDone { get { return m_Data != null; } }
         internal virtual void Receive(byte[] body) { m_Data = body; }
         public virtual void Dispose() { }
 
@@ -178,7 +175,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !isDone; } }
         StandIn.WebFetch.Response R { get { return m_Task.Result; } }
         public byte[] bytes { get { return R.error == null && R.code < 400 ? R.body ?? new byte[0] : new byte[0]; } }
-        public string text { get { return Networking.DownloadHandler.DecodeText(bytes); } }
         public int bytesDownloaded { get { return isDone ? bytes.Length : 0; } }
         public string error { get { return R.error ?? (R.code >= 400 ? R.code + " " + R.reason : null); } }
         public void Dispose() { }

@@ -16,12 +16,10 @@ namespace UnityEngine
         }
 
         int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
 
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : ""; }
         public static int NameToLayer(string layerName)
         {
             for (int i = 0; i < 32; i++) if (s_Names[i] == layerName) return i;
@@ -42,7 +40,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get { return m_Collider; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
     }
 
     public class Collider : Component
@@ -139,12 +136,6 @@ namespace UnityEngine
         }
     }
 
-    // Mesh shapes are taken by the bounds of a unit box scaled by the transform (no mesh data here).
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-    }
-
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
@@ -171,9 +162,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int IgnoreRaycastLayer = 1 << 2;
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default(RaycastHit);
@@ -181,13 +169,6 @@ namespace UnityEngine
             foreach (var h in Cast(ray, maxDistance, layerMask))
                 if (!any || h.distance < hitInfo.distance) { hitInfo = h; any = true; }
             return any;
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            var l = Cast(ray, maxDistance, layerMask);
-            l.Sort((a, b) => a.distance.CompareTo(b.distance));
-            return l.ToArray();
         }
 
         static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask)

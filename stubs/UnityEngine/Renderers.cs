@@ -24,8 +24,6 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
     }
 
-    public class MeshRenderer : Renderer { }
-
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
@@ -38,7 +36,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0 }
 
     public sealed class Canvas : Behaviour
     {

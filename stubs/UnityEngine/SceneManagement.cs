@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -17,18 +17,11 @@ namespace UnityEngine.SceneManagement
         internal string m_Name;
 
         public string name { get { return m_Name; } }
-        public int handle { get { return m_Handle; } }
-        public bool isLoaded { get { return m_Handle != 0 && SceneManager.s_Loaded.Contains(m_Handle); } }
         public bool IsValid() { return m_Handle != 0; }
-
-        // DontDestroyOnLoad objects belong to no scene here (Unity moves them to a scene of their own).
-        public GameObject[] GetRootGameObjects() { return StandIn.Engine.RootObjects(m_Handle).FindAll(g => !g.m_DontDestroyOnLoad).ToArray(); }
 
         public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
         public override bool Equals(object obj) { return obj is Scene s && Equals(s); }
         public override int GetHashCode() { return m_Handle; }
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
     }
 
     public static class SceneManager
@@ -42,7 +35,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static Scene GetActiveScene() { return s_Active; }
-        public static int sceneCount { get { return s_Loaded.Count; } }
 
         internal static string ScenePath(string sceneName)
         {

@@ -3,19 +3,12 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float s_TimeScale = 1f;
-
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale
-        {
-            get { return s_TimeScale; }
-            set { s_TimeScale = value < 0f ? 0f : value; }
-        }
 
         internal static void Advance(float step)
         {
@@ -23,7 +16,7 @@ namespace UnityEngine
             unscaledDeltaTime = step;
             unscaledTime += step;
             realtimeSinceStartup += step;
-            deltaTime = step * s_TimeScale;
+            deltaTime = step;
             time += deltaTime;
         }
 
@@ -31,7 +24,6 @@ namespace UnityEngine
         {
             time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
             frameCount = 0;
-            s_TimeScale = 1f;
         }
     }
 }
