@@ -388,9 +388,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            // Unlike the no-argument overload, this reads list.Count each pass, so a handler
-            // removing earlier listeners during the broadcast makes the next one be skipped.
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T> temp = list[i] as CallBack<T>;
                 if (temp != null)
@@ -400,6 +399,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }
@@ -427,7 +431,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T, X> temp = list[i] as CallBack<T, X>;
                 if (temp != null)
@@ -437,6 +442,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }
@@ -464,7 +474,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T, X, Y> temp = list[i] as CallBack<T, X, Y>;
                 if (temp != null)
@@ -474,6 +485,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }
@@ -501,7 +517,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T, X, Y, Z> temp = list[i] as CallBack<T, X, Y, Z>;
                 if (temp != null)
@@ -511,6 +528,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }
@@ -538,7 +560,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T, X, Y, Z, W> temp = list[i] as CallBack<T, X, Y, Z, W>;
                 if (temp != null)
@@ -548,6 +571,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }
@@ -575,7 +603,8 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            for (int i = 0; i < list.Count; i++)
+            int count = list.Count;
+            for (int i = 0; i < count; i++)
             {
                 CallBack<T, X, Y, Z, W, U> temp = list[i] as CallBack<T, X, Y, Z, W, U>;
                 if (temp != null)
@@ -585,6 +614,11 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
+                }
+                if (list.Count < count)
+                {
+                    i -= (count - list.Count);
+                    count = list.Count;
                 }
             }
         }

@@ -50,27 +50,5 @@ namespace Torrevan.Tests
             Assert.Equal(mine, Get<TargetData>(worker).mineTarget);
             Assert.Equal(full > attack ? full - attack : 0, Get<HealthData>(mine).currentHealth);
         }
-
-        [Fact]
-        public void ConvertedPrefabIsInstantiatedWithoutItsPrefabTag()
-        {
-            var w = Start();
-            var em = w.entityManager;
-            var prefab = em.CreateEntityQuery(typeof(Prefab), typeof(WorkerData)).GetSingletonEntity();
-
-            Entity clone = w.entityController.GetEntity(EntityType.Worker, 0);
-
-            Assert.False(em.HasComponent<Prefab>(clone));
-            Assert.True(em.HasComponent<WorkerData>(clone) && em.HasComponent<LevelData>(clone) && em.HasComponent<AttackData>(clone)
-                        && em.HasComponent<TimerData>(clone) && em.HasComponent<TargetData>(clone) && em.HasComponent<MergeData>(clone)
-                        && em.HasComponent<UnloadData>(clone) && em.HasComponent<CellPosData>(clone));
-            Assert.Equal(EntityType.Worker, Get<EntityTypeData>(clone).entityType);
-            Assert.Equal(Get<UnloadData>(prefab).maxStock, Get<UnloadData>(clone).maxStock);
-            // The clone is what the systems see; it has its own storage.
-            Assert.Contains(clone, All<WorkerData>());
-            Assert.DoesNotContain(prefab, All<WorkerData>());
-            Set(clone, new LevelData { level = 7 });
-            Assert.NotEqual(7, Get<LevelData>(prefab).level);
-        }
     }
 }

@@ -27,9 +27,11 @@ namespace Torrevan.Tests
 
             cheat.itemsInputField.text = "0,2,5;0,1,7";
             Tap(cheat, "AddBagItemsButton");
-            cheat.itemsInputField.text = "0,2,2";
+            var gold = world.GetSingleton<BagData>().gold;
+            cheat.itemsInputField.text = "0,2,2;0,0,1";
             Tap(cheat, "RemoveBagItemsButton");
             Assert.Equal("3", world.GetSingleton<BagData>().diamond.ToString());
+            Assert.Equal(gold - 1, world.GetSingleton<BagData>().gold);
 
             cheat.itemTypeDropdown.value = (int)ItemType.Card;
             cheat.itemIdDropdown.value = 1;

@@ -53,6 +53,14 @@ namespace Torrevan.Tests
             center.RemoveListener(TestEvent.A, onA);
             center.Broadcast(TestEvent.A, 2);
             Assert.Equal(new[] { "a1", "b" }, got);
+
+            // A listener that removes itself while the event is broadcast does not make the next one be skipped.
+            CallBack<int> once = null;
+            once = v => { got.Add("once" + v); center.RemoveListener(TestEvent.A, once); };
+            center.AddListener(TestEvent.A, once);
+            center.AddListener(TestEvent.A, onA);
+            center.Broadcast(TestEvent.A, 3);
+            Assert.Equal(new[] { "a1", "b", "once3", "a3" }, got);
         }
     }
 
@@ -67,6 +75,13 @@ namespace Torrevan.Tests
             Assert.Equal(new[] { 5, 6 }, groups[1][0]);
             Assert.Equal(new[] { 7, 8 }, "7,8".SplitToIntArray(','));
             Assert.Equal("2500K", StringTool.NumToThousand(2500000));
+        }
+
+        [Fact]
+        public void MathToolReadsEveryDigitAndTheTopBit()
+        {
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, MathTool.GetDigit(123456789));
+            Assert.True(MathTool.CheckBitMask(1 << 31, 31));
         }
 
         [Fact]

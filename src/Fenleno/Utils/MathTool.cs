@@ -267,7 +267,7 @@ namespace Fenleno.Utils
             {
                 // Digits come out most significant first. For 305, i = 0 divides by 100 and gives
                 // 3.
-                arr[i] = (int)(num / Mathf.Pow(10f, arr.Length - i - 1) % 10);
+                arr[i] = num / (int)Math.Pow(10, arr.Length - i - 1) % 10;
             }
             return arr;
         }
@@ -355,7 +355,7 @@ namespace Fenleno.Utils
             }
 
             int lBitPosition = 1 << bitPosition;
-            return ((mask & lBitPosition) > 0);
+            return ((mask & lBitPosition) != 0);
         }
 
         /// <summary>

@@ -300,7 +300,7 @@ namespace Torrevan.ECS
         public void RemoveBagItemData(string bagItemDataString)
         {
             BagData bagData = GetSingleton<BagData>();
-            bagData.RemoveBagItemData(this, (Data.Enum.BagItemData) bagItemDataString);
+            bagData.RemoveBagItemData(EntityManager, bagItemDataString);
         }
 
         public void GetBagItemData(Data.Enum.BagItemData bagItemData)
