@@ -36,7 +36,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1 }
 
     public sealed class Canvas : Behaviour
     {

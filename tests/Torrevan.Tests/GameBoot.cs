@@ -119,8 +119,12 @@ namespace Torrevan.Tests
         /// <summary>A tap at a screen point, then the frames it takes (3).</summary>
         public static void Tap(Vector2 screenPoint) { StandIn.Touchscreen.Tap(screenPoint); Frames(3); }
 
-        /// <summary>A tap on a UI object (overlay canvas: its position is in screen pixels).</summary>
-        public static void Tap(Transform uiObject) => Tap(new Vector2(uiObject.position.x, uiObject.position.y));
+        /// <summary>A tap on a UI object: its canvas's UI camera gives its screen point (none, an overlay canvas: its position).</summary>
+        public static void Tap(Transform uiObject)
+        {
+            var camera = uiObject.GetComponentInParent<Canvas>()?.worldCamera;
+            Tap(camera ? camera.WorldToScreenPoint(uiObject.position) : uiObject.position);
+        }
 
         /// <summary>A tap on the entity's displayer, through the touch screen.</summary>
         public static void Tap(Entity e) => Tap(ScreenPoint(e));

@@ -136,7 +136,8 @@ namespace Torrevan.Tests
         // ---- AFK ----
 
         // Quit, an hour passes, start again: the reward panel offers the hour's reward; a tap beside its
-        // buttons leaves it open and unpaid, the normal button pays it. Again: the double button pays it times the ad factor.
+        // buttons leaves it open and unpaid, the normal button pays it, its coins starting at the button. Again: the double
+        // button pays it times the ad factor. Away less than the threshold: nothing is offered.
         [Fact]
         public void AnHourAwayOffersTheAfkRewardPaidNormalOrDouble()
         {
@@ -157,11 +158,16 @@ namespace Torrevan.Tests
                 StandIn.Touchscreen.Tap(new Vector2(100, 100)); // beside the buttons: only a reward closes it
                 Frames(5);
                 Assert.Equal(AFKData.RewardState.WaitForGet, w.GetSingleton<AFKData>().rewardState);
-                Tap((factor == 1 ? panel.getButtonText : panel.getDoubleButtonText).transform.parent);
+                var text = (factor == 1 ? panel.getButtonText : panel.getDoubleButtonText).transform;
+                var at = text.position - GoldAnim.Instance.transform.position;
+                Tap(text.parent);
                 Assert.Equal(AFKData.RewardState.NoReward, w.GetSingleton<AFKData>().rewardState);
+                Assert.Contains(GoldAnim.Instance.GetComponentsInChildren<GoldAnimItem>(), c => Vector3.Distance(c.transform.localPosition, at) < 1);
                 Assert.True(w.GetSingleton<BagData>().gold >= gold + afk.rewardGoldCount * factor);
                 Assert.True(w.GetSingleton<BagData>().gold < gold + afk.rewardGoldCount * factor + 10);
             }
+            QuitAndMoveClock(data, Game.cfgData.constCfgData.afkRewardThresholdSeconds / 2);
+            Assert.Equal(AFKData.RewardState.NoReward, Start(data).GetSingleton<AFKData>().rewardState);
         }
 
         // Quit again before claiming: the next offer still counts from the first pause, not the last one.

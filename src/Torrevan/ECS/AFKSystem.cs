@@ -143,7 +143,7 @@ namespace Torrevan.ECS
                 {
                     //累计
                     afkData.duration += duration;
-                    if (afkData.rewardState is AFKData.RewardState.NoReward or AFKData.RewardState.DenyGetReward)
+                    if (duration >= torrevanWorld.cfgData.constCfgData.afkRewardThresholdSeconds && afkData.rewardState is AFKData.RewardState.NoReward or AFKData.RewardState.DenyGetReward)
                     {
                         afkData.duration = math.min(afkData.duration,
                             torrevanWorld.cfgData.constCfgData.afkRewardEffectiveTimeS);
