@@ -52,10 +52,24 @@ namespace Torrevan.Tests
             return login;
         }
 
-        /// <summary>ToLogin, then the Start button, then frames until the world has finished its init.</summary>
-        public static TorrevanWorld Start(string dataPath = null)
+        /// <summary>
+        /// ToLogin, then the Start button, then frames until the world has finished its init. With stageCfgFrames, the
+        /// stage file is read that many frames after the world has loaded its save (the config loader holds it).
+        /// </summary>
+        public static TorrevanWorld Start(string dataPath = null, int stageCfgFrames = 0)
         {
             ToLogin(dataPath).transform.Find("StartButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            if (stageCfgFrames > 0)
+            {
+                var configs = Fenleno.Utils.Singleton<Fenleno.Data.ConfigTool>.Instance;
+                FramesUntil(() => Game != null && configs.allItems.Count == 0, "the tables read");
+                Assert.False(Game.IsPlaying); // so the stage file is not asked for yet
+                int perFrame = configs.maxAsyncLoadCountPerFrame;
+                configs.maxAsyncLoadCountPerFrame = 0;
+                FramesUntil(() => Game.IsPlaying, "the save loaded");
+                Frames(stageCfgFrames);
+                configs.maxAsyncLoadCountPerFrame = perFrame;
+            }
             FramesUntil(() => Logged(InitFinishLog), "\"" + InitFinishLog + "\"");
             return Game;
         }

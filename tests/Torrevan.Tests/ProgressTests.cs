@@ -220,8 +220,8 @@ namespace Torrevan.Tests
 
         // ---- Save and load ----
 
-        // Quit and start again: the stage, the gold, the workers, the buildings' levels and the finished guides
-        // come back as they were.
+        // Quit and start again, twice: the stage, the gold, the workers, the buildings' levels, the reward on the
+        // ground and the finished guides come back as they were, though the stage file is read frames after the save.
         [Fact]
         public void QuitAndStartAgainKeepsStageGoldWorkersBuildingsAndGuides()
         {
@@ -238,13 +238,19 @@ namespace Torrevan.Tests
             TapWorld(((Torrevan.Display.BaseFieldDisplayer)w.entityController.GetDisplayer(baseField)).buildingUiDisplayer.levelUpBt.transform.position);
             Assert.True(Get<LevelData>(baseField).level > 1);
             Frames(30);
+            var cell = EmptyCells().First(); // a reward on the ground, as a mined-out mine leaves it
+            w.entityManager.GetBuffer<SpawnRewardData>(w.singletonEntity).Add(new SpawnRewardData { row = cell.row, col = cell.col, itemType = ItemType.Currency, itemId = 0, count = 7 });
+            Frames(2);
             string before = Snapshot(w);
 
-            StandIn.Engine.Quit();
-            Game.Destroy();
-            w = Start(data);
-            FramesUntil(() => All<WorkerData>().Length == 3, "the saved workers");
-            Assert.Equal(before, Snapshot(w));
+            for (int i = 0; i < 2; i++)
+            {
+                StandIn.Engine.Quit();
+                Game.Destroy();
+                w = Start(data, stageCfgFrames: 5);
+                FramesUntil(() => All<WorkerData>().Length == 3, "the saved workers");
+                Assert.Equal(before, Snapshot(w));
+            }
         }
 
         // Only finished guides are saved: after a restart the finished supply guide stays finished, the mining
@@ -274,6 +280,7 @@ namespace Torrevan.Tests
             return $"stage {stage.id} gold {w.GetSingleton<BagData>().gold.ToDouble():R}\n" +
                    $"workers {Entities<WorkerData>(e => Get<LevelData>(e).level.ToString())}\n" +
                    $"buildings {Entities<BuildingData>(e => Get<LevelData>(e).level + "/" + Get<BuildingData>(e).produceState)}\n" +
+                   $"rewards {Entities<RewardData>(e => Get<RewardData>(e).itemType + "/" + Get<RewardData>(e).count)}\n" +
                    $"guides {string.Join(" ", System.Enum.GetValues<GuideType>().Where(g => State(g) == SpawnGuideData.State.Triggered))}";
         }
 

@@ -11,7 +11,7 @@ namespace Torrevan.ECS
     public class SerializeRewardSystem : SerializeEntitySystemBase, IStageInitStateListener
     {
         private EntityQuery entityQuery;
-        private DynamicBuffer<SpawnRewardData> spawnRewardDataBuffer;
+        private System.Collections.Generic.List<SpawnRewardData> spawnRewardDataList;
 
         protected override void OnCreate()
         {
@@ -35,19 +35,17 @@ namespace Torrevan.ECS
         }
 
         /// <summary>
-        /// The buffer handle is fetched once per load and reused by every DeserializeEntity call in
-        /// the same pass.
+        /// Holds rewards read during load until the stage has finished initializing.
         /// </summary>
         protected override void OnDeserializeStart()
         {
-            var entity = GetSingletonEntity<SingletonTag>();
-            spawnRewardDataBuffer = GetBuffer<SpawnRewardData>(entity);
+            spawnRewardDataList = new();
         }
 
         protected override void DeserializeEntity(JObject entityJsonObject, CellPosData cellPosData)
         {
             // Saved displayerId is restored as rewardId.
-            spawnRewardDataBuffer.Add(new SpawnRewardData
+            spawnRewardDataList.Add(new SpawnRewardData
             {
                 row = cellPosData.row,
                 col = cellPosData.col,
@@ -64,6 +62,13 @@ namespace Torrevan.ECS
         /// </summary>
         public void OnInitStageDidFinish()
         {
+            var spawnRewardDataBuffer = GetBuffer<SpawnRewardData>(GetSingletonEntity<SingletonTag>());
+            foreach (var spawnRewardData in spawnRewardDataList)
+            {
+                spawnRewardDataBuffer.Add(spawnRewardData);
+            }
+            // Cleared so a later stage init does not spawn the same rewards again.
+            spawnRewardDataList.Clear();
             World.GetExistingSystem<SpawnRewardSystem>().Update();
         }
     }
