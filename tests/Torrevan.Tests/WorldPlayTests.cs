@@ -58,7 +58,14 @@ namespace Torrevan.Tests
         {
             var w = Start();
             var buy = Object.FindObjectOfType<GSGame>().transform.Find("Content/BuyWorkerButton");
+            // The button shows the next worker's cost, and the next one's after a purchase.
+            var price = buy.GetComponentInChildren<UnityEngine.UI.Text>();
+            string Cost() => w.world.GetExistingSystem<BaseFieldManuallySpawnSupplySystem>().GetSpawnWorkerGoldCost(w.GetSingletonWithEntityQuery<BaseFieldData>()).ToString();
+            string first = Cost();
+            Assert.Equal(first, price.text);
             Tap(buy);
+            Assert.NotEqual(first, Cost());
+            Assert.Equal(Cost(), price.text);
             Tap(buy);
             FramesUntil(() => All<SupplyData>().Length == 2 && All<SupplyData>().All(c => Get<SupplyData>(c).state == SupplyData.State.Idle), "two idle crates");
             foreach (var crate in All<SupplyData>())
@@ -81,6 +88,10 @@ namespace Torrevan.Tests
             Assert.Equal(gold + 7, Gold);
             Assert.Equal(tech + 3, w.GetSingleton<BagData>().techPoint);
             Assert.True(Cell(cells[0].row, cells[0].col).IsEmpty() && Cell(cells[1].row, cells[1].col).IsEmpty());
+            // A mine's gold beside the check point (row 10): the tap is the reward's, not the check point's.
+            MineOut(Cell(9, 3).entity);
+            Tap(Cell(9, 3).entity);
+            Assert.True(Cell(9, 3).IsEmpty());
 
             // The first mine well, worn down, opens into its mine field.
             Entity well = All<MineWellsData>().OrderBy(e => Get<CellPosData>(e).row).First();
@@ -310,6 +321,12 @@ namespace Torrevan.Tests
             // Past the stage's top row (beyond the check point): back inside the stage.
             Drag(two, ScreenPoint(15, 3));
             Assert.True(At(two).row <= Stage.currentStageRowTop, $"{At(two)} within rows ..{Stage.currentStageRowTop}");
+
+            // On an empty cell far from a worker of its level that mines (no unload trip yet): no merge.
+            Entity miner = SpawnWorker(Cell(5, 5), 3, Cell(6, 5)), three = SpawnWorker(Cell(3, 0), 3);
+            Drag(three, ScreenPoint(0, 0));
+            Assert.True(Em.Exists(miner) && Em.Exists(three), "no merge");
+            Assert.Equal((0, 0), At(three));
         }
 
         [Fact]

@@ -65,8 +65,10 @@ namespace Torrevan.ECS
                 {
                     case UnloadData.State.Idle:
                     case UnloadData.State.Loading:
-                        // Releases any reserved drop-off point so another worker can claim it.
+                        // Releases any reserved drop-off point so another worker can claim it; the
+                        // worker is at its own cell again (spawned, back from a trip or dropped).
                         FreeUnloadPoint(ref unloadData);
+                        unloadData.curGridPos = GetComponent<CellPosData>(entity).Center;
                         break;
 
                     case UnloadData.State.WaitForUnload:

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Torrevan.Data.Config;
 using Torrevan.ECS;
 using UnityEngine;
+using UnityEngine.UI;
 using Fenleno.Utils;
 
 namespace Torrevan.UI
@@ -24,6 +25,11 @@ namespace Torrevan.UI
         /// </summary>
         public PanelLoadShutter loadShutter;
 
+        /// <summary>
+        /// The next worker's gold cost, on the buy-worker button.
+        /// </summary>
+        public Text buyWorkerCostText;
+
         private bool isInitFinish;
         private bool isTrySpawnWorker;
 
@@ -42,6 +48,7 @@ namespace Torrevan.UI
             loadShutter.SetVisible(false);
             content.SetActive(true);
             Singleton<UIMgr>.Instance.AddPanelAsync<PanelCurrency>();
+            RefreshBuyWorkerCost(true);
         }
 
         public void OnBuyWorkerBtnClick()
@@ -66,6 +73,10 @@ namespace Torrevan.UI
         private void Update()
         {
             if (!isInitFinish || TorrevanWorld == null || !TorrevanWorld.IsPlaying) return;
+
+            // A stage that is loading has no base field yet.
+            if (TorrevanWorld.GetSingleton<StageData>().IsInteractive)
+                RefreshBuyWorkerCost();
 
             if (isTrySpawnWorker)
             {
@@ -128,6 +139,22 @@ namespace Torrevan.UI
                         panel.Init(spawnGuideData);
                     });
                 }
+            }
+        }
+
+        /// <summary>
+        /// Redraws the cost on a forced call or when a spawn system marked the base field dirty, then
+        /// clears the flag.
+        /// </summary>
+        private void RefreshBuyWorkerCost(bool isForce = false)
+        {
+            var baseFieldEntity = TorrevanWorld.GetSingletonEntityWithEntityQuery<BaseFieldData>();
+            var baseFieldData = EntityManager.GetComponentData<BaseFieldData>(baseFieldEntity);
+            if (baseFieldData.isSpawnWorkerDataDirty | isForce)
+            {
+                buyWorkerCostText.text = TorrevanWorld.world.GetExistingSystem<BaseFieldManuallySpawnSupplySystem>().GetSpawnWorkerGoldCost(baseFieldData).ToString();
+                baseFieldData.isSpawnWorkerDataDirty = false;
+                EntityManager.SetComponentData(baseFieldEntity, baseFieldData);
             }
         }
 
