@@ -133,6 +133,70 @@ namespace Torrevan.Tests
             Assert.False(UIMgr.Instance.HasPopPanel<PanelCardUpgrade>());
         }
 
+        // Gold Rush upgraded with its last two cards keeps its level's mine-gold buff after a restart (owned at
+        // level 2 with no cards), and when a chest brings more of its cards (at level 1).
+        [Fact]
+        public void AnUpgradedBuffCardKeepsItsLevelsBuffAfterARestartAndAChest()
+        {
+            var data = Directory.CreateTempSubdirectory("torrevan-save-").FullName;
+            var w = Start(data);
+            Give("2,3,2,0,1"); // two Gold Rush cards; level 1 needs 2 and 10 tech
+            SetTech(10);
+            OpenCardUpgrade(3, 0);
+            Tap(UIMgr.Instance.GetPopPanel<PanelCardUpgrade>().upgradeBt.transform);
+            var level2 = w.cfgData.GetBuffCfgData(1).GetParamBigNumberValue(2).ToDouble();
+            Assert.Equal(level2, MineGoldBuff());
+
+            QuitAndMoveClock(data, 60);
+            w = Start(data);
+            FramesUntil(() => w.GetSingleton<StageData>().IsInteractive && UIMgr.Instance.HasPopPanel<PanelAFKReward>(), "the stage and the AFK reward panel");
+            Assert.Equal((2, 0), (CardInBag(3, 0).level, (int)CardInBag(3, 0).count.ToDouble()));
+            Assert.Equal(level2, MineGoldBuff());
+
+            Tap(UIMgr.Instance.GetPopPanel<PanelAFKReward>().getButtonText.transform.parent);
+            OpenChest(1); // the small chest: two Mine Field A and two Gold Rush cards
+            Assert.Equal(2, (int)CardInBag(3, 0).count.ToDouble());
+            Assert.Equal(level2, MineGoldBuff());
+        }
+
+        // A chest kind opened again, its model loaded by then, names each card it shows, the ones new to the
+        // panel too.
+        [Fact]
+        public void AChestOpenedAgainNamesItsNewCards()
+        {
+            var w = Start();
+            var seen = new System.Collections.Generic.HashSet<int>();
+            for (int i = 0; i < 20 && seen.Count < 5; i++)
+            {
+                var panel = OpenChest(2); // the middle chest: two of the three common cards and one of the two rare ones
+                foreach (var card in panel.panelShowBagItems.singleGoodsParent.GetComponentsInChildren<ItemCard>(true))
+                {
+                    Assert.Equal(w.cfgData.GetItemString(w.cfgData.GetCardCfgData(card.bagItemData.id, card.bagItemData.rarity).NameKey), card.nameText.text);
+                    seen.Add(card.bagItemData.id);
+                }
+                FramesUntil(() =>
+                {
+                    if (panel.panelShowBagItems.nextStepBtn.activeInHierarchy) Tap(panel.panelShowBagItems.nextStepBtn.transform);
+                    return !UIMgr.Instance.HasPopPanel<PanelOpenChest>();
+                }, "the chest panel closed");
+            }
+            Assert.Equal(5, seen.Count);
+        }
+
+        static double MineGoldBuff() => Game.entityManager.GetBuffer<BuffEffectData>(Game.singletonEntity)[(int)BuffType.MineGold].value.ToDouble();
+
+        /// <summary>A chest of the table's id on an empty cell, tapped: its panel, once open.</summary>
+        static PanelOpenChest OpenChest(int id)
+        {
+            var cell = EmptyCells().First(c => c.row >= 4);
+            Game.entityManager.GetBuffer<SpawnRewardData>(Game.singletonEntity).Add(new SpawnRewardData
+                { row = cell.row, col = cell.col, itemType = ItemType.Chest, rewardId = Game.cfgData.GetChestCfgData(id).rewardId, itemId = id });
+            Frames(2);
+            Tap(Cell(cell.row, cell.col).entity);
+            FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelOpenChest>(), "the chest panel");
+            return UIMgr.Instance.GetPopPanel<PanelOpenChest>();
+        }
+
         // ---- AFK ----
 
         // Quit, an hour passes, start again: the reward panel offers the hour's reward; a tap beside its

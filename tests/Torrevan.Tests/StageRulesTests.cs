@@ -220,6 +220,12 @@ namespace Torrevan.Tests
             Assert.Equal(level + 1, Get<LevelData>(building).level);
             Assert.Equal((BigNumber)0, Gold);
             Assert.True(Get<BuildingData>(building).goldCount > oldGoldCount);
+
+            // The next two levels' prices and half the third's buy two levels for the sum of their prices.
+            BigNumber Price(int l) => cfg.upgradeCostBase * (BigNumber)Mathf.Pow(cfg.upgradeCoefficient, l);
+            TryUpgrade(Price(level + 1) + Price(level + 2) + Price(level + 3) * 0.5);
+            Assert.Equal(level + 3, Get<LevelData>(building).level);
+            Assert.Equal((Price(level + 3) * 0.5).ToDouble(), Gold.ToDouble(), 6);
         }
 
         [Fact]

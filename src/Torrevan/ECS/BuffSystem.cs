@@ -125,7 +125,7 @@ namespace Torrevan.ECS
             {
                 var cardBagItem = cardBagItems[i];
                 // 未拥有
-                if (cardBagItem.count <= 0)
+                if (cardBagItem.count <= 0 && cardBagItem.level < 1)
                 {
                     continue;
                 }
@@ -147,6 +147,7 @@ namespace Torrevan.ECS
                 return;
             }
 
+            bagItemData = GetSingleton<BagData>().GetBagItemData(this, bagItemData);
             var hashCode = GetCustomCardHashCode(bagItemData);
             // A card whose buff is already active at the same level needs no change. A card not
             // yet in the map is always marked.

@@ -20,8 +20,7 @@ namespace Torrevan.ECS
 
         /// <summary>
         /// Works out how many levels the current gold can buy in one go, capped below the advance
-        /// tier's highest level. levelCost ends as the price of the last level counted, not the sum
-        /// of all levels bought.
+        /// tier's highest level. levelCost ends as the sum of the prices of all levels bought.
         /// </summary>
         public void GetUpgradeGoldCost(BigNumber bagGold, LevelData levelData, EntityTypeData entityTypeData, BuildingData buildingData, out BigNumber levelCost, out int levelUpgrade, out BuildingCfgData buildingCfgData)
         {
@@ -38,13 +37,13 @@ namespace Torrevan.ECS
             // the cap can only ever buy a single level.
             for (int i = 1; i < buildingAdvanceCfgData.highestLevel - levelData.level; i++)
             {
-                var nextCost = levelCost * (BigNumber)buildingCfgData.upgradeCoefficient;
-                // This stops at the first level that cannot be afforded. levelUpgrade is always at
-                // least 1, even when the first level is not affordable, and the caller must check
-                // bagGold against levelCost.
-                if (bagGold < nextCost) break;
+                var nextCost = buildingCfgData.upgradeCostBase * (BigNumber)Mathf.Pow(buildingCfgData.upgradeCoefficient, levelData.level + i);
+                // This stops at the first level whose price, added to those before it, cannot be
+                // afforded. levelUpgrade is always at least 1, even when the first level is not
+                // affordable, and the caller must check bagGold against levelCost.
+                if (bagGold < levelCost + nextCost) break;
                 levelUpgrade++;
-                levelCost = nextCost;
+                levelCost += nextCost;
             }
         }
 
@@ -120,8 +119,8 @@ namespace Torrevan.ECS
                     var bagData = GetSingleton<BagData>();
                     GetUpgradeGoldCost(bagData.gold, levelData, entityTypeData, buildingData, out BigNumber levelCost, out int levelUpgrade, out BuildingCfgData buildingCfgData);
                     var oldAdvanceCfgData = torrevanWorld.cfgData.GetBuildingAdvanceData(buildingCfgData.advanceID, levelData.level);
-                    // The check is against the cost of the last level counted, which is the one
-                    // that guards a single-level upgrade when even that is unaffordable.
+                    // The check is against the summed cost, which is the one that guards a
+                    // single-level upgrade when even that is unaffordable.
                     if (bagData.gold < levelCost)
                     {
                         buildingData.manualUpgradeBuildingState = BuildingData.ManualUpgradeBuildingState.FailNoEnoughGold;

@@ -123,7 +123,7 @@ namespace Torrevan.UI
         {
             string name = TorrevanWorld.cfgData.GetItemString(cardCfgData.NameKey);
 
-            if (nameText.gameObject.activeInHierarchy)
+            if (nameText.gameObject.activeSelf)
             {
                 nameText.text = name;
             }
