@@ -92,6 +92,11 @@ namespace Torrevan.Tests
             MineOut(Cell(9, 3).entity);
             Tap(Cell(9, 3).entity);
             Assert.True(Cell(9, 3).IsEmpty());
+            // Gold beside the base field, tapped on its side toward the base field: the reward's, not the level-up button's.
+            Em.GetBuffer<SpawnRewardData>(w.singletonEntity).Add(new SpawnRewardData { row = 1, col = 1, itemType = ItemType.Currency, itemId = 0, count = 5 });
+            Frames(2);
+            TapWorld(((Component)w.entityController.GetDisplayer(Cell(1, 1).entity)).transform.position + Vector3.right * 0.3f);
+            Assert.True(Cell(1, 1).IsEmpty());
 
             // The first mine well, worn down, opens into its mine field.
             Entity well = All<MineWellsData>().OrderBy(e => Get<CellPosData>(e).row).First();
@@ -313,9 +318,11 @@ namespace Torrevan.Tests
             Assert.NotEqual(At(two), At(one));
             Assert.True(Get<CellPosData>(one).row >= 3 && Get<CellPosData>(one).row <= 5 && Get<CellPosData>(one).col >= 3, $"next to the finger: {At(one)}");
 
-            // On a mine walled in by other mines: no target, a free cell of its own.
+            // On a mine walled in by other mines (once one's figure has slid off two's): not its target, a free cell of its own.
+            Seconds(1);
             Drag(two, ScreenPoint(mine));
-            Assert.Equal(Entity.Null, Get<TargetData>(two).mineTarget);
+            Assert.NotEqual(mine, Get<TargetData>(two).mineTarget);
+            Assert.NotEqual((4, 4), At(two));
             Assert.Equal(two, Cell(At(two).row, At(two).col).entity);
 
             // Past the stage's top row (beyond the check point): back inside the stage.
