@@ -87,11 +87,15 @@ namespace Torrevan.Tests
         }
 
         // The language switch reloads the language tables, pushes the language to every UI item (the inactive load
-        // shutter too), broadcasts LanguageChange and says so in a tip.
+        // shutter too), broadcasts LanguageChange and says so in a tip; the cards panel, opened before, speaks it when
+        // it opens again.
         [Fact]
         public void CheatPanelSwitchesTheLanguage()
         {
             var world = GameBoot.Start();
+            var cardsButton = Object.FindObjectOfType<GSGame>().content.transform.Find("CardsButton");
+            GameBoot.Tap(cardsButton);
+            GameBoot.Tap(UIMgr.Instance.GetPopPanel<PanelCards>().transform.Find("CloseButton"));
             var other = CommonEnv.Language == Language.English ? Language.Chinese : Language.English;
             var shutter = Object.FindObjectOfType<GSGame>().loadShutter;
             int broadcasts = 0;
@@ -110,6 +114,11 @@ namespace Torrevan.Tests
             Assert.Equal(world.cfgData.GetTip(TipType.FlyToNextPlanet), shutter.text.text);
             Assert.NotEqual(stageName, world.cfgData.GetItemString(stageKey));
             Assert.Equal(1, broadcasts);
+
+            Tap(cheat, "Background/CloseButton");
+            GameBoot.Tap(cardsButton);
+            var card = UIMgr.Instance.GetPopPanel<PanelCards>().notFoundParent.GetChild(0).GetComponent<ItemCard>();
+            Assert.Equal(world.cfgData.GetTip(TipType.CardsNotFound), card.notFoundText.text);
         }
 
         // The main theme plays on AudioMgr's music source; a tapped button's ButtonSound plays the click sound on

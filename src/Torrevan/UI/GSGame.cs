@@ -64,7 +64,7 @@ namespace Torrevan.UI
 
         public void OnCardsBtnClick()
         {
-            Singleton<UIMgr>.Instance.AddPanelAsync<PanelCards>((panel, errorMsg) =>
+            Singleton<UIMgr>.Instance.AddPanelAsync<PanelCards>(null, (panel, errorMsg) =>
             {
                 panel.Init();
             });
@@ -134,7 +134,7 @@ namespace Torrevan.UI
                 {
                     spawnGuideData.state = SpawnGuideData.State.Opened;
                     spawnGuideDatas[i] = spawnGuideData;
-                    Singleton<UIMgr>.Instance.AddPanelAsync<PanelGuide>((panel, errorMsg) =>
+                    Singleton<UIMgr>.Instance.AddPanelAsync<PanelGuide>(null, (panel, errorMsg) =>
                     {
                         panel.Init(spawnGuideData);
                     });
@@ -150,7 +150,7 @@ namespace Torrevan.UI
         {
             var baseFieldEntity = TorrevanWorld.GetSingletonEntityWithEntityQuery<BaseFieldData>();
             var baseFieldData = EntityManager.GetComponentData<BaseFieldData>(baseFieldEntity);
-            if (baseFieldData.isSpawnWorkerDataDirty | isForce)
+            if (baseFieldData.isSpawnWorkerDataDirty || isForce)
             {
                 buyWorkerCostText.text = TorrevanWorld.world.GetExistingSystem<BaseFieldManuallySpawnSupplySystem>().GetSpawnWorkerGoldCost(baseFieldData).ToString();
                 baseFieldData.isSpawnWorkerDataDirty = false;
@@ -160,9 +160,9 @@ namespace Torrevan.UI
 
         /// <summary>
         /// The close callback is set before the panel opens, since a panel may close while it
-        /// opens (PanelCardUnlock with no card to show).
+        /// opens (PanelCardUnlock with no card to show); the panel is filled after it opens.
         /// </summary>
-        private void OpenPanelOnce<T>(UIMgr.CreateCallback<T> preOpenCallback) where T : PanelBase
+        private void OpenPanelOnce<T>(UIMgr.CreateCallback<T> postOpenCallback) where T : PanelBase
         {
             if (!openPanelTypes.Add(typeof(T))) return;
 
@@ -172,8 +172,7 @@ namespace Torrevan.UI
                 {
                     openPanelTypes.Remove(typeof(T));
                 });
-                preOpenCallback?.Invoke(panel, errorMsg);
-            });
+            }, postOpenCallback);
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Torrevan.UI
         {
             string name = TorrevanWorld.cfgData.GetItemString(cardCfgData.NameKey);
 
-            if (nameText.gameObject.activeSelf)
+            if (nameText.gameObject.activeInHierarchy)
             {
                 nameText.text = name;
             }
