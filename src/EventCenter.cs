@@ -112,13 +112,12 @@ public class EventCenter<E>
             {
                 for (int i = 0; i < list2.Count; i++)
                 {
-                    // Delegate equality compares method and target, so every record of the same
-                    // handler is removed, including ones under other events.
-                    if (list2[i].callback == callBack)
+                    // One record of this handler under this event goes, as one listener does;
+                    // records under other events stay for OnTargetDestroy.
+                    if (list2[i].callback == callBack && EqualityComparer<E>.Default.Equals(list2[i].eventType, eventType))
                     {
                         list2.RemoveAt(i);
-                        // Steps back so the element that shifted into slot i is not skipped.
-                        i--;
+                        break;
                     }
                 }
                 // Empty target lists are dropped so the table does not keep destroyed objects as
@@ -258,6 +257,16 @@ public class EventCenter<E>
             throw new Exception(string.Format("尝试为事件{0}添加不同类型的委托，当前事件所对应的委托是{1}，要添加的委托类型为{2}", eventType, listenDelegate.GetType(), callBack.GetType()));
         }
 
+        // One-time listeners are recorded by target too, so OnTargetDestroy removes them as well.
+        if (recordTarget && callBack.Target is Object)
+        {
+            if (!targetTable.ContainsKey(callBack.Target))
+            {
+                targetTable.Add(callBack.Target, new List<EventAndDelegate>());
+            }
+            targetTable[callBack.Target].Add(new EventAndDelegate(eventType, callBack));
+        }
+
         return list;
     }
 
@@ -333,14 +342,18 @@ public class EventCenter<E>
     {
         List<Delegate> list;
 
-        // The count is cached and fixed up below, so handlers added during the broadcast do not
-        // run in this pass.
+        // The listeners are copied first, so handlers added during the broadcast do not run in
+        // this pass, and ones a handler removes are skipped without moving the rest.
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack temp = list[i] as CallBack;              
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack temp = listeners[i] as CallBack;              
                 if (temp != null)
                 {
                     temp();
@@ -348,14 +361,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                // A handler removed listeners while running; moving i back by the number removed
-                // keeps later handlers from being skipped, assuming the removed ones were at or
-                // before i.
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -388,10 +393,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T> temp = list[i] as CallBack<T>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T> temp = listeners[i] as CallBack<T>;
                 if (temp != null)
                 {
                     temp(arg);
@@ -399,11 +408,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -431,10 +435,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T, X> temp = list[i] as CallBack<T, X>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T, X> temp = listeners[i] as CallBack<T, X>;
                 if (temp != null)
                 {
                     temp(arg1, arg2);
@@ -442,11 +450,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -474,10 +477,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T, X, Y> temp = list[i] as CallBack<T, X, Y>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T, X, Y> temp = listeners[i] as CallBack<T, X, Y>;
                 if (temp != null)
                 {
                     temp(arg1, arg2, arg3);
@@ -485,11 +492,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -517,10 +519,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T, X, Y, Z> temp = list[i] as CallBack<T, X, Y, Z>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T, X, Y, Z> temp = listeners[i] as CallBack<T, X, Y, Z>;
                 if (temp != null)
                 {
                     temp(arg1, arg2, arg3, arg4);
@@ -528,11 +534,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -560,10 +561,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T, X, Y, Z, W> temp = list[i] as CallBack<T, X, Y, Z, W>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T, X, Y, Z, W> temp = listeners[i] as CallBack<T, X, Y, Z, W>;
                 if (temp != null)
                 {
                     temp(arg1, arg2, arg3, arg4, arg5);
@@ -571,11 +576,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -603,10 +603,14 @@ public class EventCenter<E>
         List<Delegate> list;
         if (eventTable.TryGetValue(eventType, out list))
         {
-            int count = list.Count;
-            for (int i = 0; i < count; i++)
+            Delegate[] listeners = list.ToArray();
+            for (int i = 0; i < listeners.Length; i++)
             {
-                CallBack<T, X, Y, Z, W, U> temp = list[i] as CallBack<T, X, Y, Z, W, U>;
+                if (!list.Contains(listeners[i]))
+                {
+                    continue;
+                }
+                CallBack<T, X, Y, Z, W, U> temp = listeners[i] as CallBack<T, X, Y, Z, W, U>;
                 if (temp != null)
                 {
                     temp(arg1, arg2, arg3, arg4, arg5, arg6);
@@ -614,11 +618,6 @@ public class EventCenter<E>
                 else
                 {
                     throw new Exception(string.Format("广播事件错误：事件{0}对应委托具有不同的类型", eventType));
-                }
-                if (list.Count < count)
-                {
-                    i -= (count - list.Count);
-                    count = list.Count;
                 }
             }
         }
@@ -672,6 +671,10 @@ public class EventCenter<E>
                     {
                         list2.RemoveAt(index);
                     }
+                }
+                if (eventOnceTable.TryGetValue(item.eventType, out list2))
+                {
+                    list2.Remove(item.callback);
                 }
             }
             // Removing the key last keeps the record list valid while it is walked.

@@ -39,18 +39,16 @@ public class EventCenterTest : MonoBehaviour
         eventCenter.Broadcast(TestEventType.A);
         // assertFlag不变
         // 添加一个响应
-        eventCenter.AddListener(TestEventType.A, () =>
+        CallBack addTwo = () =>
         {
             assertFlag += 2;
-        });
+        };
+        eventCenter.AddListener(TestEventType.A, addTwo);
         // 触发事件
         eventCenter.Broadcast(TestEventType.A);
         // assertFlag加2
         // 移除响应
-        eventCenter.RemoveListener(TestEventType.A, () =>
-        {
-            assertFlag += 2;
-        });
+        eventCenter.RemoveListener(TestEventType.A, addTwo);
         // 触发事件
         eventCenter.Broadcast(TestEventType.A);
 

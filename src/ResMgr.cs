@@ -219,8 +219,8 @@ public class ResMgr : Singleton<ResMgr>
         List<IResourceLocator> backupLocators = new List<IResourceLocator>();
         backupLocators.AddRange(Addressables.ResourceLocators);
         // Locators registered before the new catalogue are dropped, so keys resolve only through
-        // it and anything added after it.
-        int index = backupLocators.IndexOf(obj.Result);
+        // it and anything added after it. A failed load has no locator here, so all are kept.
+        int index = Math.Max(0, backupLocators.IndexOf(obj.Result));
         backupLocators = backupLocators.GetRange(index, backupLocators.Count - index);
         Addressables.ClearResourceLocators();
         foreach(var eachLocator in backupLocators)
@@ -365,8 +365,13 @@ public class ResMgr : Singleton<ResMgr>
             }
             else
             {
-                // A cache hit calls back synchronously. The cast throws if the key was first
-                // loaded as a different type.
+                // A cache hit calls back synchronously and joins the current scene's set, so
+                // ReleaseSceneAssets with SceneOnEnter keeps it. The cast throws if the key was
+                // first loaded as a different type.
+                if (cachedAsset.assetReleaseScene != HostedAsset.RELEASE_SCENE_NULL && curSceneAssetDic.ContainsKey(key) == false)
+                {
+                    curSceneAssetDic.Add(key, cachedAsset);
+                }
                 callback?.Invoke((T)cachedAsset.handle.Result, null, param);
             }
         }else
@@ -418,6 +423,10 @@ public class ResMgr : Singleton<ResMgr>
         }
         else
         {
+            if (cachedAsset.assetReleaseScene != HostedAsset.RELEASE_SCENE_NULL && curSceneAssetDic.ContainsKey(address) == false)
+            {
+                curSceneAssetDic.Add(address, cachedAsset);
+            }
             callback?.Invoke((T)cachedAsset.handle.Result, null, param);
         }
     }

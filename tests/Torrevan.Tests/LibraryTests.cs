@@ -51,6 +51,23 @@ namespace Torrevan.Tests
         }
 
         [Fact]
+        public void ResMgrKeepsAnAssetTheNewSceneTakesFromTheCache()
+        {
+            GameBoot.ToLogin();
+            var got = new List<GameObject>();
+            ResMgr.LoadAssetDelegate<GameObject> take = (a, e, p) => got.Add(a);
+            ResMgr.Instance.LoadAsync("UI/P_PanelTip.prefab", take, null, ResMgr.HostedAsset.RELEASE_SCENE_ANY, ResMgr.AssetReleaseTiming.SceneOnEnter);
+            GameBoot.FramesUntil(() => got.Count == 1, "the first load");
+            string sceneError = null;
+            ResMgr.Instance.LoadScene("NextScene", e => sceneError = e, null); // the stand-in catalog holds no scene: only the sets move
+            GameBoot.FramesUntil(() => sceneError != null, "the scene load");
+            ResMgr.Instance.LoadAsync("UI/P_PanelTip.prefab", take); // the new scene takes it from the cache
+            ResMgr.Instance.ReleaseSceneAssets("NextScene", ResMgr.AssetReleaseTiming.SceneOnEnter);
+            ResMgr.Instance.LoadAsync("UI/P_PanelTip.prefab", take);
+            Assert.True(got.Count == 3 && got.All(g => g == got[0])); // still cached
+        }
+
+        [Fact]
         public void LoadSpriteAsyncKeepsTheImageHiddenUntilItsSpriteArrives()
         {
             GameBoot.ToLogin();
@@ -83,6 +100,13 @@ namespace Torrevan.Tests
             done = false;
             ResMgr.Instance.ReloadCatalog(() => done = true, "0.0.0.2");
             GameBoot.FramesUntil(() => done, "the downloaded catalog");
+            Assert.Equal("Downloaded", Load("Tip").name);
+
+            // A catalog that fails to load still calls back, and the last one's keys still resolve.
+            File.WriteAllText(ResMgr.Instance.GetDownloadedCataloglogPath("0.0.0.3"), "{\"Tip\": {\"type\": \"NoSuchType\"}}");
+            done = false;
+            ResMgr.Instance.ReloadCatalog(() => done = true, "0.0.0.3");
+            GameBoot.FramesUntil(() => done, "the failed catalog");
             Assert.Equal("Downloaded", Load("Tip").name);
 
             done = false;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Text;
 using Fenleno.Data;
 using Fenleno.Utils;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -61,6 +62,42 @@ namespace Torrevan.Tests
             center.AddListener(TestEvent.A, onA);
             center.Broadcast(TestEvent.A, 3);
             Assert.Equal(new[] { "a1", "b", "once3", "a3" }, got);
+        }
+
+        [Fact]
+        public void ListenerRemovedByAnEarlierOneNeitherRunsNorRepeatsIt()
+        {
+            var center = new EventCenter<TestEvent>();
+            var got = new List<string>();
+            CallBack b = () => got.Add("b");
+            CallBack<int> b1 = v => got.Add("b" + v);
+            center.AddListener(TestEvent.A, () => { got.Add("a"); center.RemoveListener(TestEvent.A, b); });
+            center.AddListener(TestEvent.A, b);
+            center.Broadcast(TestEvent.A);
+            center.AddListener(TestEvent.B, (CallBack<int>)(v => { got.Add("a" + v); center.RemoveListener(TestEvent.B, b1); }));
+            center.AddListener(TestEvent.B, b1);
+            center.Broadcast(TestEvent.B, 1);
+            Assert.Equal(new[] { "a", "a1" }, got);
+        }
+
+        private class Probe : MonoBehaviour
+        {
+            public int calls;
+            public void Hit() { calls++; }
+        }
+
+        [Fact]
+        public void TargetDestroyDropsEveryListenerTheTargetStillHas()
+        {
+            var center = new EventCenter<TestEvent> { recordTarget = true };
+            var probe = new GameObject("probe").AddComponent<Probe>();
+            center.AddListener(TestEvent.A, probe.Hit);
+            center.AddListener(TestEvent.B, probe.Hit);
+            center.AddListenerOnce(TestEvent.B, probe.Hit);
+            center.RemoveListener(TestEvent.A, probe.Hit);
+            center.OnTargetDestroy(probe);
+            center.Broadcast(TestEvent.B);
+            Assert.Equal(0, probe.calls);
         }
     }
 
