@@ -30,6 +30,7 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
+            if (width < 0 || height < 0) throw new UnityException("Failed to create texture because of invalid parameters."); // as Unity's
             m_Width = Math.Max(0, width); m_Height = Math.Max(0, height); format = textureFormat;
         }
 

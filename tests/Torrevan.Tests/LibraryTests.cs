@@ -149,6 +149,10 @@ namespace Torrevan.Tests
             GameBoot.ToLogin();
             string data = Application.persistentDataPath, png = data + "/head.png", gif = data + "/a.gif";
             File.WriteAllBytes(png, new Texture2D(4, 3).EncodeToPNG());
+            Sprite sprite = null;
+            TextureTool.LoadImageByUrl(new GameObject("portrait").AddComponent<UnityEngine.UI.Image>(), "file://" + png, callBack: s => sprite = s);
+            GameBoot.FramesUntil(() => sprite != null, "the image");
+            Assert.Equal((4, 3), (sprite.texture.width, sprite.texture.height));
             // The cached copy is trusted once a second download matched it: the third call needs no source.
             var got = new List<Texture2D>();
             for (int i = 1; i <= 3; i++)

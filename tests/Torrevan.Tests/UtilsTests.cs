@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Fenleno.Data;
 using Fenleno.Utils;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -78,6 +81,14 @@ namespace Torrevan.Tests
         }
 
         [Fact]
+        public void StringToolPadsNumbersAndEndsEveryLineWithCrlf()
+        {
+            Assert.Equal("005", StringTool.GetNumString(4, 3));
+            Assert.Equal("100", StringTool.GetNumString(99, 3));
+            Assert.Equal("a\r\n\r\nb\r\n", StringTool.ReplaceEndOfLine("a\n\nb\r\n"));
+        }
+
+        [Fact]
         public void MathToolReadsEveryDigitAndTheTopBit()
         {
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 }, MathTool.GetDigit(123456789));
@@ -90,6 +101,59 @@ namespace Torrevan.Tests
             long t0 = TimeTool.GetThisTimestampS(2026, 12, 13, 23, 59, 0) * 10000000;
             Assert.False(TimeTool.IsDaySpan(t0, t0 + 30 * 10000000L));
             Assert.True(TimeTool.IsDaySpan(t0, t0 + 120 * 10000000L));
+        }
+
+        [Fact]
+        public void TimeToolTakesTheDeviceZoneAndCultureOut()
+        {
+            Assert.InRange(TimeTool.GetTimestampMS() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -1000, 0);
+            var culture = CultureInfo.CurrentCulture;
+            var yearFirst = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            yearFirst.DateTimeFormat.ShortDatePattern = "yyyy/M/d";
+            CultureInfo.CurrentCulture = yearFirst;
+            try
+            {
+                Assert.Equal("01 月 01 日  08 时 00分", TimeTool.GetMonthAndDayTimeByTick(0));
+#pragma warning disable CS0612
+                Assert.StartsWith("01 月 1", TimeTool.GetDateString(15 * TimeSpan.TicksPerDay));
+#pragma warning restore CS0612
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        private class Copied
+        {
+            public static List<int> shared = new List<int>();
+            public int[] ids;
+            public List<string> names;
+        }
+
+        [Fact]
+        public void DeepCopyCopiesArraysAndListsButNotStatics()
+        {
+            var shared = Copied.shared;
+            var copy = Tool.DeepCopyByReflection(new Copied { ids = new[] { 1, 2 }, names = new List<string> { "a", "b" } });
+            Assert.Equal(new[] { 1, 2 }, copy.ids);
+            Assert.Equal(new[] { "a", "b" }, copy.names);
+            Assert.Same(shared, Copied.shared);
+        }
+
+        [Fact]
+        public void ViewportPointsOffTheGroundGiveZeroAndRotatedBoundsEncloseTheBox()
+        {
+            StandIn.Engine.Reset();
+            var camera = new GameObject("camera").AddComponent<Camera>();
+            camera.transform.position = new Vector3(0, 10, 0); // looking along z, level with the ground
+            Assert.Equal(Vector3.zero, Tool.ConvertViewportToWorldPosition(camera, new Vector3(0.5f, 0.5f))); // parallel
+            Assert.Equal(Vector3.zero, Tool.ConvertViewportToWorldPosition(camera, new Vector3(0.5f, 0.9f))); // above the horizon
+            Assert.Equal(new[] { Vector3.zero }, Tool.ConvertViewportToWorldPosition(camera, new[] { new Vector3(0.5f, 0.9f) }, new Plane(Vector3.up, Vector3.zero)));
+            Assert.Equal(0f, Tool.ConvertViewportToWorldPosition(camera, new Vector3(0.5f, 0.1f)).y, 3);
+
+            var box = new GameObject("box").AddComponent<BoxCollider>();
+            box.transform.rotation = Quaternion.Euler(0, 45, 0);
+            Vector3 size = Tool.GetBounds(new Bounds(Vector3.zero, new Vector3(2, 1, 1)), box).size;
+            Assert.Equal(3 / (float)Math.Sqrt(2), size.x, 3);
+            Assert.Equal(3 / (float)Math.Sqrt(2), size.z, 3);
         }
 
         [Fact]

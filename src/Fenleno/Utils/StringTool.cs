@@ -768,7 +768,7 @@ namespace Fenleno.Utils {
         public static string GetNumString(int _index, int _digit) {
             string resultStr = "";
             float _rate = 1f;
-            for (int i = 0; i < _digit; i++) {
+            for (int i = 1; i < _digit; i++) {
                 _rate *= 10f;
             }
 
@@ -917,10 +917,9 @@ namespace Fenleno.Utils {
         /// </summary>
         public static string ReplaceEndOfLine(string text, bool isCrlf = true) {
             if (isCrlf) {
-                // The capture keeps the character before each bare "\n", so existing "\r\n" pairs
-                // are not doubled. A "\n" at the very start of the text has no preceding character
-                // and is left as is.
-                return Regex.Replace(text, @"([^\r])\n", "$1\r\n");
+                // The lookbehind only checks the character before each bare "\n" without taking
+                // it, so existing "\r\n" pairs are not doubled and "\n\n" gives "\r\n\r\n".
+                return Regex.Replace(text, @"(?<!\r)\n", "\r\n");
             } else {
                 // Only "\r\n" pairs are converted; a lone "\r" stays unchanged.
                 return text.Replace("\r\n", "\n");

@@ -95,6 +95,7 @@ namespace Fenleno.Utils
                     ttp.SetPixel(j, i, f);
                 }
             }
+            ttp.Apply();
             return ttp;
         }
 
@@ -118,6 +119,7 @@ namespace Fenleno.Utils
                     ttp.SetPixel(i / 2, j / 2, f);
                 }
             }
+            ttp.Apply();
             return ttp;
         }
 
@@ -164,7 +166,7 @@ namespace Fenleno.Utils
         /// <summary>
         /// The Image is set to Simple before the download so the new sprite is drawn unsliced. The
         /// width and height only size the first texture, since LoadImage replaces its size with the
-        /// decoded image's size.
+        /// decoded image's size; the default -1 starts it at 1x1.
         /// </summary>
         public static IEnumerator GetImage(Image image, string url, float width, float height, CallBack<Sprite> callBack)
         {
@@ -175,7 +177,7 @@ namespace Fenleno.Utils
                 // with whatever data arrived, and the sprite and callback are still set.
                 yield return www.Send();
                 byte[] result = www.downloadHandler.data;
-                Texture2D texture = new Texture2D((int)width, (int)height, TextureFormat.RGBA32, false);
+                Texture2D texture = new Texture2D(Math.Max((int)width, 1), Math.Max((int)height, 1), TextureFormat.RGBA32, false);
                 texture.LoadImage(result);//载入刚下载的图片
                 yield return new WaitForSeconds(0.01f);
                 Sprite s = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -61,11 +62,11 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static long GetTimestamp()
         {
-            // DateTime.Now is local device time, and a fixed 8 hours is taken off it. The result
-            // is a true UTC epoch value only when the device is set to UTC+8.
+            // DateTime.Now is local device time; the device's own zone offset is taken off it, so
+            // the result is a true UTC epoch value in any time zone.
             var now = DateTime.Now;
             //此处需要去掉系统时区offset   另外C#中 北京是  +8 的时区
-            var dateTime = now.AddTicks(-1 * BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS * 10000);
+            var dateTime = now.ToUniversalTime();
             // The return value is in 100 ns ticks, not milliseconds; GetTimestampMS divides by
             // 10000 for milliseconds.
             return dateTime.Ticks - TIMESTAMP_BASE_DATE_TIME.Ticks;
@@ -179,11 +180,11 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetMonthAndDayTimeByTick(long tickms)
         {
-            // Splitting ToShortDateString on '/' takes the first two fields as month and day,
-            // which only holds for cultures that put the month first and use '/'.
+            // The invariant culture's short date ("MM/dd/yyyy") and long time ("HH:mm:ss") are
+            // split, so the first two fields are month and day on any device culture.
             var date2 = TIMESTAMP_BASE_DATE_TIME.AddTicks((tickms + BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS) * 10000);
-            var pureMonthDay = date2.ToShortDateString().ToString();
-            var pureHourMinute = date2.ToLongTimeString().ToString();
+            var pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
+            var pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
             var resultMonthDay = pureMonthDay.Split('/');
             var resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";
@@ -356,8 +357,8 @@ namespace Fenleno.Utils
             DateTime date = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan tempTime = new TimeSpan(_time);
             DateTime date2 = date.Add(tempTime);
-            string pureMonthDay = date2.ToShortDateString().ToString();
-            string pureHourMinute = date2.ToLongTimeString().ToString();
+            string pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
+            string pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
             string[] resultMonthDay = pureMonthDay.Split('/');
             string[] resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";

@@ -226,8 +226,7 @@ namespace Fenleno.Utils
                 Vector3 viewPoint = viewPoints[i];
                 Ray ray = camera.ViewportPointToRay(viewPoint);
                 float depth = 0;
-                plane.Raycast(ray, out depth);
-                targetPositions[i] = ray.GetPoint(depth);
+                targetPositions[i] = plane.Raycast(ray, out depth) ? ray.GetPoint(depth) : Vector3.zero;
             }
             return targetPositions;
         }
@@ -245,8 +244,7 @@ namespace Fenleno.Utils
             Plane plane = new Plane(Vector3.up, Vector3.zero);
             Ray ray = camera.ViewportPointToRay(viewPoint);
             float depth = 0;
-            plane.Raycast(ray, out depth);
-            return ray.GetPoint(depth);
+            return plane.Raycast(ray, out depth) ? ray.GetPoint(depth) : Vector3.zero;
         }
 
         /// <summary>
@@ -385,14 +383,18 @@ namespace Fenleno.Utils
             Bounds b = bounds;
             if (collider != null)
             {
-                // The local bounds' center and size are rotated by the collider's world rotation.
-                // Taking absolute values keeps the extents positive. Rotating size (2,1,1) by 90°
-                // about Y gives (1,1,-2), which becomes (1,1,2).
+                // The local bounds' center and each axis of the size are rotated by the collider's
+                // world rotation. Summing the absolute values of the rotated axes gives the box that
+                // encloses the rotated one. Rotating size (2,1,1) by 90° about Y gives (1,1,2), and
+                // by 45° gives (2.12,1,2.12).
                 b.center = collider.transform.rotation * b.center;
-                Vector3 size = collider.transform.rotation * b.size;
-                size.x = Mathf.Abs(size.x);
-                size.y = Mathf.Abs(size.y);
-                size.z = Mathf.Abs(size.z);
+                Vector3 sizeX = collider.transform.rotation * new Vector3(b.size.x, 0, 0);
+                Vector3 sizeY = collider.transform.rotation * new Vector3(0, b.size.y, 0);
+                Vector3 sizeZ = collider.transform.rotation * new Vector3(0, 0, b.size.z);
+                Vector3 size;
+                size.x = Mathf.Abs(sizeX.x) + Mathf.Abs(sizeY.x) + Mathf.Abs(sizeZ.x);
+                size.y = Mathf.Abs(sizeX.y) + Mathf.Abs(sizeY.y) + Mathf.Abs(sizeZ.y);
+                size.z = Mathf.Abs(sizeX.z) + Mathf.Abs(sizeY.z) + Mathf.Abs(sizeZ.z);
                 b.size = size;
                 // The rotated center is an offset from the collider's world bounds center.
                 b.center = b.center + collider.bounds.center;
@@ -924,14 +926,24 @@ namespace Fenleno.Utils
             {
                 return obj;
             }
-            // At the top level, a type without a parameterless constructor, or an array, throws
-            // here; this call is not inside the try.
+            // An array is copied element by element (one dimension), so a list's storage is
+            // copied with it.
+            if (obj is Array array)
+            {
+                var copy = Array.CreateInstance(obj.GetType().GetElementType(), array.Length);
+                for (int i = 0; i < array.Length; i++)
+                {
+                    copy.SetValue(DeepCopyByReflection(array.GetValue(i)), i);
+                }
+                return (T)(object)copy;
+            }
+            // At the top level, a type without a parameterless constructor throws here; this call
+            // is not inside the try.
             var result = Activator.CreateInstance(obj.GetType());
             // GetFields does not return private fields declared on base classes, so those keep
-            // their constructor values.
+            // their constructor values. Static fields are shared by the type and are not copied.
             var fieldInfoArray = obj.GetType()
-                .GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance |
-                           BindingFlags.Static);
+                .GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (var fieldInfo in fieldInfoArray)
             {
                 try
