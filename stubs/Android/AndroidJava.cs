@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>No Java VM runs here: a call is recorded in StandIn.AndroidBridge.Calls as "class.method(args)".</summary>
-    public class AndroidJavaObject
+    public class AndroidJavaObject : System.IDisposable
     {
         protected readonly string m_ClassName;
 
@@ -12,6 +12,7 @@ namespace UnityEngine
 
         public void CallStatic(string methodName, params object[] args) { StandIn.AndroidBridge.Record(m_ClassName, methodName, args); }
         public T CallStatic<T>(string methodName, params object[] args) { StandIn.AndroidBridge.Record(m_ClassName, methodName, args); return default(T); }
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

@@ -110,6 +110,7 @@ namespace StandIn
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); Finish(c); return; }
+                if (c.m_Done) return; // stopped by itself (StopCoroutine/StopAllCoroutines)
                 if (!moved)
                 {
                     c.m_Stack.Pop();

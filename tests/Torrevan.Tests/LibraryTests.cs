@@ -11,6 +11,8 @@ using Fenleno.Utils;
 using Torrevan.Data.Config;
 using Torrevan.Display;
 using UnityEngine;
+using UnityEngine.ResourceManagement.ResourceLocations;
+using UnityEngine.ResourceManagement.ResourceProviders;
 using Xunit;
 
 namespace Torrevan.Tests
@@ -141,6 +143,66 @@ namespace Torrevan.Tests
             while (unzip.MoveNext()) { }
             Assert.True(File.Exists(data + "/out/good.txt"));
             Assert.False(File.Exists(data + "/evil.txt"));
+        }
+
+        // A file only in the persistent data folder is found; an encrypted .j picture comes back as its jpg bytes.
+        [Fact]
+        public void FileToolFindsADownloadedFileAndDecryptsAJpg()
+        {
+            GameBoot.ToLogin();
+            string data = Application.persistentDataPath;
+            File.WriteAllText(data + "/got.txt", "矿");
+            Assert.Equal("矿", Encoding.UTF8.GetString(FileTool.GetFileBytes(data + "/got.txt")));
+            // Body "ABCDE" in blocks of 2: length, block size, the remainder, then the blocks from the last one.
+            File.WriteAllBytes(data + "/pic.j", new byte[] { 0, 0, 0, 5, 0, 2, (byte)'E', (byte)'C', (byte)'D', (byte)'A', (byte)'B' });
+            Assert.Equal(new byte[] { 255, 216, (byte)'A', (byte)'B', (byte)'C', (byte)'D', (byte)'E', 255, 217 }, FileTool.GetImageFileBytes(data + "/pic.j"));
+        }
+
+        [Fact]
+        public void CopyFilesPutsAFileFromOutsideSrcPathInDstPathByItsName()
+        {
+            string dir = Directory.CreateTempSubdirectory("torrevan-test-").FullName.Replace('\\', '/');
+            Directory.CreateDirectory(dir + "/src/sub");
+            Directory.CreateDirectory(dir + "/other");
+            File.WriteAllText(dir + "/src/sub/a.txt", "A");
+            File.WriteAllText(dir + "/other/b.txt", "B");
+            FileTool.CopyFiles(new[] { dir + "/src/sub/a.txt", dir + "/other/b.txt" }, dir + "/dst", dir + "/src");
+            Assert.Equal("A", File.ReadAllText(dir + "/dst/sub/a.txt"));
+            Assert.Equal("B", File.ReadAllText(dir + "/dst/b.txt"));
+            Assert.Equal("B", File.ReadAllText(dir + "/other/b.txt"));
+        }
+
+        // A batch whose files cannot be saved fails once; the next batch copies and finishes on its own count.
+        [Fact]
+        public void StreamingAssetsCopyFailsOnceAndTheNextBatchFinishes()
+        {
+            GameBoot.ToLogin();
+            string data = Application.persistentDataPath;
+            File.WriteAllText(data + "/taken", "");
+            var results = new List<bool>();
+            StreamingAssetFileCopyer.CopyStreamingAssetsFile(new[] { "Config/version.bytes", "Config/ConstData.bytes" }, data + "/taken", b => results.Add(b));
+            GameBoot.FramesUntil(() => results.Count > 0, "the failed copy");
+            StreamingAssetFileCopyer.CopyStreamingAssetsFile(new[] { "Config/version.bytes" }, data + "/copy", b => results.Add(b));
+            GameBoot.FramesUntil(() => results.Count > 1, "the second copy");
+            GameBoot.Frames(3);
+            Assert.Equal(new[] { false, true }, results);
+            Assert.True(File.Exists(data + "/copy/Config/version.bytes"));
+        }
+
+        // A bundle load that ResMgr.Clear cancels in flight and that finds no file still completes, as failed.
+        [Fact]
+        public void ABundleLoadClearedInFlightCompletesAsFailed()
+        {
+            GameBoot.ToLogin();
+            bool? status = null;
+            var location = new ResourceLocation("NoSuch.bundle", Application.persistentDataPath + "/NoSuch.bundle", typeof(IAssetBundleResource), null);
+            Action<object, bool, Exception> complete = (r, ok, e) => status = ok;
+            var handle = (ProvideHandle)Activator.CreateInstance(typeof(ProvideHandle), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance,
+                null, new object[] { location, complete, null }, null);
+            new FenlenoAssetBundleProvider().Provide(handle);
+            ResMgr.Instance.Clear();
+            GameBoot.FramesUntil(() => status != null, "the canceled load");
+            Assert.False(status);
         }
 
         [Fact]

@@ -230,6 +230,30 @@ namespace Torrevan.Tests
             Assert.True(sources[0].isPlaying);
         }
 
+        // Music switched off, stopped while off, switched on and asked for again is kept going as before.
+        [Fact]
+        public void MusicStoppedWhileSwitchedOffPlaysAgainWhenAskedFor()
+        {
+            GameBoot.Start();
+            var sources = AudioMgr.Instance.GetComponents<AudioSource>();
+            try
+            {
+                AudioMgr.IsPlayMusic = false;
+                AudioMgr.Instance.RefreshMusicAndSoundEnabled();
+                AudioMgr.Instance.StopMusic();
+                AudioMgr.IsPlayMusic = true;
+                AudioMgr.Instance.RefreshMusicAndSoundEnabled();
+                AudioMgr.Instance.PlayMusic(1);
+                sources[0].Stop();
+                GameBoot.Frames(1);
+                Assert.True(sources[0].isPlaying);
+            }
+            finally
+            {
+                AudioMgr.IsPlayMusic = true;
+            }
+        }
+
         // Tip branches: a tip while another is open is a new object, destroyed when it closes; a tip that is not
         // closeable stays, with its shutter, until ClearTip; TipType.Null shows an empty tip without an error.
         [Fact]
@@ -278,6 +302,34 @@ namespace Torrevan.Tests
             GameBoot.Start();
             Assert.False(UIMgr.Instance.switchSceneCanvasNode.activeSelf);
             Assert.Null(UIMgr.Instance.switchSceneCanvas.GetComponentInChildren<PanelScreenFitRim>(true));
+        }
+
+        // HideOutOfMaskItem takes the content again at Refresh after a child was destroyed, and hides the child
+        // left when it scrolls out of the mask.
+        [Fact]
+        public void HideOutOfMaskItemRefreshesAfterAChildIsDestroyed()
+        {
+            StandIn.Engine.Reset();
+            RectTransform Rect(string name, Transform parent)
+            {
+                var rect = new GameObject(name).AddComponent<RectTransform>();
+                rect.SetParent(parent);
+                return rect;
+            }
+            var scroll = Rect("Scroll", null).gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+            var mask = Rect("Mask", scroll.transform).gameObject.AddComponent<UnityEngine.UI.Mask>();
+            scroll.content = Rect("Content", mask.transform);
+            var gone = Rect("Gone", scroll.content);
+            var kept = Rect("Kept", scroll.content);
+            var hide = scroll.gameObject.AddComponent<Fenleno.UI.HideOutOfMaskItem>();
+            hide.Refresh();
+            Object.Destroy(gone.gameObject);
+            GameBoot.Frames(1);
+
+            hide.Refresh();
+            kept.localPosition = new Vector3(0f, 500f, 0f);
+            scroll.onValueChanged.Invoke(Vector2.zero);
+            Assert.Equal(Vector3.zero, kept.localScale);
         }
 
         static PanelCheat OpenCheat()

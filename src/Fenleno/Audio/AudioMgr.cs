@@ -399,13 +399,13 @@ namespace Fenleno.Audio
 
         public void StopMusic()
         {
-            // Cleared first so that Update stops restarting the music even when the source is
-            // disabled. In that case curMusicID is kept.
+            // Cleared first so that Update stops restarting the music and PlayMusic starts the same
+            // track again, even when the source is disabled.
             isPlayingMusic = false;
+            curMusicID = AUDIO_ID_UNKNOWN;
             if (musicSource == null || !musicSource.enabled)
                 return;
 
-            curMusicID = AUDIO_ID_UNKNOWN;
             musicSource.Stop();
         }
 

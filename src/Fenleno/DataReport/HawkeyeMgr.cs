@@ -231,7 +231,8 @@ namespace Fenleno.DataReport
 
         public void HawkeyeReportEvent(int eventId)
         {
-            if (HasReportedBefore(eventId))
+            // Before Init the report would be dropped, so the event is not marked as sent either.
+            if (!initFlag || HasReportedBefore(eventId))
             {
                 return;
             }

@@ -33,7 +33,7 @@ namespace Fenleno.DataReport
                 // defaultValue back.
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    AndroidJavaClass cls = new AndroidJavaClass("com.fenleno.torrevan.mining.sdk.TTAppLogLiteSDK");
+                    using AndroidJavaClass cls = new AndroidJavaClass("com.fenleno.torrevan.mining.sdk.TTAppLogLiteSDK");
                     return cls.CallStatic<T>(functionName, args);
                 }
                 else if (Application.platform == RuntimePlatform.IPhonePlayer)
@@ -54,7 +54,7 @@ namespace Fenleno.DataReport
             {
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    AndroidJavaClass cls = new AndroidJavaClass("com.fenleno.torrevan.mining.sdk.TTAppLogLiteSDK");
+                    using AndroidJavaClass cls = new AndroidJavaClass("com.fenleno.torrevan.mining.sdk.TTAppLogLiteSDK");
                     cls.CallStatic(functionName, args);
                 }
                 else if (Application.platform == RuntimePlatform.IPhonePlayer)

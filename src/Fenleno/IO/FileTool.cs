@@ -358,8 +358,13 @@ namespace Fenleno.IO
          bool exists = false;
          if (!exists)
          {
-            // The lookup order is dataPath first, then streamingAssetsPath. The first existing
-            // file wins.
+            // The lookup order is persistentDataPath first, then dataPath, then
+            // streamingAssetsPath. The first existing file wins.
+            path = Path.Combine(Application.persistentDataPath, fileName);
+            exists = File.Exists(path);
+         }
+         if (!exists)
+         {
             path = Path.Combine(Application.dataPath, fileName);
             exists = File.Exists(path);
          }
@@ -514,11 +519,16 @@ namespace Fenleno.IO
             if (srcPath != null)
             {
                subPath = file.Replace("\\", "/");
-               if (subPath.StartsWith(srcPath))
+               if (subPath.StartsWith(srcPath + "/"))
                {
                   // The substring is taken from the original file string, not from the normalised
                   // copy. Both have the same length, so the offset still matches.
                   subPath = file.Substring(srcPath.Length + 1);
+               }
+               else
+               {
+                  // A file outside srcPath goes to dstPath by its name, as without srcPath.
+                  subPath = Path.GetFileName(file);
                }
             }
             else
@@ -918,7 +928,7 @@ namespace Fenleno.IO
             {
                return DecryptImageData(sourceBytes, ImageFileType.Png);
             }
-            else if (ext.Equals(",j"))
+            else if (ext.Equals(".j"))
             {
                return DecryptImageData(sourceBytes, ImageFileType.Jpg);
             }
@@ -948,7 +958,7 @@ namespace Fenleno.IO
          Jpg,
       }
       /**
-       * 获取解密的图片二进制  ,p  PNG图片  ,j JPG图片
+       * 获取解密的图片二进制  .p  PNG图片  .j JPG图片
        */
       private static byte[] DecryptImageData(byte[] bytes, ImageFileType type)
       {
@@ -968,7 +978,7 @@ namespace Fenleno.IO
             prefixBytes = new byte[] { (byte)255, (byte)216 };
             suffixBytes = new byte[] { (byte)255, (byte)217 };
          }
-         StreamReader reader = null;
+         StreamReader reader = StreamReader.CreateSegmentStreamReader(bytes);
          if (reader == null)
          {
             return null;

@@ -144,8 +144,12 @@ namespace Fenleno.IO
             {
                 if (string.IsNullOrEmpty(www.error))
                 {
-                    // The file keeps its relative name under targetPath.
-                    FileTool.SaveDataToFile(www.bytes, Path.Combine(targetPath, fileName));
+                    // The file keeps its relative name under targetPath. A file that cannot be
+                    // saved fails the batch below.
+                    if (!FileTool.SaveDataToFile(www.bytes, Path.Combine(targetPath, fileName)))
+                    {
+                        throw new IOException("Can not save " + fileName);
+                    }
                 }
                 else
                 {
@@ -159,6 +163,9 @@ namespace Fenleno.IO
             }
             catch (System.Exception e)
             {
+                // The other copies of the failed batch stop here, so they neither report again nor
+                // count toward a later batch.
+                StopAllCoroutines();
                 isCopying = false;
                 if (this.m_copyFinishDelegate != null)
                 {

@@ -1,10 +1,10 @@
 namespace Fenleno.Network {
 	/// <summary>
-	/// Both values equal -1, so Idle and Busy cannot be told apart.
+	/// Idle is zero, so a new connection starts idle.
 	/// </summary>
 	public enum ConnectionTransferState
 	{
-		Idle = -1,
-		Busy = -1,
+		Idle = 0,
+		Busy,
 	}
 }

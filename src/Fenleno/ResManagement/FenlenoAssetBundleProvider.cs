@@ -113,7 +113,8 @@ namespace Fenleno.ResManagement
             {
                 Debug.LogWarning("Canceled assetbundle load completed:" + m_AssetBundlePath);
                 FenlenoAssetBundleProvider.canceledAssetBunldeDict.Remove(m_AssetBundlePath);
-                m_AssetBundle.Unload(false);
+                if (m_AssetBundle != null)
+                    m_AssetBundle.Unload(false);
                 m_AssetBundle = null;
             }
             // The ContainsKey guard stops a second waiter of the same load from adding a duplicate

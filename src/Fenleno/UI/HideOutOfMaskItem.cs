@@ -45,10 +45,11 @@ namespace Fenleno.UI
             if (items.Count > 0)
             {
                 // Saved scales are restored before taking a new snapshot, so a hidden item's zero
-                // scale is never recorded as its normal scale.
+                // scale is never recorded as its normal scale. A child destroyed since the last
+                // Refresh is skipped.
                 for (int i = 0; i < items.Count; i++)
                 {
-                    items[i].localScale = scales[i];
+                    if (items[i]) items[i].localScale = scales[i];
                 }
             }
 
@@ -77,6 +78,7 @@ namespace Fenleno.UI
 
             for (int i = 0; i < items.Count; i++)
             {
+                if (!items[i]) continue;
                 var _scale = scales[i];
 
                 Vector3 rectPosition = items[i].WorldRectPosition();
