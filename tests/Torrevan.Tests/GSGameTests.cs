@@ -33,6 +33,12 @@ namespace Torrevan.Tests
             GameBoot.Frames(5);
             Assert.Equal(count + 1, crates.CalculateEntityCount());
             Assert.Equal(spawned + 1, world.GetSingletonWithEntityQuery<BaseFieldData>().spawnedWorkerCount);
+            // The base field plays its open clip for the crate; a display update meanwhile leaves it running.
+            var baseField = GameBoot.All<BaseFieldData>()[0];
+            var animator = ((Torrevan.Display.BaseFieldDisplayer)world.entityController.GetDisplayer(baseField)).animator;
+            Assert.Equal("AM_Open", animator.StandInStateName);
+            world.entityController.UpdateDisplayer(baseField);
+            Assert.Equal("AM_Open", animator.StandInStateName);
             Assert.True(world.GetSingleton<BagData>().gold < BigNumber.Parse("1e9"));
             // The currency bar shows the bag's gold.
             Assert.Equal(world.GetSingleton<BagData>().gold.ToString(), UIMgr.Instance.GetPopPanel<PanelCurrency>().goldText.text);

@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Fenleno.Data;
 using Fenleno.IO;
 using Fenleno.ResManagement;
 using Fenleno.Utils;
+using Newtonsoft.Json;
 using Torrevan.Data.Config;
 using Torrevan.Display;
 using UnityEngine;
@@ -194,12 +197,33 @@ namespace Torrevan.Tests
         }
 
         [Fact]
+        public void ConfigRowsReadAsTheTablesWriteThem()
+        {
+            // A worker price row with a plain integer count; a fractional attack interval.
+            Assert.Equal(3, JsonConvert.DeserializeObject<SpawnWorkerCfgData>("{\"count\":3,\"cost\":\"40\"}", new SpawnWorkerCfgDataJsonConverter()).count);
+            Assert.Equal(0.5f, ConfigTool.FromJson<List<ConstCfgData>>("[{\"attackInterval\":0.5}]")[0].attackInterval);
+            // Another building's advance rows first: the building's own reached rows still multiply (2 * 3).
+            var cfg = new TorrevanCfgData();
+            typeof(TorrevanCfgData).GetField("buildingAdvanceDataList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cfg,
+                ConfigTool.FromJson<List<BuildingAdvanceCfgData>>("[{\"id\":1,\"highestLevel\":10,\"goldMultiple\":5},{\"id\":0,\"highestLevel\":10,\"goldMultiple\":2},{\"id\":0,\"highestLevel\":25,\"goldMultiple\":3},{\"id\":0,\"highestLevel\":50,\"goldMultiple\":4}]"));
+            Assert.Equal((BigNumber)6, cfg.GetBuildingAdvanceDataGoldMultiple(0, 30));
+            // A supply's decimal parameter on a device whose locale writes a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal(2.5f, new RandomSupplyCfgData { param = "2.5" }.ParamFloatValue); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void PlanetTurnsPolarAndCartesianIntoEachOther()
         {
             StandIn.Engine.Reset();
             var planet = new GameObject("Planet").AddComponent<Planet>();
             Assert.True(Vector3.Distance(new Vector3(1, 1, 0), planet.PolarToCartesian(new Vector2(-45, 90), (float)Math.Sqrt(2))) < 1e-4f);
             Assert.True((new Vector2(-45, 90) - planet.CartesianToPolar(new Vector3(3, 3, 0))).magnitude < 1e-3f);
+            // Away from the origin: the point lies on the planet's surface, not offset by its position again.
+            planet.transform.position = new Vector3(10, 0, 0);
+            Assert.True(Vector3.Distance(new Vector3(11, 1, 0), planet.PolarToCartesian(new Vector2(-45, 90), (float)Math.Sqrt(2))) < 1e-4f);
         }
 
         [Fact]

@@ -100,6 +100,10 @@ namespace Torrevan.Tests
             Assert.Equal(MergeData.State.Idle, Get<MergeData>(to).state);
             Assert.False(w.entityManager.Exists(from));
             Assert.True(Cell(cells[1].row, cells[1].col).IsEmpty());
+            // The merge effect shows the new level, then goes once its clip is over.
+            var effect = Object.FindObjectOfType<Torrevan.Display.MergeEffectDisplayer>();
+            Seconds(effect.endDuration);
+            Assert.False(effect.gameObject.activeSelf);
         }
 
         [Fact]

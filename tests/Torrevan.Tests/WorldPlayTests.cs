@@ -105,6 +105,12 @@ namespace Torrevan.Tests
             Tap(well);
             Entity field = Cell(wellAt.row, wellAt.col).entity;
             Assert.Equal(EntityType.MineField, Get<EntityTypeData>(field).entityType);
+            // A display update during its born clip leaves the clip to end.
+            var fieldDisplayer = (MineFieldDisplayer)w.entityController.GetDisplayer(field);
+            FramesUntil(() => fieldDisplayer.isPlayingBorn, "the mine field's born clip");
+            w.entityController.UpdateDisplayer(field);
+            Seconds(1.1f);
+            Assert.False(fieldDisplayer.isPlayingBorn);
 
             // Level up the base field: refused without the gold, bought with it.
             Entity baseField = All<BaseFieldData>().Single();
@@ -204,6 +210,11 @@ namespace Torrevan.Tests
             // Worn down while the mine well below it is closed: the tap only shows a tip.
             MineOut(checkPoint);
             Assert.Equal(CheckPointData.State.Ready, Get<CheckPointData>(checkPoint).state);
+            // Its displayer set up again (as a pooled one is) still shows the open button.
+            var checkPointDisplayer = (CheckPointDisplayer)w.entityController.GetDisplayer(checkPoint);
+            checkPointDisplayer.InitEntity(checkPoint);
+            Frames(1);
+            Assert.True(checkPointDisplayer.transform.Find("P_ExitBuildingButton").gameObject.activeSelf);
             Tap(checkPoint);
             Assert.Equal(CheckPointData.State.Ready, Get<CheckPointData>(checkPoint).state);
             Assert.Equal(TipOf(TipType.OpenCheckPointWhileNotAllMineWellsUnlocked), Tip);

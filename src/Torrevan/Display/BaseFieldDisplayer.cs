@@ -45,8 +45,9 @@ namespace Torrevan.Display
             spawnWorkerDisplayer.UpdateDisplay();
             buildingUiDisplayer.UpdateDisplay();
             // UpdateDisplay may run every frame, so this must not restart idle. PlayAnim skips a
-            // state that is already playing, which keeps a running born or spawn clip intact.
-            PlayAnim(Anim.Producing);
+            // state that is already playing, and a running born or spawn clip is left intact.
+            if (anim != Anim.Drop && anim != Anim.Spawn)
+                PlayAnim(Anim.Producing);
         }
         public void ReplayAnim()
         {

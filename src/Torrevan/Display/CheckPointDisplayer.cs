@@ -72,8 +72,10 @@ namespace Torrevan.Display
                 unlockButton.CachedTransform.SetParent(CachedTransform, false);
                 unlockButton.CachedTransform.localPosition = unloadButtonOffset;
             }
-            // The button starts hidden and shows only once the state reaches Ready.
+            // The button starts hidden and shows only once the state reaches Ready; the cleared
+            // state makes LateUpdate play the entity's state again.
             unlockButton.gameObject.SetActive(false);
+            anim = Anim.Null;
             CheckPointData checkPointData = torrevanWorld.entityManager.GetComponentData<CheckPointData>(entity);
             // The opening duration is copied into the entity here, so InitEntity must run after
             // Awake has read the clip.

@@ -17,7 +17,7 @@ namespace Torrevan.Display
             if (!faceCamera)
             {
                 faceCamera = Camera.main;
-                faceCameraTrans = faceCamera.transform;
+                faceCameraTrans = faceCamera ? faceCamera.transform : null;
             }
         }
 

@@ -82,6 +82,9 @@ namespace Torrevan.Display
                 }
             })
             .Run();
+            // Hidden once no entity is in MergeTo; a running MergeSuccess finishes first.
+            if (!isShowingMergeSuccessEffect && mergeableEffect)
+                mergeableEffect.SetVisible(false);
         }
     }
 }

@@ -102,16 +102,21 @@ namespace Torrevan.Display
             }
 
             // Fields right of the middle column are mirrored. With 7 columns, that means col 4 and
-            // above. Scale is never reset to 1 here, so a pooled instance that was flipped stays
-            // flipped.
+            // above. Others get scale 1 back, so a pooled instance that was flipped is not.
             if (cellPosData.col > gridData.columnCount / 2)
             {
                 transform.localScale = new Vector3(-1, 1, 1);
             }
+            else
+            {
+                transform.localScale = new Vector3(1, 1, 1);
+            }
             
             buildingUiDisplayer.UpdateDisplay();
 
-            PlayAnim(Anim.Producing);
+            // A running Born or Get clip is left to fall back to Idle in LateUpdate.
+            if (anim != Anim.Born && anim != Anim.GetReward)
+                PlayAnim(Anim.Producing);
         }
 
         private void LateUpdate()

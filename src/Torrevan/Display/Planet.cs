@@ -89,9 +89,8 @@ namespace Torrevan.Display
 
         public Vector3 PolarToCartesian(Vector2 pos, float radius)
         {
-            // The planet position is added before TransformPoint, so the result also includes the
-            // planet position transformed again; only at a world-origin planet do the two agree.
-            var position = MathTool.PolarToCartesian(pos, radius) + transform.position;
+            // The point is in the planet's local frame; TransformPoint adds the planet position.
+            var position = MathTool.PolarToCartesian(pos, radius);
             position = transform.TransformPoint(position);
             return position;
         }

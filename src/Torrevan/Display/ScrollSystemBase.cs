@@ -158,7 +158,7 @@ namespace Torrevan.Display
                     }
                     // Once this is reached, velocity is zeroed so the inertia branch stops
                     // running.
-                    if (t >= inertiaDuration)
+                    if (t >= 1)
                     {
                         scrollVelocity = 0;
                     }

@@ -147,9 +147,9 @@ namespace Torrevan.Display
 			{
 				exitEntity = exitEntityQuery.GetSingletonEntity();
 				ExitData exitData = GetComponent<ExitData>(exitEntity);
-				// Reaches stageClearAnimator without a null check, so an exit entity is expected
-				// only where the StageClear object exists.
-				exitData.launchDuration = stageClearAnimator.animDuration;
+				// Without a StageClear object the exit keeps its own launch duration.
+				if (stageClearAnimator)
+					exitData.launchDuration = stageClearAnimator.animDuration;
 				SetComponent<ExitData>(exitEntity, exitData);
 			}
 

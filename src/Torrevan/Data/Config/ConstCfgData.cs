@@ -7,8 +7,7 @@ using UnityEngine;
 namespace Torrevan.Data.Config
 {
 	/// <summary>
-	/// The sample for attackInterval is 0.5, but the field is int, so fractional values cannot be
-	/// held.
+	/// The sample for attackInterval is 0.5, so the field is a float.
 	/// </summary>
 	[Serializable]
 	public struct ConstCfgData
@@ -16,7 +15,7 @@ namespace Torrevan.Data.Config
 		/// <summary>
 		/// 1:0.5  
 		/// </summary>
-		public int attackInterval;
+		public float attackInterval;
 		/// <summary>
 		/// 3:8  
 		/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Torrevan.Audio;
 using Torrevan.Common;
@@ -36,7 +37,7 @@ namespace Torrevan.Data.Config
             get
             {
                 if (float.MaxValue - cachedParamFloatValue < 0.0001f &&
-                    !float.TryParse(param, out cachedParamFloatValue))
+                    !float.TryParse(param, NumberStyles.Float, CultureInfo.InvariantCulture, out cachedParamFloatValue))
                 {
                     Debug.LogError($"RandomSupplyCfgData parse float param value failed, param:{param} comment:{comment}");
                 }

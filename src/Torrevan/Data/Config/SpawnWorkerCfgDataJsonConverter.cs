@@ -41,9 +41,9 @@ namespace Torrevan.Data.Config
                     throw;
                 }
             }
-            else if (countObject is int countInt)
+            else if (countObject is long countLong)
             {
-                spawnWorkerCfgData.count = countInt;
+                spawnWorkerCfgData.count = (int)countLong;
             }
 
             // The cast fails if cost is missing or not a string.

@@ -482,9 +482,9 @@ namespace Torrevan.Data.Config
             return default;
         }
         /// <summary>
-        /// Multiplies goldMultiple from each leading row the level has reached. It returns at the
-        /// first row that does not match, so the id's rows must come first in the table and in
-        /// ascending order. For example, multiples 2 and 3 at levels the building has passed give
+        /// Multiplies goldMultiple from each of the id's rows the level has reached, skipping other
+        /// ids' rows. It returns at the first of the id's rows not reached, so the id's rows must be
+        /// in ascending order. For example, multiples 2 and 3 at levels the building has passed give
         /// 6.
         /// </summary>
         public BigNumber GetBuildingAdvanceDataGoldMultiple( int id, int level)
@@ -496,7 +496,7 @@ namespace Torrevan.Data.Config
                 {
                     buildingAdvanceMul *= (BigNumber)buildingAdvanceDataList[l].goldMultiple;
                 }
-                else
+                else if (buildingAdvanceDataList[l].id == id)
                 {
                     return buildingAdvanceMul;
                 }
