@@ -261,6 +261,75 @@ namespace Torrevan.Tests
             lock (GameBoot.Log) Assert.DoesNotContain(GameBoot.Log, l => l.StartsWith("Error: GetTip"));
         }
 
+        // A tip cleared while it animates and shown again keeps the new tip's fade: the old fade does not dim it; a
+        // delayed tip on a panel with no shutter node fades in too.
+        [Fact]
+        public void ATipShownAgainWhileItAnimatesKeepsItsOwnFade()
+        {
+            GameBoot.Start();
+            UIMgr.Instance.ShowTip("一");
+            SeeTip("一");
+            var tip = UIMgr.Instance.popPanelList.OfType<PanelTip>().First(t => t.tipStr.text == "一");
+            GameBoot.Seconds(0.5f);
+            UIMgr.Instance.ClearTip();
+            GameBoot.Frames(2);
+            UIMgr.Instance.ShowTip("二");
+            SeeTip("二");
+            Assert.Equal("二", tip.tipStr.text);
+            GameBoot.Seconds(1.5f);
+            Assert.Equal(1f, tip.canvasGroup.alpha);
+
+            tip.shutterNode = null;
+            tip.ShowTip("三", true, false, 0.5f);
+            GameBoot.Seconds(0.8f);
+            Assert.Equal(1f, tip.canvasGroup.alpha);
+        }
+
+        // Clearing all panels while one is still loading keeps that one from opening when it arrives.
+        [Fact]
+        public void ClearingAllPanelsStopsAPanelStillLoading()
+        {
+            GameBoot.Start();
+            UIMgr.Instance.AddPanelAsync<PanelCheat>(null);
+            UIMgr.Instance.ClearPopPanel(true);
+            GameBoot.Frames(30);
+            Assert.False(UIMgr.Instance.HasPopPanel<PanelCheat>());
+        }
+
+        // A world guide with no entity, refreshed again as after a drag, keeps its arrow where it was.
+        [Fact]
+        public void AWorldGuideRefreshedAgainKeepsItsArrow()
+        {
+            GameBoot.Start();
+            PanelGuide guide = null;
+            UIMgr.Instance.AddPanelAsync<PanelGuide>(null, (panel, errorMsg) => (guide = panel).Init(new SpawnGuideData { guideType = GuideType.OpenSupplyGuide }));
+            GameBoot.FramesUntil(() => guide != null, "the guide");
+            var x = guide.arrow.localPosition.x;
+            guide.RefreshGuide();
+            Assert.Equal(x, guide.arrow.localPosition.x, 3);
+        }
+
+        // A chest item with no display (gold) is neither counted nor stepped through: the count shows the items
+        // left to see and the next-step taps go through them and close the panel.
+        [Fact]
+        public void AChestItemWithNoDisplayIsSkipped()
+        {
+            var world = GameBoot.Start();
+            world.world.GetExistingSystem<OpenChestSystem>().AppendOpenChestData(1); // tech points and two cards
+            GameBoot.FramesUntil(() => world.entityManager.GetBuffer<OpenChestData>(world.singletonEntity)[0].state == OpenChestData.State.Opening, "the chest opened");
+            world.entityManager.GetBuffer<BagItemData>(world.singletonEntity).Add(new BagItemData { itemType = ItemType.Currency, id = 0, count = 100, rarity = -1 });
+            PanelOpenChest panel = null;
+            GameBoot.FramesUntil(() => (panel = UIMgr.Instance.GetPopPanel<PanelOpenChest>()) != null && panel.goodsCountNode.activeSelf, "the chest panel");
+            Assert.Equal("2", panel.goodsCountText.text);
+            for (int i = 0; i < 4; i++)
+            {
+                GameBoot.FramesUntil(() => panel.panelShowBagItems.nextStepBtn.activeInHierarchy, "the next step button");
+                GameBoot.Tap(panel.panelShowBagItems.nextStepBtn.transform);
+            }
+            Assert.True(panel.isClosed);
+            lock (GameBoot.Log) Assert.DoesNotContain(GameBoot.Log, l => l.StartsWith("Exception:"));
+        }
+
         // The rim on a screen taller than 9:20 sizes its top and bottom bars; at 9:16 no rim is made and the
         // switch-scene canvas is off.
         [Fact]
@@ -272,7 +341,7 @@ namespace Torrevan.Tests
                 GameBoot.Start();
                 var rim = UIMgr.Instance.switchSceneCanvas.GetComponentInChildren<PanelScreenFitRim>();
                 Assert.Equal(new[] { false, false, true, true }, rim.rimNodes.Select(n => n.gameObject.activeSelf));
-                Assert.Equal(60f, rim.rimNodes[2].sizeDelta.x, 3);
+                Assert.Equal(60f, rim.rimNodes[2].sizeDelta.y, 3);
             }
             finally { StandIn.Settings.ScreenHeight = 1920; }
             GameBoot.Start();

@@ -105,6 +105,8 @@ namespace Torrevan.UI
         /// </summary>
         public void RefreshGuide()
         {
+            // A world guide keeps its world position in spawnGuideData, so each refresh converts it once.
+            Vector3 arrowPosition = spawnGuideData.arrowPosition;
             if (!spawnGuideData.isUIPosition)
             {
                 if (spawnGuideData.entity != Entity.Null)
@@ -113,8 +115,8 @@ namespace Torrevan.UI
                     if (item != null)
                         spawnGuideData.arrowPosition = item.CachedTransform.position;
                 }
-                spawnGuideData.arrowPosition = UIMgr.Instance.ConvertWorldToCanvasPosition(spawnGuideData.arrowPosition);
-                arrow.localPosition = spawnGuideData.arrowPosition;
+                arrowPosition = UIMgr.Instance.ConvertWorldToCanvasPosition(spawnGuideData.arrowPosition);
+                arrow.localPosition = arrowPosition;
                 arrow.localPosition = new Vector3(arrow.localPosition.x + offsetX, arrow.localPosition.y + offsetY, arrow.localPosition.z);
             }
 
@@ -123,26 +125,26 @@ namespace Torrevan.UI
             switch (spawnGuideData.guideType)
             {
                 case GuideType.CreateWorkerGuide:
-                    arrow.position = spawnGuideData.arrowPosition;
+                    arrow.position = arrowPosition;
                     arrow.localPosition = new Vector3(arrow.localPosition.x, arrow.localPosition.y + offsetY, arrow.localPosition.z);
                     tweener = arrow.DOLocalMoveY(arrow.localPosition.y - 50, 1).SetLoops(-1, LoopType.Yoyo);
                     break;
                 case GuideType.OpenSupplyGuide:
-                    arrow.localPosition = spawnGuideData.arrowPosition;
+                    arrow.localPosition = arrowPosition;
                     arrow.localPosition = new Vector3(arrow.localPosition.x + offsetX, arrow.localPosition.y + offsetY, arrow.localPosition.z);
                     tweener = arrow.DOLocalMoveY(arrow.localPosition.y - 50, 1).SetLoops(-1, LoopType.Yoyo);
                     break;
                 case GuideType.MiningGuide:
                     content.SetActive(true);
                     guideText.text = TorrevanWorld.cfgData.GetTip(TipType.MiningGuideText);
-                    arrow.localPosition = spawnGuideData.arrowPosition;
+                    arrow.localPosition = arrowPosition;
                     arrow.localPosition = new Vector3(arrow.localPosition.x + offsetX, arrow.localPosition.y + offsetY, arrow.localPosition.z);
                     tweener = arrow.DOLocalMoveY(arrow.localPosition.y - 50, 1).SetLoops(-1, LoopType.Yoyo);
                     break;
                 case GuideType.WorkerSynthesisGuide:
                     content.SetActive(true);
                     guideText.text = TorrevanWorld.cfgData.GetTip(TipType.WorkerSynthesisGuideText);
-                    arrow.localPosition = spawnGuideData.arrowPosition;
+                    arrow.localPosition = arrowPosition;
                     arrow.localPosition = new Vector3(arrow.localPosition.x, arrow.localPosition.y + offsetY, arrow.localPosition.z);
                     tweener = arrow.DOLocalMoveY(arrow.localPosition.y - 50, 1).SetLoops(-1, LoopType.Yoyo);
                     break;

@@ -46,7 +46,7 @@ namespace Torrevan.UI
                         datas.Add(data);
 
                     panelShowBagItems.Init(datas, ItemCard.Usage.Reward);
-                    goodsCountText.text = (datas.Count - 1).ToString();
+                    goodsCountText.text = (panelShowBagItems.goodsCount - 1).ToString();
                     goodsCountNode.SetActive(true);
 
                     //显示宝箱动画
@@ -96,7 +96,10 @@ namespace Torrevan.UI
             var openChestDataList = TorrevanWorld.entityManager.GetBuffer<OpenChestData>(entity);
             openChestDataList.RemoveAt(0);
             
-            Object.Destroy(chestDisplayer.gameObject);
+            if (chestDisplayer)
+            {
+                Object.Destroy(chestDisplayer.gameObject);
+            }
             chestDisplayer = null;
             panelShowBagItems.RecycleAllItems();
             base.Close(isAnim);

@@ -50,7 +50,7 @@ namespace Torrevan.UI
                 {
                     rimNodes[i].gameObject.SetActive(true);
                     Vector2 sizeDelta = rimNodes[i].sizeDelta;
-                    sizeDelta.x = offset;
+                    sizeDelta.y = offset;
                     rimNodes[i].sizeDelta = sizeDelta;
                 }
             }

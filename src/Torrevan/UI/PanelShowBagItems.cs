@@ -44,7 +44,7 @@ namespace Torrevan.UI
             usage = (ItemCard.Usage)param;
             
             singleGoodsCount = 1;
-            goodsCount = bagItemDataList.Count;
+            goodsCount = 0;
             isShowFinish = false;
 
             RecycleAllItems();
@@ -62,6 +62,8 @@ namespace Torrevan.UI
 
                 if (item)
                 {
+                    // Only the items that have a display are counted and stepped through.
+                    goodsCount++;
                     var itemTran = item.transform;
                     itemTran.SetParent(singleGoodsParent);
                     itemTran.localPosition = Vector3.zero;

@@ -15,6 +15,8 @@ namespace Torrevan.UI
         public GameObject shutterNode;
 
         private Sequence seq;
+        private Sequence fadeSeq;
+        private Sequence shutterSeq;
         private bool isShowShutterBg = false;
 
         public void ShowTip(string str, bool isCloseable = true, bool isShowShutterBg = false, float delay = 0f, float stayDuration = 1)
@@ -25,6 +27,9 @@ namespace Torrevan.UI
             {
                 seq.Kill();
             }
+            // A tip shown again while it still animates drops its earlier fade and shutter sequences too.
+            fadeSeq.Kill();
+            shutterSeq.Kill();
 
             if (shutterNode)
             {
@@ -46,32 +51,32 @@ namespace Torrevan.UI
                 float fapStayDuration = 0.25f;
                 float shutSwitchDuration = 0.03f;
 
-                if (shutterNode.activeSelf && delay > 0)
+                if (shutterNode && shutterNode.activeSelf && delay > 0)
                 {
                     if (shutterNode)
                     {
                         shutterNode.SetActive(false);
                     }
 
-                    seq = DG.Tweening.DOTween.Sequence();
-                    seq.AppendInterval(delay);
-                    seq.onComplete = () =>
+                    shutterSeq = DG.Tweening.DOTween.Sequence();
+                    shutterSeq.AppendInterval(delay);
+                    shutterSeq.onComplete = () =>
                     {
                         shutterNode.SetActive(true);
                     };
-                    seq.SetAutoKill(true);
-                    seq.Play();
+                    shutterSeq.SetAutoKill(true);
+                    shutterSeq.Play();
                 }
 
                 canvasGroup.alpha = 0;
-                seq = DG.Tweening.DOTween.Sequence();
+                fadeSeq = DG.Tweening.DOTween.Sequence();
                 if (delay > 0)
                 {
-                    seq.AppendInterval(delay);
+                    fadeSeq.AppendInterval(delay);
                 }
-                seq.Append(canvasGroup.DOFade(1, fapStayDuration));
-                seq.Append(canvasGroup.DOFade(0, fapStayDuration - shutSwitchDuration).SetDelay(stayDuration + shutSwitchDuration));
-                seq.Play();
+                fadeSeq.Append(canvasGroup.DOFade(1, fapStayDuration));
+                fadeSeq.Append(canvasGroup.DOFade(0, fapStayDuration - shutSwitchDuration).SetDelay(stayDuration + shutSwitchDuration));
+                fadeSeq.Play();
 
                 scaleAnimNode.localScale = Vector3.zero;
                 seq = DG.Tweening.DOTween.Sequence();

@@ -161,6 +161,10 @@ namespace Torrevan.UI
 			var isSkipFind = HasPopPanel<PanelTip>();
 			AddPanelAsync<PanelTip>(null, (panel, errorMsg) =>
 			{
+				if (!panel)
+				{
+					return;
+				}
 				panel.isDestroyWhenRemoved = isSkipFind;
 				panel.ShowTip(msg, isCloseable, isShowShutterBg, delay, stayDuration);
 			}, false, isSkipFind, false);
@@ -455,8 +459,8 @@ namespace Torrevan.UI
 			}
 
 			{
-				// Also covers panels still loading. With a null type, Get returns panelIndex and
-				// Set applies it to every type already known.
+				// Also covers panels still loading. With a null type, the max index is panelIndex,
+				// the clear index -1, and Set applies the max to every type that asked for a panel.
 				var maxIndex = GetPanelMaxIndex(type);
 				var clearIndex = GetPanelClearIndex(type);
 				if (maxIndex > clearIndex)
@@ -507,7 +511,7 @@ namespace Torrevan.UI
 
 			if (type == null)
 			{
-				foreach (var key in new List<Type>(clearPanelIndexMap.Keys))
+				foreach (var key in new List<Type>(maxPanelIndexMap.Keys))
 				{
 					clearPanelIndexMap[key] = index;
 				}
@@ -526,7 +530,7 @@ namespace Torrevan.UI
 		{
 			if (type == null)
 			{
-				return panelIndex;
+				return -1;
 			}
 			if (!clearPanelIndexMap.TryGetValue(type, out var index))
 			{
