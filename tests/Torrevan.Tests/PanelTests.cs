@@ -296,13 +296,13 @@ namespace Torrevan.Tests
             Assert.False(UIMgr.Instance.HasPopPanel<PanelCheat>());
         }
 
-        // A world guide with no entity, refreshed again as after a drag, keeps its arrow where it was.
+        // A world guide with no entity, at a world point, refreshed again as after a drag, keeps its arrow where it was.
         [Fact]
         public void AWorldGuideRefreshedAgainKeepsItsArrow()
         {
             GameBoot.Start();
             PanelGuide guide = null;
-            UIMgr.Instance.AddPanelAsync<PanelGuide>(null, (panel, errorMsg) => (guide = panel).Init(new SpawnGuideData { guideType = GuideType.OpenSupplyGuide }));
+            UIMgr.Instance.AddPanelAsync<PanelGuide>(null, (panel, errorMsg) => (guide = panel).Init(new SpawnGuideData { guideType = GuideType.OpenSupplyGuide, arrowPosition = new Vector3(2, 100, 0) }));
             GameBoot.FramesUntil(() => guide != null, "the guide");
             var x = guide.arrow.localPosition.x;
             guide.RefreshGuide();
