@@ -9,6 +9,7 @@ namespace Unity.Mathematics
         public static int max(int x, int y) => x > y ? x : y;
         public static float max(float x, float y) => float.IsNaN(y) || x > y ? x : y;
         public static long min(long x, long y) => x < y ? x : y;
+        public static long max(long x, long y) => x > y ? x : y;
 
         public static int clamp(int x, int a, int b) => max(a, min(b, x));
 

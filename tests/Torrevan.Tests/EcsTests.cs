@@ -50,5 +50,29 @@ namespace Torrevan.Tests
             Assert.Equal(mine, Get<TargetData>(worker).mineTarget);
             Assert.Equal(full > attack ? full - attack : 0, Get<HealthData>(mine).currentHealth);
         }
+
+        // A tile whose prefab is missing: its load fails (Addressables logs it), the init still finishes.
+        [Fact]
+        public void EntityControllerInitFinishesThoughATilePrefabIsMissing()
+        {
+            var w = Start();
+            w.cfgData.entityCfgData.tiles.First(t => t.EntityType == EntityType.Obstacle).name = "P_NoSuchObstacle";
+            bool done = false;
+            new Torrevan.Controller.EntityController(w).Init(w.cfgData, () => done = true);
+            FramesUntil(() => done, "the init callback", 300);
+        }
+
+        // A worker's path agent that followed another one, then given a point: it heads for the point.
+        [Fact]
+        public void APathAgentGivenAPointStopsFollowingItsOldTarget()
+        {
+            var w = Start();
+            var cells = EmptyCells().Take(2).ToArray();
+            var ai = (Torrevan.PathFinding.PathFindingAI)w.entityController.GetPathFindingEntity(SpawnWorker(cells[0], 1));
+            ai.SetTarget(w.entityController.GetPathFindingEntity(SpawnWorker(cells[1], 1)));
+            ai.SetTarget(new Unity.Mathematics.float2(2, 3));
+            Frames(2);
+            Assert.Equal(new UnityEngine.Vector3(2, 3, 0), ai.aiPath.destination);
+        }
     }
 }

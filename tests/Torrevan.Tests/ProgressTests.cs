@@ -183,6 +183,29 @@ namespace Torrevan.Tests
             Assert.Equal(5, seen.Count);
         }
 
+        // A random chest hands out its card total over its kinds, each a positive count: the big chest over three
+        // kinds of common cards, the middle chest with no elite cards but two kinds of them.
+        [Fact]
+        public void ARandomChestHandsOutItsCardTotal()
+        {
+            var w = Start();
+            var middle = w.cfgData.GetChestCfgData(2);
+            middle.floorCardRarity1 = 0;
+            middle.cardKindRarity1 = 2;
+            foreach (var id in new[] { 3, 2 })
+            {
+                var panel = OpenChest(id);
+                var cards = w.entityManager.GetBuffer<BagItemData>(w.singletonEntity).Where(i => i.itemType == ItemType.Card).ToArray();
+                Assert.DoesNotContain(cards, c => c.count.ToDouble() <= 0);
+                Assert.Equal(w.cfgData.GetChestCfgData(id).randomCardTotalCount, cards.Sum(c => (int)c.count.ToDouble()));
+                FramesUntil(() =>
+                {
+                    if (panel.panelShowBagItems.nextStepBtn.activeInHierarchy) Tap(panel.panelShowBagItems.nextStepBtn.transform);
+                    return !UIMgr.Instance.HasPopPanel<PanelOpenChest>();
+                }, "the chest panel closed");
+            }
+        }
+
         static double MineGoldBuff() => Game.entityManager.GetBuffer<BuffEffectData>(Game.singletonEntity)[(int)BuffType.MineGold].value.ToDouble();
 
         /// <summary>A chest of the table's id on an empty cell, tapped: its panel, once open.</summary>
@@ -247,6 +270,32 @@ namespace Torrevan.Tests
             var w = Start(data);
             FramesUntil(() => UIMgr.Instance.HasPopPanel<PanelAFKReward>(), "the AFK reward panel again");
             Assert.InRange(w.GetSingleton<AFKData>().duration, 3600, 3620);
+        }
+
+        // Away too briefly for a reward, an hour's play, away half an hour: the reward counts the half hour. Played
+        // past the window's end, the reward still waiting, away ten minutes: the reward keeps its duration, the
+        // base field's timers make up the ten minutes only, the skip timer does not run back.
+        [Fact]
+        public void EachTimeAwayCountsOnceAndPlayNotAtAll()
+        {
+            var w = Start();
+            Entity baseField = All<BaseFieldData>().Single();
+            float SpawnTimer() => w.entityManager.GetBuffer<MultiTimerData>(baseField)[0].elapsed; // made up even when stopped
+
+            Away(30);
+            Assert.Equal(AFKData.RewardState.NoReward, w.GetSingleton<AFKData>().rewardState);
+            MoveClock(3600);
+            Away(1800);
+            var afk = w.GetSingleton<AFKData>();
+            Assert.Equal(AFKData.RewardState.WaitForGet, afk.rewardState);
+            Assert.InRange(afk.duration, 1800, 1801);
+
+            MoveClock(w.cfgData.constCfgData.afkRewardEffectiveTimeS);
+            float elapsed = SpawnTimer(), skipped = w.skipSimTimer.elapsed;
+            Away(600);
+            Assert.Equal((afk.duration, afk.rewardGoldCount), (w.GetSingleton<AFKData>().duration, w.GetSingleton<AFKData>().rewardGoldCount));
+            Assert.InRange(SpawnTimer() - elapsed, 599, 602);
+            Assert.True(w.skipSimTimer.elapsed >= skipped);
         }
 
         // ---- Guides ----
@@ -321,6 +370,18 @@ namespace Torrevan.Tests
                 FramesUntil(() => All<WorkerData>().Length == 3, "the saved workers");
                 Assert.Equal(before, Snapshot(w));
             }
+        }
+
+        // The save read a second time into the same world: the check points load again, none twice.
+        [Fact]
+        public void TheSaveReadAgainLoadsItsCheckPointsAgain()
+        {
+            var w = Start();
+            var storage = w.world.GetExistingSystem<PersistentStorageSystem>();
+            storage.SavePlayerData();
+            storage.Init();
+            storage.Init();
+            Assert.Equal(All<CheckPointData>().Length, w.playerData.storageCheckPointDatas.Count);
         }
 
         // Only finished guides are saved: after a restart the finished supply guide stays finished, the mining
@@ -430,6 +491,22 @@ namespace Torrevan.Tests
         {
             button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Frames(5);
+        }
+
+        /// <summary>The game paused, the clock moved on the given seconds, the game back.</summary>
+        static void Away(long seconds)
+        {
+            StandIn.Engine.Pause(true);
+            MoveClock(seconds);
+            StandIn.Engine.Pause(false);
+        }
+
+        /// <summary>The clock moved on while the game runs: the saved pause timestamps are that much older.</summary>
+        static void MoveClock(long seconds)
+        {
+            var storage = Game.world.GetExistingSystem<PersistentStorageSystem>();
+            foreach (var key in new[] { "AFK_REWARD_TIMESTAMP", "AFK_SKIP_TIME_TIMESTAMP" })
+                if (long.TryParse(storage.GetString(key), out long t)) storage.SetString(key, (t - seconds).ToString());
         }
 
         /// <summary>Quits the game, then moves the saved pause timestamps back as if the clock had moved on.</summary>

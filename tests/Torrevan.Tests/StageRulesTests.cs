@@ -100,6 +100,8 @@ namespace Torrevan.Tests
             Assert.Equal(MergeData.State.Idle, Get<MergeData>(to).state);
             Assert.False(w.entityManager.Exists(from));
             Assert.True(Cell(cells[1].row, cells[1].col).IsEmpty());
+            // Its path agent went with it, out of the displayer sets too.
+            Assert.DoesNotContain(w.entityController.displayerSetDict[EntityType.PathFindingEntity], d => !d);
         }
 
         [Fact]

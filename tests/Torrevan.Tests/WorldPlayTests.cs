@@ -35,6 +35,14 @@ namespace Torrevan.Tests
             Frames(2);
         }
 
+        /// <summary>The buy-worker button's screen point (its canvas's UI camera).</summary>
+        static Vector2 BuyButtonPoint()
+        {
+            var buy = Object.FindObjectOfType<GSGame>().transform.Find("Content/BuyWorkerButton");
+            Vector3 p = buy.GetComponentInParent<Canvas>().worldCamera.WorldToScreenPoint(buy.position);
+            return new Vector2(p.x, p.y);
+        }
+
         /// <summary>Taps through the chest, new-stage and card-unlock panels until done holds.</summary>
         static void PressPanelsUntil(System.Func<bool> done, string what)
         {
@@ -250,6 +258,7 @@ namespace Torrevan.Tests
             bool newStageShown = false, cardsShown = false;
             PressPanelsUntil(() =>
             {
+                Assert.InRange(Stage.currentStageRowTop, 0, w.GetGridData().rowCount - 1); // all markers passed: the top row
                 newStageShown |= Object.FindObjectOfType<PanelNewStage>()?.gameObject.activeInHierarchy == true;
                 cardsShown |= Stage.passStageAnimState == StageData.PassStageAnimState.ShowUnlockCards;
                 return Stage.id == nextId && Stage.State == StageData.StageState.NotPassed && Stage.passStageAnimState == StageData.PassStageAnimState.Idle;
@@ -303,6 +312,13 @@ namespace Torrevan.Tests
             TapWorld(((MineFieldDisplayer)w.entityController.GetDisplayer(field)).buildingUiDisplayer.autoIcon.transform.position);
             Frames(10);
             Assert.Null(Object.FindObjectOfType<PanelCardUpgrade>());
+
+            // A touch on the check point lifted over the UI (the buy button): no tap, and no click stays open.
+            StandIn.Touchscreen.Touch(TouchPhase.Began, ScreenPoint(checkPoint));
+            Frames(1);
+            StandIn.Touchscreen.Touch(TouchPhase.Ended, BuyButtonPoint());
+            Frames(2);
+            Assert.False(Game.GetSingleton<InputStateData>().isClicking);
         }
 
         [Fact]
@@ -334,6 +350,11 @@ namespace Torrevan.Tests
             Drag(three, ScreenPoint(0, 0));
             Assert.True(Em.Exists(miner) && Em.Exists(three), "no merge");
             Assert.Equal((0, 0), At(three));
+
+            // Lifted over the UI (the buy button): the drag ends all the same, on a free cell.
+            Drag(three, BuyButtonPoint());
+            Assert.False(Game.GetSingleton<InputStateData>().isDragging);
+            Assert.Equal(three, Cell(At(three).row, At(three).col).entity);
         }
 
         [Fact]

@@ -146,7 +146,7 @@ namespace Torrevan.AntiAddiction
         {
             get
             {
-                // Auto defers to CommonEnv, and On forces the check. Close, and any other value,
+                // Auto defers to CommonEnv, and On forces the check. Off, and any other value,
                 // turns it off.
                 var isAntiAddictionEnabled = SwitchState switch
                 {

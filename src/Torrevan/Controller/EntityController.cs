@@ -171,8 +171,10 @@ namespace Torrevan.Controller
                     prefabs.Add(entityType, prefabDict);
                 }
 
-                // Throws on a duplicate id for the same type.
-                prefabDict.Add(id, handle.Result.gameObject);
+                // Throws on a duplicate id for the same type. A failed load (logged by Addressables)
+                // adds nothing but still counts, so Init completes.
+                if (handle.Result != null)
+                    prefabDict.Add(id, handle.Result.gameObject);
 
                 if (callback != null)
                 {
@@ -376,6 +378,10 @@ namespace Torrevan.Controller
 
         public void RecyclePathFindingEntity(PathFindingEntity entity)
         {
+            // Leaves displayerSetDict too, as RecycleDisplayer does, so no destroyed object stays
+            // in it.
+            if (this.displayerSetDict.TryGetValue(entity.entityType, out var displayerSet))
+                displayerSet.Remove(entity);
             entity.OnRecycle();
             Object.Destroy(entity.gameObject);
         }

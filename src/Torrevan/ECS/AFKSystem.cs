@@ -57,9 +57,9 @@ namespace Torrevan.ECS
             var timestamp = timestampSystem.GetTimestampS();
 
             var key = RewardTimestampStorageKey;
-            // The reward timestamp is written only if none is stored, so repeated pauses before
-            // the reward is claimed keep measuring from the first pause. The skip-time timestamp
-            // below is overwritten on every pause.
+            // The reward timestamp is written only if none is stored, so repeated pauses while
+            // a reward waits to be claimed keep measuring from the first pause. The skip-time
+            // timestamp below is overwritten on every pause.
             if (GetSavedAFKTimestamp(key) <= 0)
             {
                 persistentStorageSystem.SetString(key, timestamp.ToString());
@@ -135,17 +135,16 @@ namespace Torrevan.ECS
             long duration;
             if (storedPauseTimestamp > 0)
             {
-                // The offline span keeps adding to duration until the reward is claimed. It is
-                // capped at afkRewardEffectiveTimeS only when a new reward window opens, for
-                // example 10000 s away with a 7200 s cap gives 7200.
+                // The reward counts from the first pause until it is claimed. Its duration is set,
+                // capped at afkRewardEffectiveTimeS, only when a new reward window opens, for
+                // example 10000 s away with a 7200 s cap gives 7200; a reward already waiting
+                // keeps the duration it was offered for.
                 duration = curTimestamp - storedPauseTimestamp;
                 if (duration > 0)
                 {
-                    //累计
-                    afkData.duration += duration;
                     if (duration >= torrevanWorld.cfgData.constCfgData.afkRewardThresholdSeconds && afkData.rewardState is AFKData.RewardState.NoReward or AFKData.RewardState.DenyGetReward)
                     {
-                        afkData.duration = math.min(afkData.duration,
+                        afkData.duration = math.min(duration,
                             torrevanWorld.cfgData.constCfgData.afkRewardEffectiveTimeS);
                         // rewardGoldCount is scaled by durationFactor just once, when the state
                         // moves to WaitForGet. Later resumes before claiming do not scale it
@@ -163,6 +162,11 @@ namespace Torrevan.ECS
                     curTimestamp = math.min(curTimestamp,
                         storedPauseTimestamp + torrevanWorld.cfgData.constCfgData.afkRewardEffectiveTimeS);
                 }
+
+                // With no reward waiting, the next pause opens a new window, so the time played
+                // from now on is not counted as time away.
+                if (afkData.rewardState != AFKData.RewardState.WaitForGet)
+                    ClearSavedAFKTimestamp(key);
             }
             else
             {
@@ -175,7 +179,11 @@ namespace Torrevan.ECS
             long skipDuration = 0;
             if (storedPauseTimestamp > 0)
             {
-                skipDuration = curTimestamp - storedPauseTimestamp;
+                // None when the last pause came after the end of the first pause's window.
+                skipDuration = math.max(0, curTimestamp - storedPauseTimestamp);
+                // Production and timers make up only the time since the last pause; the time
+                // before it was made up, or played, already.
+                duration = math.min(duration, timestampSystem.GetTimestampS() - storedPauseTimestamp);
             }
 
             //model data

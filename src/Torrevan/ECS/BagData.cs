@@ -9,7 +9,6 @@ namespace Torrevan.ECS
     /// Singleton-style bag component. Currencies are held as fields on it, and every other item
     /// type lives in the pocket buffer on pocketBufferEntity, with one PocketData per ItemType.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct BagData : IComponentData
     {
         public Entity bagEntity;

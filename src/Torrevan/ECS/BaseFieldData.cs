@@ -8,7 +8,6 @@ namespace Torrevan.ECS
     /// Base state for worker spawning. The two index constants select entries in a MultiTimerData
     /// buffer.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct BaseFieldData : IComponentData
     {
         public const int SPAWN_WORKER_TIMER_DATA_INDEX = 0;

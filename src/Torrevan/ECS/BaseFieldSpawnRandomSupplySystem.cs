@@ -54,8 +54,8 @@ namespace Torrevan.ECS
                     accumulatedWeight += cfgData.weight;
                 }
 
-                // 随机权重
-                var randomValue = random.NextInt(0, accumulatedWeight + 1);
+                // 随机权重 (1 to the total, so each entry gets as many chances as its weight)
+                var randomValue = random.NextInt(1, accumulatedWeight + 1);
                 var curAccumulatedWeight = 0;
                 RandomSupplyCfgData randomSupplyCfgData = null;
 

@@ -3,7 +3,6 @@ using Fenleno.Data;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct BuildingData : IComponentData
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Fenleno.Utils;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct CellPosData : IComponentData
     {
         public int row;

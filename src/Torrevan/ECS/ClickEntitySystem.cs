@@ -32,7 +32,8 @@ namespace Torrevan.ECS
 
         protected override void OnUpdate()
         {
-            if (UITool.IsPointerOverUIObject())
+            // A finger over the UI starts nothing, but its release still ends the click.
+            if (UITool.IsPointerOverUIObject() && !InputTool.GetTouchState(UnityEngine.TouchPhase.Ended))
             {
                 return;
             }

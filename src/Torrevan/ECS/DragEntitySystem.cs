@@ -43,7 +43,8 @@ namespace Torrevan.ECS
 
         protected override void OnUpdate()
         {
-            if (UITool.IsPointerOverUIObject())
+            // A finger over the UI starts and moves nothing, but its release still ends the drag.
+            if (UITool.IsPointerOverUIObject() && !InputTool.GetTouchState(UnityEngine.TouchPhase.Ended))
             {
                 return;
             }

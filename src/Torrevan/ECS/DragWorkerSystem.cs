@@ -64,8 +64,8 @@ namespace Torrevan.ECS
                 {
                     // Lists every worker that could be a merge partner; the array is Temp, so it
                     // only lives for this update.
-                    jobWithHitEntityQuery = entityManager.CreateEntityQuery(typeof(MergeData), ComponentType.ReadOnly<WorkerData>(),
-                                                                            ComponentType.ReadOnly<LevelData>(), ComponentType.ReadOnly<UnloadData>());
+                    jobWithHitEntityQuery = GetEntityQuery(typeof(MergeData), ComponentType.ReadOnly<WorkerData>(),
+                                                           ComponentType.ReadOnly<LevelData>(), ComponentType.ReadOnly<UnloadData>());
                     jobWithHitEntityArray = jobWithHitEntityQuery.ToEntityArray(Allocator.Temp);
                 }
 

@@ -3,7 +3,6 @@ using Unity.Entities;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct MineData : IComponentData
     {
         /// <summary>

@@ -4,7 +4,6 @@ using UnityEngine.Scripting;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct MineRangeData : IComponentData
     {
         public int offsetRow;

@@ -296,13 +296,13 @@ namespace Torrevan.ECS
             {
                 for (int j = 0; j < entities.Length - i - 1; j++)
                 {
-                    if (targetData.manualTarget != Entity.Null && entities[j] == targetData.manualTarget)
+                    if (targetData.manualTarget != Entity.Null && entities[j] == targetData.manualTarget && mineHealths[j] > 0)
                         continue;
 
                     // Swap forward when the current slot is dead or empty, or when the next slot
-                    // is alive with less health, or when the next slot is the manual target. The
-                    // check above keeps the manual target from ever being moved back.
-                    if (mineHealths[j] <= 0 || (mineHealths[j] > mineHealths[j + 1] && mineHealths[j + 1] > 0) || targetData.manualTarget != Entity.Null && entities[j + 1] == targetData.manualTarget)
+                    // is alive with less health, or when the next slot is the live manual target.
+                    // The check above keeps a live manual target from ever being moved back.
+                    if (mineHealths[j] <= 0 || (mineHealths[j] > mineHealths[j + 1] && mineHealths[j + 1] > 0) || targetData.manualTarget != Entity.Null && entities[j + 1] == targetData.manualTarget && mineHealths[j + 1] > 0)
                     {
                         (mineHealths[j], mineHealths[j + 1]) = (mineHealths[j + 1], mineHealths[j]);
                         (entities[j], entities[j + 1]) = (entities[j + 1], entities[j]);

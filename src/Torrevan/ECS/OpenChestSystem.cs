@@ -228,10 +228,9 @@ namespace Torrevan.ECS
                 sectionList.Add(maxWeight);
             }
 
-            // The roll runs from 0 to the total inclusive and matches the first bound it does not
-            // pass, so the first entry also catches a roll of 0 and gets one more chance than its
-            // weight.
-            int randomWeight = Random.Range(0, maxWeight + 1);
+            // The roll runs from 1 to the total inclusive and matches the first bound it does not
+            // pass, so each entry gets as many chances as its weight.
+            int randomWeight = Random.Range(1, maxWeight + 1);
             for (int i = 0; i < sectionList.Count; i++)
             {
                 if (randomWeight <= sectionList[i])
@@ -280,12 +279,12 @@ namespace Torrevan.ECS
                 if (i != cardKind.Count - 1)
                 {
                     // The int Range excludes m, so each step adds 1 to m-1, and with m of 1 or
-                    // less it returns 1.
-                    totalCardCount += Random.Range(1, m);
-                    // The running total is stored rather than the step, so later entries hold
-                    // cumulative sums, and the last entry takes cardCount minus the sum of all
-                    // earlier steps.
-                    kindCardCountList.Add(totalCardCount);
+                    // less it returns 1; no step takes more than the cards still left.
+                    int step = math.min(Random.Range(1, m), cardCount - totalCardCount);
+                    totalCardCount += step;
+                    // Each entry holds its own step, and the last entry takes cardCount minus
+                    // the sum of all earlier steps.
+                    kindCardCountList.Add(step);
                 }
                 else
                 {

@@ -2,7 +2,6 @@ using Unity.Entities;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct PassStageData : IComponentData
     {
         /// <summary>

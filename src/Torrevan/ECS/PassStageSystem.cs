@@ -109,7 +109,8 @@ namespace Torrevan.ECS
 		protected override void OnUpdate() {
 			var gridData = GetSingleton<GridData>();
 			var mineWellsArray = mineWellsEntityQuery.ToEntityArray(Allocator.TempJob);
-			int rowTop = int.MaxValue;
+			// With every marker passed, the stage reaches the grid's top row.
+			int rowTop = gridData.rowCount - 1;
 			int rowBottom = int.MinValue;
 			Entities.ForEach((ref PassStageData passStageData, in CellPosData cellPosData) => {
 				if (passStageData.state == PassStageData.State.NotReady) {
@@ -143,8 +144,8 @@ namespace Torrevan.ECS
 			}).WithoutBurst().Run();
 			mineWellsArray.Dispose();
 			
-			// The stage data is only updated when at least one marker is passed; otherwise rowTop
-			// could still be int.MaxValue.
+			// The stage data is only updated when at least one marker is passed; otherwise
+			// rowBottom would still be int.MinValue.
 			var isNewStage = rowBottom != int.MinValue;
 			if (isNewStage) {
 				var stageData = GetSingleton<StageData>();

@@ -6,7 +6,6 @@ namespace Torrevan.ECS
     /// <summary>
     /// time packs four ints in one int4.
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct RemainTimeData : IComponentData
     {
         public bool beAttacked;

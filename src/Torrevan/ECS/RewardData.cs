@@ -4,7 +4,6 @@ using Fenleno.Data;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct RewardData : IComponentData
     {
         /// <summary>

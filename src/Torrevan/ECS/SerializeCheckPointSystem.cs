@@ -25,6 +25,11 @@ namespace Torrevan.ECS {
 			entityJsonObject.Add("state", (int)data.state);
 		}
 		
+		protected override void OnDeserializeStart() {
+			// Cleared so a second load into the same world does not Add a position twice.
+			torrevanWorld.playerData.storageCheckPointDatas.Clear();
+		}
+
 		protected override void DeserializeEntity(JObject entityJsonObject, CellPosData cellPosData) {
 			// Throws if the saved entry lacks "state", or if two entries share a position.
 			torrevanWorld.playerData.storageCheckPointDatas.Add(cellPosData.Position, (CheckPointData.State)entityJsonObject["state"]!.Value<int>());

@@ -7,7 +7,6 @@ namespace Torrevan.ECS
     /// <summary>
     /// 记录当前Stage相关的数据
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct StageData : IComponentData
     {
         public bool isEnterNewStage;

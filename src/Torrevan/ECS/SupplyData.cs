@@ -6,7 +6,6 @@ using Fenleno.Data;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct SupplyData : IComponentData
     {
         /// <summary>

@@ -11,7 +11,6 @@ namespace Torrevan.ECS
     ///     持续方式有两种:1)继续计时，2)重置计时
     ///     建议配合IEnableableComponent使用
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct TimerData : IComponentData
     {
         /// <summary>

@@ -11,7 +11,6 @@ namespace Torrevan.ECS
     /// <summary>
     /// 挖矿系统状态机
     /// </summary>
-    [GenerateAuthoringComponent]
     public struct UnloadData : IComponentData
     {
         /// <summary>

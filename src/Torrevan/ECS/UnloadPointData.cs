@@ -3,7 +3,6 @@ using UnityEngine.Scripting;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct UnloadPointData : IComponentData
     {
         /// <summary>

@@ -328,7 +328,7 @@ namespace Torrevan.ECS
 
                                 // 查找最近的空闲卸载点
                                 var entityQuery =
-                                EntityManager.CreateEntityQuery(ComponentType.ReadOnly<UnloadPointData>());
+                                GetEntityQuery(ComponentType.ReadOnly<UnloadPointData>());
                                 var unloadPoints = entityQuery.ToEntityArray(Allocator.Temp);
                                 var minDistance = float.MaxValue;
                                 var targetPoint = Entity.Null;

@@ -3,7 +3,6 @@ using Unity.Mathematics;
 
 namespace Torrevan.ECS
 {
-    [GenerateAuthoringComponent]
     public struct WorkerData : IComponentData
     {
         /// <summary>

@@ -44,11 +44,14 @@ namespace Torrevan.PathFinding
         
         public void SetTarget(Vector3 target)
         {
+            // A point replaces any followed target, which would overwrite it every frame.
+            destSetter.target = null;
             aiPath.destination = target;
         }
         
         public void SetTarget(float2 target)
         {
+            destSetter.target = null;
             aiPath.destination = new Vector3(target.x, target.y, 0);
         }
 
