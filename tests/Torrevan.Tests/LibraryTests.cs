@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using Fenleno.Data;
 using Fenleno.IO;
@@ -294,7 +293,7 @@ namespace Torrevan.Tests
             Assert.Equal(0.5f, ConfigTool.FromJson<List<ConstCfgData>>("[{\"attackInterval\":0.5}]")[0].attackInterval);
             // Another building's advance rows first: the building's own reached rows still multiply (2 * 3).
             var cfg = new TorrevanCfgData();
-            typeof(TorrevanCfgData).GetField("buildingAdvanceDataList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cfg,
+            typeof(TorrevanCfgData).GetField("buildingAdvanceDataList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(cfg,
                 ConfigTool.FromJson<List<BuildingAdvanceCfgData>>("[{\"id\":1,\"highestLevel\":10,\"goldMultiple\":5},{\"id\":0,\"highestLevel\":10,\"goldMultiple\":2},{\"id\":0,\"highestLevel\":25,\"goldMultiple\":3},{\"id\":0,\"highestLevel\":50,\"goldMultiple\":4}]"));
             Assert.Equal((BigNumber)6, cfg.GetBuildingAdvanceDataGoldMultiple(0, 30));
             // A supply's decimal parameter on a device whose locale writes a decimal comma.
