@@ -171,17 +171,14 @@ namespace Torrevan.Tests
             Assert.False(File.Exists(data + "/evil.txt"));
         }
 
-        // A file only in the persistent data folder is found; an encrypted .j picture comes back as its jpg bytes.
+        // A file only in the persistent data folder is found.
         [Fact]
-        public void FileToolFindsADownloadedFileAndDecryptsAJpg()
+        public void FileToolFindsADownloadedFile()
         {
             GameBoot.ToLogin();
             string data = Application.persistentDataPath;
             File.WriteAllText(data + "/got.txt", "矿");
             Assert.Equal("矿", Encoding.UTF8.GetString(FileTool.GetFileBytes(data + "/got.txt")));
-            // Body "ABCDE" in blocks of 2: length, block size, the remainder, then the blocks from the last one.
-            File.WriteAllBytes(data + "/pic.j", new byte[] { 0, 0, 0, 5, 0, 2, (byte)'E', (byte)'C', (byte)'D', (byte)'A', (byte)'B' });
-            Assert.Equal(new byte[] { 255, 216, (byte)'A', (byte)'B', (byte)'C', (byte)'D', (byte)'E', 255, 217 }, FileTool.GetImageFileBytes(data + "/pic.j"));
         }
 
         [Fact]

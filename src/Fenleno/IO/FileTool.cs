@@ -928,7 +928,7 @@ namespace Fenleno.IO
             {
                return DecryptImageData(sourceBytes, ImageFileType.Png);
             }
-            else if (ext.Equals(".j"))
+            else if (ext.Equals(",j"))
             {
                return DecryptImageData(sourceBytes, ImageFileType.Jpg);
             }
@@ -958,7 +958,7 @@ namespace Fenleno.IO
          Jpg,
       }
       /**
-       * 获取解密的图片二进制  .p  PNG图片  .j JPG图片
+       * 获取解密的图片二进制  ,p  PNG图片  ,j JPG图片
        */
       private static byte[] DecryptImageData(byte[] bytes, ImageFileType type)
       {
@@ -978,7 +978,7 @@ namespace Fenleno.IO
             prefixBytes = new byte[] { (byte)255, (byte)216 };
             suffixBytes = new byte[] { (byte)255, (byte)217 };
          }
-         StreamReader reader = StreamReader.CreateSegmentStreamReader(bytes);
+         StreamReader reader = null;
          if (reader == null)
          {
             return null;
