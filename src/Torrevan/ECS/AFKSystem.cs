@@ -129,6 +129,8 @@ namespace Torrevan.ECS
             SetComponent(config, afkData);
 
             var curTimestamp = timestampSystem.GetTimestampS();
+            // curTimestamp may be capped below; the resume time itself stays here.
+            var resumeTimestamp = curTimestamp;
 
             var key = RewardTimestampStorageKey;
             var storedPauseTimestamp = GetSavedAFKTimestamp(key);
@@ -183,7 +185,7 @@ namespace Torrevan.ECS
                 skipDuration = math.max(0, curTimestamp - storedPauseTimestamp);
                 // Production and timers make up only the time since the last pause; the time
                 // before it was made up, or played, already.
-                duration = math.min(duration, timestampSystem.GetTimestampS() - storedPauseTimestamp);
+                duration = math.min(duration, resumeTimestamp - storedPauseTimestamp);
             }
 
             //model data
