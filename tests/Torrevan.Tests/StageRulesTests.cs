@@ -123,7 +123,16 @@ namespace Torrevan.Tests
                 open.state = MineWellsData.State.Open;
                 Set(well, open);
             }
+            // A worker waits to unload, every unload point taken, when the exit launches.
+            Entity waiting = SpawnWorker(EmptyCells().First(), 1);
+            foreach (var point in All<UnloadPointData>())
+                Set(point, new UnloadPointData { unloadingEntity = waiting });
+            var unload = Get<UnloadData>(waiting);
+            unload.curStock = unload.maxStock;
+            unload.targetState = UnloadData.State.WaitForUnload;
+            Set(waiting, unload);
             Frames(1);
+            Assert.Equal(UnloadData.State.WaitForUnload, Get<UnloadData>(waiting).state);
             Click(exit);
             Frames(1);
             float launch = Get<ExitData>(exit).launchDuration;
@@ -133,6 +142,14 @@ namespace Torrevan.Tests
             Seconds(launch / 2);
             FramesUntil(() => w.GetSingleton<StageData>().id == 1 && w.GetSingleton<StageData>().State == StageData.StageState.NotPassed, "the next stage", 300);
             Assert.Equal(w.cfgData.GetStageInfoCfgData(w.themeType, 1).workerCountLimit, w.GetSingleton<StageData>().maxWorkerSlotCount);
+
+            // On the next stage a worker with a full stock is not held up by the one gone: it unloads.
+            Entity worker = SpawnWorker(EmptyCells().First(), 1);
+            Set(worker, unload);
+            var gold = Gold;
+            FramesUntil(() => Get<UnloadData>(worker).state == UnloadData.State.Unloading, "the unloading", 600);
+            Assert.True(Gold > gold);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception:"));
         }
 
         [Fact]

@@ -250,6 +250,7 @@ namespace Torrevan.ECS
         protected override void OnUpdate()
         {
             var deltaTime = Time.DeltaTime;
+            PassStageClearQueue();
 
             Entities
                 .WithStoreEntityQueryInField(ref unloadQuery)
