@@ -75,13 +75,13 @@ public class EventCenter<E>
         // OnTargetDestroy cannot remove them.
         if (recordTarget && callBack.Target is Object)
         {
-            List<EventAndDelegate> list2;
-            if (!targetTable.TryGetValue(callBack.Target, out list2))
+            List<EventAndDelegate> targetRecords;
+            if (!targetTable.TryGetValue(callBack.Target, out targetRecords))
             {
-                list2 = new List<EventAndDelegate>();
-                targetTable.Add(callBack.Target, list2);
+                targetRecords = new List<EventAndDelegate>();
+                targetTable.Add(callBack.Target, targetRecords);
             }
-            list2.Add(new EventAndDelegate(eventType, callBack));
+            targetRecords.Add(new EventAndDelegate(eventType, callBack));
         }
 
         return list;
@@ -107,22 +107,22 @@ public class EventCenter<E>
         // list exists.
         if (recordTarget && callBack.Target is Object)
         {
-            List<EventAndDelegate> list2;
-            if (targetTable.TryGetValue(callBack.Target, out list2))
+            List<EventAndDelegate> targetRecords;
+            if (targetTable.TryGetValue(callBack.Target, out targetRecords))
             {
-                for (int i = 0; i < list2.Count; i++)
+                for (int i = 0; i < targetRecords.Count; i++)
                 {
                     // One record of this handler under this event goes, as one listener does;
                     // records under other events stay for OnTargetDestroy.
-                    if (list2[i].callback == callBack && EqualityComparer<E>.Default.Equals(list2[i].eventType, eventType))
+                    if (targetRecords[i].callback == callBack && EqualityComparer<E>.Default.Equals(targetRecords[i].eventType, eventType))
                     {
-                        list2.RemoveAt(i);
+                        targetRecords.RemoveAt(i);
                         break;
                     }
                 }
                 // Empty target lists are dropped so the table does not keep destroyed objects as
                 // keys.
-                if (list2.Count == 0)
+                if (targetRecords.Count == 0)
                 {
                     targetTable.Remove(callBack.Target);
                 }
@@ -663,18 +663,18 @@ public class EventCenter<E>
             // Safe to enumerate: the loop changes event lists, not this target list.
             foreach (var item in list)
             {
-                List<Delegate> list2;
-                if (eventTable.TryGetValue(item.eventType, out list2))
+                List<Delegate> eventListeners;
+                if (eventTable.TryGetValue(item.eventType, out eventListeners))
                 {
-                    int index = list2.IndexOf(item.callback);
+                    int index = eventListeners.IndexOf(item.callback);
                     if (index >= 0)
                     {
-                        list2.RemoveAt(index);
+                        eventListeners.RemoveAt(index);
                     }
                 }
-                if (eventOnceTable.TryGetValue(item.eventType, out list2))
+                if (eventOnceTable.TryGetValue(item.eventType, out eventListeners))
                 {
-                    list2.Remove(item.callback);
+                    eventListeners.Remove(item.callback);
                 }
             }
             // Removing the key last keeps the record list valid while it is walked.
