@@ -151,33 +151,33 @@ public static class BitConverterWithoutGC
     /// </summary>
     public static unsafe void GetBytes(short value, byte[] buffer)
     {
-        fixed (byte* numRef = buffer)
+        fixed (byte* ptr = buffer)
         {
-            *(short*)numRef = value;
+            *(short*)ptr = value;
         }
     }
 
     public static unsafe void GetBytes(int value, byte[] buffer)
     {
-        fixed (byte* numRef = buffer)
+        fixed (byte* ptr = buffer)
         {
-            *(int*)numRef = value;
+            *(int*)ptr = value;
         }
     }
 
     public static unsafe void GetBytes(long value, byte[] buffer)
     {
-        fixed (byte* numRef = buffer)
+        fixed (byte* ptr = buffer)
         {
-            *(long*)numRef = value;
+            *(long*)ptr = value;
         }
     }
 
     public static unsafe void GetBytes(float value, byte[] buffer)
     {
-        fixed (byte* numRef = buffer)
+        fixed (byte* ptr = buffer)
         {
-            *(float*)numRef = value;
+            *(float*)ptr = value;
         }
     }
 }
