@@ -86,8 +86,7 @@ public class I18N
                 string v = values[counter];
                 for (int j = 0; j < v.Length; j++)
                 {
-                    char v1 = v[j];
-                    key.Add(v1);
+                    key.Add(v[j]);
                 }
             }
             else
