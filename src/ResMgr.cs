@@ -376,8 +376,7 @@ public class ResMgr : Singleton<ResMgr>
             }
         }else
         {
-            var ret = default(T);
-            callback?.Invoke(ret, "RuntimeKey is not string, guid:" + reference.AssetGUID, param);
+            callback?.Invoke(default(T), "RuntimeKey is not string, guid:" + reference.AssetGUID, param);
         }
     }
 
