@@ -209,9 +209,7 @@ public class ResMgr : Singleton<ResMgr>
 
     public string GetDownloadedCataloglogPath(string resVersion)
     {
-        string cataloglogPath =
-            Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update_" + resVersion + ".json"; 
-        return cataloglogPath;
+        return Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update_" + resVersion + ".json";
     }
     
     private void OnCatalogLoadCompleted(AsyncOperationHandle<IResourceLocator> obj)
