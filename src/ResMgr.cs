@@ -163,14 +163,14 @@ public class ResMgr : Singleton<ResMgr>
         // Clear runs first so that no cached asset, in-flight entry or transformed path from the
         // old catalogue survives the reload.
         Clear();
-        string cataloglogPath = GetDownloadedCataloglogPath(resVersion);
-        Debug.Log($"ReloadCatalog path:{cataloglogPath}");
+        string catalogPath = GetDownloadedCatalogPath(resVersion);
+        Debug.Log($"ReloadCatalog path:{catalogPath}");
         // Falls back to the shipped catalog.json when no downloaded catalogue exists for this
         // version.
-        if (!File.Exists(cataloglogPath))
+        if (!File.Exists(catalogPath))
         {
-            cataloglogPath = Addressables.RuntimePath + "/catalog.json";
-            Debug.Log($"ReloadCatalog file does not exists, start to load catalog from package:\n{cataloglogPath}");
+            catalogPath = Addressables.RuntimePath + "/catalog.json";
+            Debug.Log($"ReloadCatalog file does not exists, start to load catalog from package:\n{catalogPath}");
         }
         else
         {
@@ -178,7 +178,7 @@ public class ResMgr : Singleton<ResMgr>
         }
 
         reloadCatalogCallback = callback;
-        Addressables.LoadContentCatalogAsync(cataloglogPath).Completed += OnCatalogLoadCompleted;
+        Addressables.LoadContentCatalogAsync(catalogPath).Completed += OnCatalogLoadCompleted;
     }
 
     /// <summary>
@@ -192,13 +192,13 @@ public class ResMgr : Singleton<ResMgr>
             return true;
         }
 
-        string cataloglogPath = GetDownloadedCataloglogPath(curResVersion);
-        if (!File.Exists(cataloglogPath))
+        string catalogPath = GetDownloadedCatalogPath(curResVersion);
+        if (!File.Exists(catalogPath))
         {
             return false;
         }
         
-        string hashFilePath = cataloglogPath.Replace(".json", ".hash");
+        string hashFilePath = catalogPath.Replace(".json", ".hash");
         if (!File.Exists(hashFilePath))
         {
             return false;
@@ -207,7 +207,7 @@ public class ResMgr : Singleton<ResMgr>
         return true;
     }
 
-    public string GetDownloadedCataloglogPath(string resVersion)
+    public string GetDownloadedCatalogPath(string resVersion)
     {
         return Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update_" + resVersion + ".json";
     }
@@ -242,10 +242,10 @@ public class ResMgr : Singleton<ResMgr>
         string logPath = Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update.json";
         if (!File.Exists(logPath))
         {
-            logPath = GetDownloadedCataloglogPath(preResVersion);
+            logPath = GetDownloadedCatalogPath(preResVersion);
         }
         
-        string newLogPath = GetDownloadedCataloglogPath(resVersion);
+        string newLogPath = GetDownloadedCatalogPath(resVersion);
         string hashPath = logPath.Replace(".json", ".hash");
         string newHashPath = newLogPath.Replace(".json", ".hash");
         

@@ -100,14 +100,14 @@ namespace Torrevan.Tests
             Assert.Equal("Downloaded", Load("UI/P_PanelTip.prefab").name);
 
             // A downloaded catalog of the version replaces the shipped one.
-            File.WriteAllText(ResMgr.Instance.GetDownloadedCataloglogPath("0.0.0.2"), "{\"Tip\": \"UI/P_PanelTip.prefab\"}");
+            File.WriteAllText(ResMgr.Instance.GetDownloadedCatalogPath("0.0.0.2"), "{\"Tip\": \"UI/P_PanelTip.prefab\"}");
             done = false;
             ResMgr.Instance.ReloadCatalog(() => done = true, "0.0.0.2");
             GameBoot.FramesUntil(() => done, "the downloaded catalog");
             Assert.Equal("Downloaded", Load("Tip").name);
 
             // A catalog that fails to load still calls back, and the last one's keys still resolve.
-            File.WriteAllText(ResMgr.Instance.GetDownloadedCataloglogPath("0.0.0.3"), "{\"Tip\": {\"type\": \"NoSuchType\"}}");
+            File.WriteAllText(ResMgr.Instance.GetDownloadedCatalogPath("0.0.0.3"), "{\"Tip\": {\"type\": \"NoSuchType\"}}");
             done = false;
             ResMgr.Instance.ReloadCatalog(() => done = true, "0.0.0.3");
             GameBoot.FramesUntil(() => done, "the failed catalog");
