@@ -239,44 +239,44 @@ public class ResMgr : Singleton<ResMgr>
     {
         //旧下载文件：catalog_update.json、catalog_update.hash
         //新catalog_update_[ResVersion].json   catalog_update_[ResVersion].hash
-        string logPath = Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update.json";
-        if (!File.Exists(logPath))
+        string catalogPath = Singleton<UpdateMgr>.Instance.DownloadResPath + "/catalog_update.json";
+        if (!File.Exists(catalogPath))
         {
-            logPath = GetDownloadedCatalogPath(preResVersion);
+            catalogPath = GetDownloadedCatalogPath(preResVersion);
         }
         
-        string newLogPath = GetDownloadedCatalogPath(resVersion);
-        string hashPath = logPath.Replace(".json", ".hash");
-        string newHashPath = newLogPath.Replace(".json", ".hash");
+        string newCatalogPath = GetDownloadedCatalogPath(resVersion);
+        string hashPath = catalogPath.Replace(".json", ".hash");
+        string newHashPath = newCatalogPath.Replace(".json", ".hash");
         
-        if (File.Exists(logPath))
+        if (File.Exists(catalogPath))
         {
             try
             {
                 // File.Move fails when the target exists, so any earlier file with the new name is
                 // deleted first.
-                if (File.Exists(newLogPath))
+                if (File.Exists(newCatalogPath))
                 {
-                    File.Delete(newLogPath);
+                    File.Delete(newCatalogPath);
                 }
             }
             catch (Exception e)
             {
-                Debug.LogError($"Delete:{newLogPath} Exception:{e.Message}\n{e.StackTrace}");
+                Debug.LogError($"Delete:{newCatalogPath} Exception:{e.Message}\n{e.StackTrace}");
             }
 
             try
             {
-                File.Move(logPath, newLogPath);
+                File.Move(catalogPath, newCatalogPath);
             }
             catch (Exception e)
             {
-                Debug.LogError($"Move:{logPath} -> {newLogPath} Exception:{e.Message}\n{e.StackTrace}");
+                Debug.LogError($"Move:{catalogPath} -> {newCatalogPath} Exception:{e.Message}\n{e.StackTrace}");
             }
         }
         else
         {
-            Debug.LogError($"Download CatalogPath Not Exists:{logPath}");
+            Debug.LogError($"Download CatalogPath Not Exists:{catalogPath}");
         }
         
         if (File.Exists(hashPath))
