@@ -727,7 +727,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecond(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -766,7 +766,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecondBag(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -803,7 +803,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecondCard(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -842,7 +842,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNRaceShortShowTimeDataBySecond(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
