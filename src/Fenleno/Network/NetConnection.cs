@@ -801,8 +801,8 @@ namespace Fenleno.Network
                         reconnectLeftTime--;
                         // The Reconnect flag is replaced, so the client shows an uncloseable
                         // progress tip and does not start its own reconnect.
-                        error.SetHandleType((NetErrorHandleType)(NetErrorHandleType.ShowUncloseableMsg |
-                                                                 NetErrorHandleType.AutoReconnect));
+                        error.SetHandleType(NetErrorHandleType.ShowUncloseableMsg |
+                                            NetErrorHandleType.AutoReconnect);
                         // 处理error,防止上层处理了RECONNECT
                         int tipsIndex;
                         if (reconnectFailFlag)
