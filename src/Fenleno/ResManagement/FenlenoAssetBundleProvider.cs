@@ -91,7 +91,7 @@ namespace Fenleno.ResManagement
             uint crc = m_Options == null ? 0 : m_Options.Crc;
             //这里索引固定最大20
             uint encriptByte = (uint)((crc == 0) ? 0 : ((crc % FenlenoAssetBundleProvider.ENCRIPT_CODE) + 1));
-            m_RequestOperation = AssetBundle.LoadFromFileAsync(m_AssetBundlePath, (uint)crc, encriptByte);
+            m_RequestOperation = AssetBundle.LoadFromFileAsync(m_AssetBundlePath, crc, encriptByte);
             m_RequestOperation.completed += LocalRequestOperationCompleted;
             // Registered after the completed handler is attached; Add throws if this path is
             // somehow already pending.
