@@ -91,11 +91,11 @@ namespace Fenleno.UI
                 }
 
                 var _rect = new Rect(rectPosition, rects[i].size);
-                var flag = _rect.Overlaps(maskRect);
+                var isOverlapping = _rect.Overlaps(maskRect);
 
                 // Visible items get back their recorded scale, not one, so custom scales survive
                 // scrolling.
-                items[i].localScale = flag ? _scale : Vector3.zero;
+                items[i].localScale = isOverlapping ? _scale : Vector3.zero;
             }
         }
     }

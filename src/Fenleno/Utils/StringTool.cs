@@ -533,12 +533,12 @@ namespace Fenleno.Utils {
             int tempIndex = -1;
             int i = 0;
             int LastIndex = -1;
-            bool flag = false;
+            bool inDigitRun = false;
             while (true) {
                 // At the end of the string a run of digits still open is counted as a number too.
                 // For example "a12b34" with index 1 returns 34.
                 if (i >= str.Length) {
-                    if (flag) {
+                    if (inDigitRun) {
                         tempIndex++;
                         if (tempIndex == index) {
                             result = int.Parse(str.Substring(LastIndex, i - LastIndex));
@@ -548,9 +548,9 @@ namespace Fenleno.Utils {
                     break;
                 }
 
-                if (!flag) {
+                if (!inDigitRun) {
                     if (Char.IsDigit(str[i])) {
-                        flag = true;
+                        inDigitRun = true;
                         LastIndex = i;
                     }
 
@@ -565,7 +565,7 @@ namespace Fenleno.Utils {
                             break;
                         }
 
-                        flag = false;
+                        inDigitRun = false;
                         LastIndex = -1;
                     }
                 }
