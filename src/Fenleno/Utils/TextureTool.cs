@@ -398,23 +398,23 @@ namespace Fenleno.Utils
         //获得文件的完整路径
         public static string GetPortraitFullPath(string dir, string fileName, ImageFormat _format = ImageFormat.Png)
         {
-            var dir2 = dir;
-            if (!string.IsNullOrEmpty(dir2))
+            var relativePath = dir;
+            if (!string.IsNullOrEmpty(relativePath))
             {
-                dir2 += "/";
+                relativePath += "/";
             }
             if (_format == ImageFormat.Jpg)
             {
-                dir2 = dir2 + fileName + ".jpg";
+                relativePath = relativePath + fileName + ".jpg";
             }
             else
             {
-                dir2 = dir2 + fileName + ".png";
+                relativePath = relativePath + fileName + ".png";
             }
             // A dir such as "platform" gives a path like
             // <persistent>/portrait/platform/PORTRAIT_<uid>.png; an empty or null dir puts the
             // file straight under portrait/.
-            return Path.Combine(PORTRAIT_DIR_PATH, dir2);
+            return Path.Combine(PORTRAIT_DIR_PATH, relativePath);
         }
 
 

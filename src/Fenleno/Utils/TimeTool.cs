@@ -182,9 +182,9 @@ namespace Fenleno.Utils
         {
             // The invariant culture's short date ("MM/dd/yyyy") and long time ("HH:mm:ss") are
             // split, so the first two fields are month and day on any device culture.
-            var date2 = TIMESTAMP_BASE_DATE_TIME.AddTicks((tickms + BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS) * 10000);
-            var pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
-            var pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
+            var dateTime = TIMESTAMP_BASE_DATE_TIME.AddTicks((tickms + BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS) * 10000);
+            var pureMonthDay = dateTime.ToString("d", CultureInfo.InvariantCulture);
+            var pureHourMinute = dateTime.ToString("T", CultureInfo.InvariantCulture);
             var resultMonthDay = pureMonthDay.Split('/');
             var resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";
@@ -356,9 +356,9 @@ namespace Fenleno.Utils
             // milliseconds.
             DateTime date = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan tempTime = new TimeSpan(_time);
-            DateTime date2 = date.Add(tempTime);
-            string pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
-            string pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
+            DateTime dateTime = date.Add(tempTime);
+            string pureMonthDay = dateTime.ToString("d", CultureInfo.InvariantCulture);
+            string pureHourMinute = dateTime.ToString("T", CultureInfo.InvariantCulture);
             string[] resultMonthDay = pureMonthDay.Split('/');
             string[] resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";
@@ -379,8 +379,8 @@ namespace Fenleno.Utils
         {
             DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan tempTime = new TimeSpan(ticks);
-            DateTime date3 = dt.Add(tempTime);
-            return date3.ToString("yyyy.MM.dd hh:mm:ss tt");
+            DateTime dateTime = dt.Add(tempTime);
+            return dateTime.ToString("yyyy.MM.dd hh:mm:ss tt");
         }
 
         public static string GetCountDownString(float timeLeftS)

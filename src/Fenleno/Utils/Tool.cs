@@ -158,8 +158,8 @@ namespace Fenleno.Utils
                 return t;
             for (int i = 0, max = t.childCount; i < max; ++i)
             {
-                Transform t2 = FindChild(t.GetChild(i), name);
-                if (t2 != null) return t2;
+                Transform found = FindChild(t.GetChild(i), name);
+                if (found != null) return found;
             }
             return null;
         }
