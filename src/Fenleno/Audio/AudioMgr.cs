@@ -168,11 +168,11 @@ namespace Fenleno.Audio
             // The property creates the dictionary when it is null, so this check always passes.
             if (MusicAudioClipDic != null)
             {
-                foreach (var a in MusicAudioClipDic.Values)
+                foreach (var clip in MusicAudioClipDic.Values)
                 {
-                    if (a)
+                    if (clip)
                     {
-                        a.UnloadAudioData();
+                        clip.UnloadAudioData();
                     }
                 }
 
@@ -186,11 +186,11 @@ namespace Fenleno.Audio
         {
             if (SoundAudioClipDic != null)
             {
-                foreach (var a in SoundAudioClipDic.Values)
+                foreach (var clip in SoundAudioClipDic.Values)
                 {
-                    if (a)
+                    if (clip)
                     {
-                        a.UnloadAudioData();
+                        clip.UnloadAudioData();
                     }
                 }
 
@@ -209,12 +209,12 @@ namespace Fenleno.Audio
         /// </summary>
         private AudioClip GetAudioClip(int audioID, Dictionary<int, AudioClip> dict)
         {
-            if (!dict.TryGetValue(audioID, out var a))
+            if (!dict.TryGetValue(audioID, out var clip))
             {
                 Debug.LogError(string.Format("GetAudioClip failed with audioID:{0}", audioID));
             }
 
-            return a;
+            return clip;
         }
 
         private AudioClip GetMusicAudioClip(int audioID)

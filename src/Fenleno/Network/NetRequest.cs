@@ -82,8 +82,8 @@ namespace Fenleno.Network
                 int count;
                 // A random divisor from 3 to 7. Then count is the total length divided by it,
                 // clamped to 1..100. For example, 350 bytes with divisor 5 gives 70.
-                int val = (int) (Random.value * 100) % 5 + 3;
-                count = bytesLength / val;
+                int divisor = (int) (Random.value * 100) % 5 + 3;
+                count = bytesLength / divisor;
                 if (count > 100)
                 {
                     count = 100;

@@ -276,10 +276,10 @@ namespace Fenleno.ResManagement
 
         public void MakeDownloadDir()
         {
-            string d = DownloadResPath;
-            if (!Directory.Exists(d))
+            string dirPath = DownloadResPath;
+            if (!Directory.Exists(dirPath))
             {
-                Directory.CreateDirectory(d);
+                Directory.CreateDirectory(dirPath);
             }
         }
 
