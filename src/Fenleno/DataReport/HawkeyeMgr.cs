@@ -293,10 +293,10 @@ namespace Fenleno.DataReport
                     }
                     reportedEvents.Append(id);
                 }
-                string jsonStr = reportedEvents.ToString();
+                string reportedEventStr = reportedEvents.ToString();
                 // Saved under the current uid, so InitUserData must run before the first event for
                 // the history to belong to that user.
-                DataTool.SaveLocalStringData(KEY_REPORTED_FUNNEL_EVENTS + hawkeyeUUid, jsonStr);
+                DataTool.SaveLocalStringData(KEY_REPORTED_FUNNEL_EVENTS + hawkeyeUUid, reportedEventStr);
             }
         }
 

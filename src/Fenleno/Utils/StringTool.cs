@@ -438,7 +438,7 @@ namespace Fenleno.Utils {
                 return Mathf.RoundToInt(num).ToString();
             }
 
-            string[] uints = { "", "K", "M", "G", "T", "P" };
+            string[] units = { "", "K", "M", "G", "T", "P" };
             float div = 1000.0f;
             var i = 0;
             // Each loop divides by 1000 and moves one unit up. For example 2,500,000 becomes 2.5
@@ -455,7 +455,7 @@ namespace Fenleno.Utils {
                 i = 1;
             }
 
-            return Mathf.RoundToInt(num) + uints[i];
+            return Mathf.RoundToInt(num) + units[i];
         }
 
         #endregion

@@ -389,9 +389,9 @@ namespace Fenleno.Utils
             timeLeftS %= 60;
             var sec = Mathf.FloorToInt(timeLeftS);
             timeLeftS -= sec;
-            // This is hundredths of a second despite the name: 65.37 s gives "01:05:37".
-            int suffix_tenth_sec = Mathf.FloorToInt(timeLeftS * 100);
-            return string.Format("{0}:{1}:{2}", minute < 10 ? "0" + minute.ToString() : minute.ToString(), sec < 10 ? "0" + sec.ToString() : sec.ToString(), suffix_tenth_sec < 10 ? "0" + suffix_tenth_sec.ToString() : suffix_tenth_sec.ToString());
+            // Hundredths of a second: 65.37 s gives "01:05:37".
+            int suffix_hundredth_sec = Mathf.FloorToInt(timeLeftS * 100);
+            return string.Format("{0}:{1}:{2}", minute < 10 ? "0" + minute.ToString() : minute.ToString(), sec < 10 ? "0" + sec.ToString() : sec.ToString(), suffix_hundredth_sec < 10 ? "0" + suffix_hundredth_sec.ToString() : suffix_hundredth_sec.ToString());
         }
 
         public static string GetShortDateString(long time)
