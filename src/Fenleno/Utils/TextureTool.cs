@@ -362,26 +362,25 @@ namespace Fenleno.Utils
             if (bytes == null || bytes.Length < 3)
                 return ImageFormat.Unknown;
 
-            if (ByteArrayContains(bytes, JPG_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, JPG_HEAD_BYTES))
                 return ImageFormat.Jpg;
 
-            if (ByteArrayContains(bytes, PNG_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, PNG_HEAD_BYTES))
                 return ImageFormat.Png;
 
-            if (ByteArrayContains(bytes, GIF_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, GIF_HEAD_BYTES))
                 return ImageFormat.Gif;
 
-            if (ByteArrayContains(bytes, TIFF_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, TIFF_HEAD_BYTES))
                 return ImageFormat.Tiff;
 
             return ImageFormat.Unknown;
         }
 
         /// <summary>
-        /// Despite the name, this tests only for a match starting at startIndex, not anywhere in
-        /// container.
+        /// Tests only for a match starting at startIndex, not anywhere in container.
         /// </summary>
-        public static bool ByteArrayContains(byte[] container, byte[] content, int startIndex = 0)
+        public static bool ByteArrayMatchesAt(byte[] container, byte[] content, int startIndex = 0)
         {
             if (container == null || content == null || container.Length < startIndex + content.Length)
                 return false;
