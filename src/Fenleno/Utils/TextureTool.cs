@@ -362,26 +362,25 @@ namespace Fenleno.Utils
             if (bytes == null || bytes.Length < 3)
                 return ImageFormat.Unknown;
 
-            if (ByteArrayContains(bytes, JPG_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, JPG_HEAD_BYTES))
                 return ImageFormat.Jpg;
 
-            if (ByteArrayContains(bytes, PNG_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, PNG_HEAD_BYTES))
                 return ImageFormat.Png;
 
-            if (ByteArrayContains(bytes, GIF_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, GIF_HEAD_BYTES))
                 return ImageFormat.Gif;
 
-            if (ByteArrayContains(bytes, TIFF_HEAD_BYTES))
+            if (ByteArrayMatchesAt(bytes, TIFF_HEAD_BYTES))
                 return ImageFormat.Tiff;
 
             return ImageFormat.Unknown;
         }
 
         /// <summary>
-        /// Despite the name, this tests only for a match starting at startIndex, not anywhere in
-        /// container.
+        /// Tests only for a match starting at startIndex, not anywhere in container.
         /// </summary>
-        public static bool ByteArrayContains(byte[] container, byte[] content, int startIndex = 0)
+        public static bool ByteArrayMatchesAt(byte[] container, byte[] content, int startIndex = 0)
         {
             if (container == null || content == null || container.Length < startIndex + content.Length)
                 return false;
@@ -398,23 +397,23 @@ namespace Fenleno.Utils
         //获得文件的完整路径
         public static string GetPortraitFullPath(string dir, string fileName, ImageFormat _format = ImageFormat.Png)
         {
-            var dir2 = dir;
-            if (!string.IsNullOrEmpty(dir2))
+            var relativePath = dir;
+            if (!string.IsNullOrEmpty(relativePath))
             {
-                dir2 += "/";
+                relativePath += "/";
             }
             if (_format == ImageFormat.Jpg)
             {
-                dir2 = dir2 + fileName + ".jpg";
+                relativePath = relativePath + fileName + ".jpg";
             }
             else
             {
-                dir2 = dir2 + fileName + ".png";
+                relativePath = relativePath + fileName + ".png";
             }
             // A dir such as "platform" gives a path like
             // <persistent>/portrait/platform/PORTRAIT_<uid>.png; an empty or null dir puts the
             // file straight under portrait/.
-            return Path.Combine(PORTRAIT_DIR_PATH, dir2);
+            return Path.Combine(PORTRAIT_DIR_PATH, relativePath);
         }
 
 

@@ -182,9 +182,9 @@ namespace Fenleno.Utils
         {
             // The invariant culture's short date ("MM/dd/yyyy") and long time ("HH:mm:ss") are
             // split, so the first two fields are month and day on any device culture.
-            var date2 = TIMESTAMP_BASE_DATE_TIME.AddTicks((tickms + BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS) * 10000);
-            var pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
-            var pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
+            var dateTime = TIMESTAMP_BASE_DATE_TIME.AddTicks((tickms + BEIJING_TIMEZONE_UTC_OFFSET_TRICKS_MS) * 10000);
+            var pureMonthDay = dateTime.ToString("d", CultureInfo.InvariantCulture);
+            var pureHourMinute = dateTime.ToString("T", CultureInfo.InvariantCulture);
             var resultMonthDay = pureMonthDay.Split('/');
             var resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";
@@ -356,9 +356,9 @@ namespace Fenleno.Utils
             // milliseconds.
             DateTime date = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan tempTime = new TimeSpan(_time);
-            DateTime date2 = date.Add(tempTime);
-            string pureMonthDay = date2.ToString("d", CultureInfo.InvariantCulture);
-            string pureHourMinute = date2.ToString("T", CultureInfo.InvariantCulture);
+            DateTime dateTime = date.Add(tempTime);
+            string pureMonthDay = dateTime.ToString("d", CultureInfo.InvariantCulture);
+            string pureHourMinute = dateTime.ToString("T", CultureInfo.InvariantCulture);
             string[] resultMonthDay = pureMonthDay.Split('/');
             string[] resultHourMinute = pureHourMinute.Split(':');
             return resultMonthDay[0] + " 月 " + resultMonthDay[1] + " 日  " + resultHourMinute[0] + " 时 " + resultHourMinute[1] + "分";
@@ -379,8 +379,8 @@ namespace Fenleno.Utils
         {
             DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan tempTime = new TimeSpan(ticks);
-            DateTime date3 = dt.Add(tempTime);
-            return date3.ToString("yyyy.MM.dd hh:mm:ss tt");
+            DateTime dateTime = dt.Add(tempTime);
+            return dateTime.ToString("yyyy.MM.dd hh:mm:ss tt");
         }
 
         public static string GetCountDownString(float timeLeftS)
@@ -389,9 +389,9 @@ namespace Fenleno.Utils
             timeLeftS %= 60;
             var sec = Mathf.FloorToInt(timeLeftS);
             timeLeftS -= sec;
-            // This is hundredths of a second despite the name: 65.37 s gives "01:05:37".
-            int suffix_tenth_sec = Mathf.FloorToInt(timeLeftS * 100);
-            return string.Format("{0}:{1}:{2}", minute < 10 ? "0" + minute.ToString() : minute.ToString(), sec < 10 ? "0" + sec.ToString() : sec.ToString(), suffix_tenth_sec < 10 ? "0" + suffix_tenth_sec.ToString() : suffix_tenth_sec.ToString());
+            // Hundredths of a second: 65.37 s gives "01:05:37".
+            int suffix_hundredth_sec = Mathf.FloorToInt(timeLeftS * 100);
+            return string.Format("{0}:{1}:{2}", minute < 10 ? "0" + minute.ToString() : minute.ToString(), sec < 10 ? "0" + sec.ToString() : sec.ToString(), suffix_hundredth_sec < 10 ? "0" + suffix_hundredth_sec.ToString() : suffix_hundredth_sec.ToString());
         }
 
         public static string GetShortDateString(long time)
@@ -727,7 +727,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecond(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -766,7 +766,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecondBag(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -803,7 +803,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNShortShowTimeDataBySecondCard(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
@@ -842,7 +842,7 @@ namespace Fenleno.Utils
         /// <returns></returns>
         public static string GetCNRaceShortShowTimeDataBySecond(long tickms)
         {
-            long totalSec = (long)(tickms / 1000);
+            long totalSec = tickms / 1000;
 
             var day = totalSec / 86400;
             totalSec -= day * 86400;
