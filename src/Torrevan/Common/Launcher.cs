@@ -22,7 +22,7 @@ namespace Torrevan.Common
             initFlag = true;
 
             // Keeps the screen on for an idle game.
-            Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
         
             yield return null;
             // Environment and channel must be set before the anti-addiction and report systems
