@@ -18,223 +18,223 @@ namespace Torrevan.Data.Config
 		/// <summary>
 		/// {"type": "0","value": "Not enough gold"}
 		/// </summary>
-		SpawnWorkerSupplyNotEnoughGold=(int)0,
+		SpawnWorkerSupplyNotEnoughGold=0,
 		/// <summary>
 		/// {"type": "1","value": "Worker over load"}
 		/// </summary>
-		SpawnWorkerSupplyReachUpperLimit=(int)1,
+		SpawnWorkerSupplyReachUpperLimit=1,
 		/// <summary>
 		/// {"type": "2","value": "Mine shafts not unlocked"}
 		/// </summary>
-		OpenExitWhileNotAllMineWellsUnlocked=(int)2,
+		OpenExitWhileNotAllMineWellsUnlocked=2,
 		/// <summary>
 		/// {"type": "3","value": "Mine shafts not unlocked"}
 		/// </summary>
-		OpenCheckPointWhileNotAllMineWellsUnlocked=(int)3,
+		OpenCheckPointWhileNotAllMineWellsUnlocked=3,
 		/// <summary>
 		/// {"type": "4","value": "Not enough gold"}
 		/// </summary>
-		UpgradeBuildingNotEnoughGold=(int)4,
+		UpgradeBuildingNotEnoughGold=4,
 		/// <summary>
 		/// {"type": "5","value": "LVL <size=15>{0}</size>"}
 		/// </summary>
-		LevelText=(int)5,
+		LevelText=5,
 		/// <summary>
 		/// {"type": "6","value": "Not enough Tech"}
 		/// </summary>
-		UpgradeCardNotEnoughTechPoints=(int)6,
+		UpgradeCardNotEnoughTechPoints=6,
 		/// <summary>
 		/// {"type": "7","value": "Not qualified card"}
 		/// </summary>
-		UpgradeCardNotEnoughCards=(int)7,
+		UpgradeCardNotEnoughCards=7,
 		/// <summary>
 		/// {"type": 8,"value": "To level up the current exclusive mine shaft"}
 		/// </summary>
-		MineWellsLocked=(int)8,
+		MineWellsLocked=8,
 		/// <summary>
 		/// {"type": 9,"value": "TAP TO REORGANIZE OPERATION"}
 		/// </summary>
-		TapToContinue=(int)9,
+		TapToContinue=9,
 		/// <summary>
 		/// {"type": 10,"value": "LVL <size=15>{0}</size>"}
 		/// </summary>
-		ShortLevelText=(int)10,
+		ShortLevelText=10,
 		/// <summary>
 		/// {"type": 11,"value": "UNLOCK"}
 		/// </summary>
-		Unlock=(int)11,
+		Unlock=11,
 		/// <summary>
 		/// {"type": 12,"value": "Continue"}
 		/// </summary>
-		Continue=(int)12,
+		Continue=12,
 		/// <summary>
 		/// {"type": 13,"value": "数据加载中，请稍后"}
 		/// </summary>
-		Loading=(int)13,
+		Loading=13,
 		/// <summary>
 		/// {"type": 14,"value": "航行中"}
 		/// </summary>
-		FlyToNextPlanet=(int)14,
+		FlyToNextPlanet=14,
 		/// <summary>
 		/// {"type": 15,"value": "下一颗星球现在开放！"}
 		/// </summary>
-		ToTheNextPlanet=(int)15,
+		ToTheNextPlanet=15,
 		/// <summary>
 		/// {"type": 16,"value": "下一颗星球尚未开放，敬请期待！"}
 		/// </summary>
-		ToTheNextPlanetAllStagePassed=(int)16,
+		ToTheNextPlanetAllStagePassed=16,
 		/// <summary>
 		/// {"type": 100,"value": "【TEMP】  AFK REWARD"}
 		/// </summary>
-		AfkRewardTitle=(int)100,
+		AfkRewardTitle=100,
 		/// <summary>
 		/// {"type": 101,"value": "【TEMP】  I've been AFK  <color=#FF2828>{0}</color>。 Here's a reward for your efforts,"}
 		/// </summary>
-		AfkRewardDesc1=(int)101,
+		AfkRewardDesc1=101,
 		/// <summary>
 		/// {"type": 102,"value": "【TEMP】  Watch  <color=#FFCF05>{0}</color>  ADs to get "}
 		/// </summary>
-		AfkRewardDesc2=(int)102,
+		AfkRewardDesc2=102,
 		/// <summary>
 		/// {"type": 103,"value": "【TEMP】  {0}H {1}M"}
 		/// </summary>
-		AfkDuration=(int)103,
+		AfkDuration=103,
 		/// <summary>
 		/// {"type": 104,"value": "【TEMP】  Gold（NULL）"}
 		/// </summary>
-		GetAfkReward=(int)104,
+		GetAfkReward=104,
 		/// <summary>
 		/// {"type": 105,"value": "【TEMP】  Gold（NULL）"}
 		/// </summary>
-		GetDoubleAfkReward=(int)105,
+		GetDoubleAfkReward=105,
 		/// <summary>
 		/// {"type": 200,"value": "{0}D{1}H{2}M{3}S"}
 		/// </summary>
-		LeftTimeDayHourMinuteSecond=(int)200,
+		LeftTimeDayHourMinuteSecond=200,
 		/// <summary>
 		/// {"type": 201,"value": "{0}H{1}M{2}S"}
 		/// </summary>
-		LeftTimeHourMinuteSecond=(int)201,
+		LeftTimeHourMinuteSecond=201,
 		/// <summary>
 		/// {"type": 202,"value": "{0}M{1}S"}
 		/// </summary>
-		LeftTimeMinuteSecond=(int)202,
+		LeftTimeMinuteSecond=202,
 		/// <summary>
 		/// {"type": 203,"value": "{0}S"}
 		/// </summary>
-		LeftTimeSecond=(int)203,
+		LeftTimeSecond=203,
 		/// <summary>
 		/// {"type": 204,"value": "{0} D {1} H {2} M {3} S"}
 		/// </summary>
-		LeftTimeWithSpaceDayHourMinuteSecond=(int)204,
+		LeftTimeWithSpaceDayHourMinuteSecond=204,
 		/// <summary>
 		/// {"type": 205,"value": "{0} H {1} M {2} S"}
 		/// </summary>
-		LeftTimeWithSpaceHourMinuteSecond=(int)205,
+		LeftTimeWithSpaceHourMinuteSecond=205,
 		/// <summary>
 		/// {"type": 206,"value": "{0} M {1} S"}
 		/// </summary>
-		LeftTimeWithSpaceMinuteSecond=(int)206,
+		LeftTimeWithSpaceMinuteSecond=206,
 		/// <summary>
 		/// {"type": 207,"value": "{0}D{1}H{2}M"}
 		/// </summary>
-		LeftTimeDayHourMinute=(int)207,
+		LeftTimeDayHourMinute=207,
 		/// <summary>
 		/// {"type": 208,"value": "{0}H{1}M"}
 		/// </summary>
-		LeftTimeHourMinute=(int)208,
+		LeftTimeHourMinute=208,
 		/// <summary>
 		/// {"type": 209,"value": "{0}M"}
 		/// </summary>
-		LeftTimeMinute=(int)209,
+		LeftTimeMinute=209,
 		/// <summary>
 		/// {"type": 210,"value": "{0} D {1} H {2} M"}
 		/// </summary>
-		LeftTimeWithSpaceDayHourMinute=(int)210,
+		LeftTimeWithSpaceDayHourMinute=210,
 		/// <summary>
 		/// {"type": 211,"value": "{0} H {1} M"}
 		/// </summary>
-		LeftTimeWithSpaceHourMinute=(int)211,
+		LeftTimeWithSpaceHourMinute=211,
 		/// <summary>
 		/// {"type": 212,"value": "D"}
 		/// </summary>
-		Day=(int)212,
+		Day=212,
 		/// <summary>
 		/// {"type": 213,"value": "H"}
 		/// </summary>
-		Hour=(int)213,
+		Hour=213,
 		/// <summary>
 		/// {"type": 214,"value": "M"}
 		/// </summary>
-		Minute=(int)214,
+		Minute=214,
 		/// <summary>
 		/// {"type": 215,"value": "S"}
 		/// </summary>
-		Second=(int)215,
+		Second=215,
 		/// <summary>
 		/// {"type": 300,"value": "Collectibles card"}
 		/// </summary>
-		Cards=(int)300,
+		Cards=300,
 		/// <summary>
 		/// {"type": 301,"value": "Decimate all the same <color=#FF2828>color</color> mine shafts near every clocked in worker"}
 		/// </summary>
-		CardsEffectDesc=(int)301,
+		CardsEffectDesc=301,
 		/// <summary>
 		/// {"type": 302,"value": "GET"}
 		/// </summary>
-		CardsFound=(int)302,
+		CardsFound=302,
 		/// <summary>
 		/// {"type": 303,"value": "Syuthesize the same card and collect it"}
 		/// </summary>
-		CardsNotFound=(int)303,
+		CardsNotFound=303,
 		/// <summary>
 		/// {"type": 304,"value": "GOAL"}
 		/// </summary>
-		CardsLocked=(int)304,
+		CardsLocked=304,
 		/// <summary>
 		/// {"type": 305,"value": "AUTO\nSHORT"}
 		/// </summary>
-		CardsAutoShort=(int)305,
+		CardsAutoShort=305,
 		/// <summary>
 		/// {"type": 306,"value": "AUTO\nLONG"}
 		/// </summary>
-		CardsAutoLong=(int)306,
+		CardsAutoLong=306,
 		/// <summary>
 		/// {"type": 307,"value": "AUTO\nON"}
 		/// </summary>
-		CardsAutoOn=(int)307,
+		CardsAutoOn=307,
 		/// <summary>
 		/// {"type": 308,"value": "AUTO\nOFF"}
 		/// </summary>
-		CardsAutoOff=(int)308,
+		CardsAutoOff=308,
 		/// <summary>
 		/// {"type": 309,"value": "UPGRADE"}
 		/// </summary>
-		CardsUpgrade=(int)309,
+		CardsUpgrade=309,
 		/// <summary>
 		/// {"type": 310,"value": "MAX"}
 		/// </summary>
-		CardsNoMineshaft=(int)310,
+		CardsNoMineshaft=310,
 		/// <summary>
 		/// {"type": 311,"value": "PERMANENT BOOST"}
 		/// </summary>
-		CardsPermanentBoost=(int)311,
+		CardsPermanentBoost=311,
 		/// <summary>
 		/// {"type": 312,"value": "Kill All Exclusive Mine shafts"}
 		/// </summary>
-		CardsLockedOpenChest=(int)312,
+		CardsLockedOpenChest=312,
 		/// <summary>
 		/// {"type": 313,"value": "unlock new card"}
 		/// </summary>
-		CardsUnlockNewCard=(int)313,
+		CardsUnlockNewCard=313,
 		/// <summary>
 		/// {"type": 400,"value": "Hi, Captain, this is where the action is. \nOpen the transport under the base to receive supplies.\nNow Tap to the special mine.You must destroy it to progress to the next level."}
 		/// </summary>
-		MiningGuideText=(int)400,
+		MiningGuideText=400,
 		/// <summary>
 		/// {"type": 401,"value": "Two workers can merge into a better one."}
 		/// </summary>
-		WorkerSynthesisGuideText=(int)401,
+		WorkerSynthesisGuideText=401,
 	}
 
     /// <summary>
