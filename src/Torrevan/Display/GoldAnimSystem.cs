@@ -16,14 +16,14 @@ namespace Torrevan.Display
     [UpdateAfter(typeof(UnloadSystem))]
     public class GoldAnimSystem : TorrevanSystem
     {
-        [ReadOnly] private EntityQuery _SingletonEntityQuery_SingletonTag_64;
+        [ReadOnly] private EntityQuery singletonTagQuery;
         /// <summary>
         /// Plays one gold animation per queued GoldAnimData entry on the singleton, then empties
         /// the queue so each entry plays once.
         /// </summary>
         protected override void OnUpdate()
         {
-            Entity entity = _SingletonEntityQuery_SingletonTag_64.GetSingletonEntity();
+            Entity entity = singletonTagQuery.GetSingletonEntity();
             DynamicBuffer<GoldAnimData> dynamicBuffer = base.GetBuffer<GoldAnimData>(entity);
             if (dynamicBuffer.Length > 0)
             {
@@ -60,7 +60,7 @@ namespace Torrevan.Display
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_SingletonTag_64 = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
+            singletonTagQuery = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
         }
     }
 }

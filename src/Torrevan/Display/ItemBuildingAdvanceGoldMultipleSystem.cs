@@ -9,14 +9,14 @@ namespace Torrevan.Display
 {
     public class ItemBuildingAdvanceGoldMultipleSystem : TorrevanSystem
     {
-        [ReadOnly] private EntityQuery _SingletonEntityQuery_SingletonTag_65;
+        [ReadOnly] private EntityQuery singletonTagQuery;
         /// <summary>
         /// Drains the BuildingAdvanceGoldMultipleData queue on the singleton and plays the
         /// multiplier animation at the building's level-up button.
         /// </summary>
         protected override void OnUpdate()
         {
-            Entity entity = _SingletonEntityQuery_SingletonTag_65.GetSingletonEntity();
+            Entity entity = singletonTagQuery.GetSingletonEntity();
             DynamicBuffer<BuildingAdvanceGoldMultipleData> dynamicBuffer = base.GetBuffer<BuildingAdvanceGoldMultipleData>(entity);
             if (dynamicBuffer.Length > 0)
             {
@@ -52,7 +52,7 @@ namespace Torrevan.Display
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_SingletonTag_65 = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
+            singletonTagQuery = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
         }
     }
 }

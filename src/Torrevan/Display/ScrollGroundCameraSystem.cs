@@ -40,7 +40,7 @@ namespace Torrevan.Display
         /// </summary>
         protected override bool IsScrollable()
         {
-            var inputStateData = _SingletonEntityQuery_InputStateData_67.GetSingleton<InputStateData>();
+            var inputStateData = inputStateDataQuery.GetSingleton<InputStateData>();
             if (!inputStateData.IsScrollable)
             {
                 isScrolling = false;
@@ -107,11 +107,11 @@ namespace Torrevan.Display
             return false;
         }
 
-        [ReadOnly] EntityQuery _SingletonEntityQuery_InputStateData_67;
+        [ReadOnly] EntityQuery inputStateDataQuery;
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_InputStateData_67 = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
+            inputStateDataQuery = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Torrevan.Display
             {
                 return false;
             }
-            var inputStateData = _SingletonEntityQuery_InputStateData_68.GetSingleton<InputStateData>();
+            var inputStateData = inputStateDataQuery.GetSingleton<InputStateData>();
             if (!inputStateData.IsScrollable)
             {
                 isScrolling = false;
@@ -120,11 +120,11 @@ namespace Torrevan.Display
             return planet.CheckRaycast(out hitInfo);
         }
 
-        [ReadOnly] EntityQuery _SingletonEntityQuery_InputStateData_68;
+        [ReadOnly] EntityQuery inputStateDataQuery;
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_InputStateData_68 = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
+            inputStateDataQuery = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
         }
     }
 }

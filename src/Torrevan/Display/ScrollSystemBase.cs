@@ -56,7 +56,7 @@ namespace Torrevan.Display
         /// </summary>
         protected override void OnUpdate()
         {
-            var stageData = _SingletonEntityQuery_StageData_69.GetSingleton<StageData>();
+            var stageData = stageDataQuery.GetSingleton<StageData>();
             if (stageData.State == StageData.StageState.InitFinish || stageData.passStageAnimState != StageData.PassStageAnimState.Idle)
             {
                 isScrolling = false;
@@ -90,7 +90,7 @@ namespace Torrevan.Display
                 timeTouchPhaseEnded = UnityEngine.Time.time;
             }
 
-            var inputStateData = _SingletonEntityQuery_InputStateData_70.GetSingleton<InputStateData>();
+            var inputStateData = inputStateDataQuery.GetSingleton<InputStateData>();
             // Movement is ignored while the input state marks a click, so a tap does not also
             // scroll.
             if (isTouching && !inputStateData.isClicking && Fenleno.Utils.InputTool.GetTouchState(TouchPhase.Moved))
@@ -190,13 +190,13 @@ namespace Torrevan.Display
             }
         }
 
-        [ReadOnly] EntityQuery _SingletonEntityQuery_StageData_69;
-        [ReadOnly] EntityQuery _SingletonEntityQuery_InputStateData_70;
+        [ReadOnly] EntityQuery stageDataQuery;
+        [ReadOnly] EntityQuery inputStateDataQuery;
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_StageData_69 = GetEntityQuery(ComponentType.ReadOnly<StageData>());
-            _SingletonEntityQuery_InputStateData_70 = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
+            stageDataQuery = GetEntityQuery(ComponentType.ReadOnly<StageData>());
+            inputStateDataQuery = GetEntityQuery(ComponentType.ReadOnly<InputStateData>());
         }
     }
 }
