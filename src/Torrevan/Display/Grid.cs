@@ -247,13 +247,13 @@ namespace Torrevan.Display
         {
             var stickPosition = WorldPositionToStickPosition(position);
             var stickOffset = stickPosition - originPos;
-            // Despite the names, the first value is the column coordinate (projection on right)
-            // and the second is the row.
-            var normRow = Vector2.Dot(stickOffset, right) / cellSizeSquare.x;
-            var normCol = Vector2.Dot(stickOffset, forward) / cellSizeSquare.y;
+            // The first value is the column coordinate (projection on right) and the second is
+            // the row.
+            var normCol = Vector2.Dot(stickOffset, right) / cellSizeSquare.x;
+            var normRow = Vector2.Dot(stickOffset, forward) / cellSizeSquare.y;
             // Shifts the column back so col 0 is the leftmost cell. With 5 columns an offset of 0
             // becomes 2.
-            return new Vector2(normRow + (columnCount - 1) / 2f, normCol);
+            return new Vector2(normCol + (columnCount - 1) / 2f, normRow);
         }
 
         public Vector2 NormalizedPositionToStickPosition(Vector2 position)
