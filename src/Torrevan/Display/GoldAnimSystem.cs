@@ -33,14 +33,14 @@ namespace Torrevan.Display
                     // A mine field with item 0 flies from its reward icon, and a base field with
                     // item 1 from its level-up button. Every other case starts at the displayer's
                     // own transform.
-                    if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.MineField && data.itemID == 0)
+                    if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.MineField && data.itemID == ItemID.CURRENCY_GOLD)
                     {
                         // The cast assumes every MineField entity is shown by a
                         // MineFieldDisplayer; any other displayer type throws here.
                         MineFieldDisplayer displayer = (MineFieldDisplayer)torrevanWorld.entityController.GetDisplayer(data.entity);
                         GoldAnim.Instance.PlayGoldAnim(displayer.buildingUiDisplayer.rewardIcon.transform.position, data);
                     }
-                    else if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.BaseField && data.itemID == 1)
+                    else if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.BaseField && data.itemID == ItemID.CURRENCY_TECH)
                     {
                         BaseFieldDisplayer displayer = (BaseFieldDisplayer)torrevanWorld.entityController.GetDisplayer(data.entity);
                         GoldAnim.Instance.PlayGoldAnim(displayer.buildingUiDisplayer.levelUpBt.transform.position, data);

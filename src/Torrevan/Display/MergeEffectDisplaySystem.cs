@@ -34,7 +34,7 @@ namespace Torrevan.Display
         {
             if (!mergeableEffect)
             {
-                mergeableEffect = (MergeEffectDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Effect, 0);
+                mergeableEffect = (MergeEffectDisplayer)torrevanWorld.entityController.GetDisplayer(EntityType.Effect, EntityID.EFFECT_MERGEABLE);
                 mergeableEffect.InitWorld(torrevanWorld);
             }
             mergeableEffect.SetVisible(true);

@@ -2,6 +2,7 @@ using Torrevan.ECS;
 using Unity.Mathematics;
 using UnityEngine;
 using Fenleno.Audio;
+using Torrevan.Audio;
 using Fenleno.Utils;
 
 namespace Torrevan.Display
@@ -124,7 +125,7 @@ namespace Torrevan.Display
                     workAnimElapsed = 0f;
                     playAnimName = "Work";
                     // Falls back to sound 7 when no work sound is set.
-                    Singleton<AudioMgr>.Instance.PlaySound(workAudioId >= 0 ? workAudioId : 7);
+                    Singleton<AudioMgr>.Instance.PlaySound(workAudioId >= 0 ? workAudioId : AudioID.SOUND_WORKER_MINING);
                     break;
                 case Anim.Walk:
                     playAnimName = "Walk";
