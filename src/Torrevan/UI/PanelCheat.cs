@@ -55,7 +55,7 @@ namespace Torrevan.UI
             var dropdownOptionDatas = new List<Dropdown.OptionData>();
             // Only the first 7 ItemType values are listed. The dropdown index is cast straight
             // back to ItemType, so option order must follow the enum values.
-            for (var i = 0; i < 7; i++)
+            for (var i = 0; i < (int)ItemType.TotalCount; i++)
             {
                 dropdownOptionDatas.Add(new Dropdown.OptionData
                 {
@@ -67,7 +67,7 @@ namespace Torrevan.UI
 
             dropdownOptionDatas = new List<Dropdown.OptionData>();
             // Only theme value 0 is offered.
-            for (var i = 0; i < 1; i++)
+            for (var i = 0; i < (int)ThemeType.TotalCount; i++)
             {
                 dropdownOptionDatas.Add(new Dropdown.OptionData
                 {

@@ -111,7 +111,7 @@ namespace Torrevan.UI
                     case ItemType.Currency:
                         switch (bagItemData.id)
                         {
-                            case 1:
+                            case ItemID.CURRENCY_TECH:
                                 item = Instantiate(itemTechPoints);
                                 break;
                         }
