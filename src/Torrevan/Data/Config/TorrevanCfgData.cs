@@ -82,7 +82,7 @@ namespace Torrevan.Data.Config
             itemCfgDataDict = new Dictionary<ItemType, List<ItemCfgData>>();
             // Pre-creates one bucket per ItemType value 0 to 6 so the ItemData callback can index
             // any of them without a key check; an itemType outside that range throws.
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < (int)ItemType.TotalCount; i++)
             {
                 itemCfgDataDict.Add((ItemType)i, new List<ItemCfgData>());
             }
