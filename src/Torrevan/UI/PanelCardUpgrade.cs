@@ -303,25 +303,25 @@ namespace Torrevan.UI
             {
                 // Only the last entry is inspected and removed each frame; older entries wait for
                 // later frames.
-                var cardUpgradeData = list.Length - 1;
-                if (list[cardUpgradeData].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.Success)
+                var lastIndex = list.Length - 1;
+                if (list[lastIndex].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.Success)
                 {
                     Refresh();
                     upgradeSuccessLevelText.text = string.Format(TorrevanWorld.cfgData.GetTip(TipType.LevelText), bagItemData.level);
                     upgradeSuccessProfitText.text = GetCardBuffEffectString(bagItemData.level);
                     upgradeSuccess.gameObject.SetActive(true);
                 }
-                else if (list[cardUpgradeData].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.FailNoEnoughTechPoints)
+                else if (list[lastIndex].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.FailNoEnoughTechPoints)
                 {
                     Singleton<UIMgr>.Instance.ShowTip(TipType.UpgradeCardNotEnoughTechPoints);
                 }
-                else if (list[cardUpgradeData].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.FailNoEnoughCards)
+                else if (list[lastIndex].manualUpgradeCardState==CardUpgradeData.ManualUpgradeCardState.FailNoEnoughCards)
                 {
                     Singleton<UIMgr>.Instance.ShowTip(TipType.UpgradeCardNotEnoughCards);
                 }
                 // Removed whatever its state, including one still pending, so a result is shown at
                 // most once.
-                list.RemoveAt(cardUpgradeData);
+                list.RemoveAt(lastIndex);
             }
         }
 
