@@ -278,10 +278,10 @@ namespace Torrevan.UI
 			{
 				// A public static PrefabPath property on the type overrides the default path
 				// "UI/P_<TypeName>.prefab".
-				var fieldInfo = type.GetProperty("PrefabPath", BindingFlags.Public | BindingFlags.Static);
-				if (fieldInfo != null)
+				var propertyInfo = type.GetProperty("PrefabPath", BindingFlags.Public | BindingFlags.Static);
+				if (propertyInfo != null)
 				{
-					return (fieldInfo.GetValue(null) as string);
+					return (propertyInfo.GetValue(null) as string);
 				}
 				else
 				{
