@@ -71,7 +71,7 @@ namespace Torrevan.UI
 		
 		public bool IsActive => isActive;
 
-		public virtual void SetActive(bool b)
+		public virtual void SetActive(bool active)
 		{
 			// The Unity null check avoids touching an object that has already been destroyed.
 			if (!this || !gameObject)
@@ -79,7 +79,7 @@ namespace Torrevan.UI
 				return;
 			}
 			
-			isActive = b;
+			isActive = active;
 			gameObject.SetActive(isActive);
 
 			if (isActive)
