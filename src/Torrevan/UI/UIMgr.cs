@@ -285,8 +285,7 @@ namespace Torrevan.UI
 				}
 				else
 				{
-					string path = "UI/P_" + type.Name + ".prefab";
-					return path;
+					return "UI/P_" + type.Name + ".prefab";
 				}
 			}
 			catch (Exception exc)

@@ -24,8 +24,7 @@ namespace Torrevan.UI
 			{
 				// DeclaringType here is always UiItemBase, since this is a private static member.
 				var type = MethodBase.GetCurrentMethod()!.DeclaringType;
-				string path = "UI/P_" + type!.Name + ".prefab";
-				return path;
+				return "UI/P_" + type!.Name + ".prefab";
 			}
 		}
 		
