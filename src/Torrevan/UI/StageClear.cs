@@ -63,12 +63,12 @@ namespace Torrevan.UI
             }
             
             var em = world.entityManager;
-            // A and B are swapped on purpose, so this sorts by level from highest to lowest.
+            // B is compared with A, not A with B, so this sorts by level from highest to lowest.
             workerEntityList.Sort((itemA, itemB) =>
             {
-                var levelDataA = em.GetComponentData<LevelData>(itemB);
-                var levelDataB = em.GetComponentData<LevelData>(itemA);
-                return levelDataA.level.CompareTo(levelDataB.level);
+                var levelDataB = em.GetComponentData<LevelData>(itemB);
+                var levelDataA = em.GetComponentData<LevelData>(itemA);
+                return levelDataB.level.CompareTo(levelDataA.level);
             });
             // Keeps only as many workers as there are anchors, dropping the lowest levels; with
             // fewer workers than anchors, nothing is removed.
