@@ -16,14 +16,14 @@ namespace Torrevan.Display
     [UpdateAfter(typeof(UnloadSystem))]
     public class GoldAnimSystem : TorrevanSystem
     {
-        [ReadOnly] private EntityQuery _SingletonEntityQuery_SingletonTag_64;
+        [ReadOnly] private EntityQuery singletonTagQuery;
         /// <summary>
         /// Plays one gold animation per queued GoldAnimData entry on the singleton, then empties
         /// the queue so each entry plays once.
         /// </summary>
         protected override void OnUpdate()
         {
-            Entity entity = _SingletonEntityQuery_SingletonTag_64.GetSingletonEntity();
+            Entity entity = singletonTagQuery.GetSingletonEntity();
             DynamicBuffer<GoldAnimData> dynamicBuffer = base.GetBuffer<GoldAnimData>(entity);
             if (dynamicBuffer.Length > 0)
             {
@@ -33,14 +33,14 @@ namespace Torrevan.Display
                     // A mine field with item 0 flies from its reward icon, and a base field with
                     // item 1 from its level-up button. Every other case starts at the displayer's
                     // own transform.
-                    if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.MineField && data.itemID == 0)
+                    if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.MineField && data.itemID == ItemID.CURRENCY_GOLD)
                     {
                         // The cast assumes every MineField entity is shown by a
                         // MineFieldDisplayer; any other displayer type throws here.
                         MineFieldDisplayer displayer = (MineFieldDisplayer)torrevanWorld.entityController.GetDisplayer(data.entity);
                         GoldAnim.Instance.PlayGoldAnim(displayer.buildingUiDisplayer.rewardIcon.transform.position, data);
                     }
-                    else if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.BaseField && data.itemID == 1)
+                    else if (base.GetComponent<EntityTypeData>(data.entity).entityType == EntityType.BaseField && data.itemID == ItemID.CURRENCY_TECH)
                     {
                         BaseFieldDisplayer displayer = (BaseFieldDisplayer)torrevanWorld.entityController.GetDisplayer(data.entity);
                         GoldAnim.Instance.PlayGoldAnim(displayer.buildingUiDisplayer.levelUpBt.transform.position, data);
@@ -60,7 +60,7 @@ namespace Torrevan.Display
         protected internal override void OnCreateForCompiler()
         {
             base.OnCreateForCompiler();
-            _SingletonEntityQuery_SingletonTag_64 = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
+            singletonTagQuery = GetEntityQuery(ComponentType.ReadOnly<SingletonTag>());
         }
     }
 }

@@ -24,8 +24,7 @@ namespace Torrevan.UI
 			{
 				// DeclaringType here is always UiItemBase, since this is a private static member.
 				var type = MethodBase.GetCurrentMethod()!.DeclaringType;
-				string path = "UI/P_" + type!.Name + ".prefab";
-				return path;
+				return "UI/P_" + type!.Name + ".prefab";
 			}
 		}
 		
@@ -71,7 +70,7 @@ namespace Torrevan.UI
 		
 		public bool IsActive => isActive;
 
-		public virtual void SetActive(bool b)
+		public virtual void SetActive(bool active)
 		{
 			// The Unity null check avoids touching an object that has already been destroyed.
 			if (!this || !gameObject)
@@ -79,7 +78,7 @@ namespace Torrevan.UI
 				return;
 			}
 			
-			isActive = b;
+			isActive = active;
 			gameObject.SetActive(isActive);
 
 			if (isActive)
