@@ -145,7 +145,7 @@ namespace Torrevan.ECS
         {
             Entities
                 .WithoutBurst()
-                .WithName("OnUpdate_LambdaJob0")
+                .WithName("RandomSupplyTimerTick")
                 .ForEach((ref BaseFieldData baseFieldData, DynamicBuffer<MultiTimerData> timerDataBuffer) =>
                 {
                     // Skip entities whose timer buffer has no slot at this index.

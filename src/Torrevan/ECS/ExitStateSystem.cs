@@ -22,11 +22,11 @@ namespace Torrevan.ECS
         {
             Entities.ForEach((Entity entity, ref ExitData exitData, ref PassStageData passStageData, ref TimerData timerData, in HealthData healthData, in DeathRewardData deathRewardData) =>
             {
-                OnUpdate_LambdaJob0(entity, ref exitData, ref passStageData, ref timerData, in healthData, in deathRewardData);
+                UpdateExitState(entity, ref exitData, ref passStageData, ref timerData, in healthData, in deathRewardData);
             }).WithoutBurst().Run();
         }
 
-        void OnUpdate_LambdaJob0(
+        void UpdateExitState(
             Entity entity, 
             ref ExitData exitData, 
             ref PassStageData passStageData, 

@@ -155,7 +155,7 @@ namespace Torrevan.ECS
             Entities.ForEach((Entity entity, ref BuildingData buildingData, ref TimerData timerData, ref LevelData levelData, in EntityTypeData entityTypeData, in CellPosData cellPosData) =>
             {
                 timerData.duration = buildingProduceSystem.GetProduceDuration(entityTypeData.entityType, buildingData.id);
-                Init_LambdaJob0(entity, ref buildingData, ref timerData, ref levelData, in entityTypeData, in cellPosData);
+                RestoreBuildingData(entity, ref buildingData, ref timerData, ref levelData, in entityTypeData, in cellPosData);
             }).WithoutBurst().Run();
 
             // The same bounds PassStageSystem keeps once a marker is passed: the lowest marker not
@@ -203,7 +203,7 @@ namespace Torrevan.ECS
             });
         }
 
-        void Init_LambdaJob0(
+        void RestoreBuildingData(
             Entity entity, 
             ref BuildingData buildingData,
             ref TimerData timerData,

@@ -13,11 +13,11 @@ namespace Torrevan.ECS
         {
             Entities.ForEach((Entity entity, ref MergeData mergeData, ref LevelData levelData) =>
             {
-                OnUpdate_LambdaJob0(entity, ref mergeData, ref levelData);
+                UpdateMergeState(entity, ref mergeData, ref levelData);
             }).WithoutBurst().Run();
         }
 
-        void OnUpdate_LambdaJob0(
+        void UpdateMergeState(
             Entity entity, 
             ref MergeData mergeData,
             ref LevelData levelData)
