@@ -59,8 +59,8 @@ namespace Torrevan.ECS
                                     bagData.gold += supplyData.contentCount;
                                     GetComponentDataFromEntity<BagData>()[singletonEntity] = bagData;
                                     
-                                    var xxx2 = GetBufferFromEntity<GoldAnimData>();
-                                    xxx2[singletonEntity].Add(new GoldAnimData()
+                                    var goldAnimDatas = GetBufferFromEntity<GoldAnimData>();
+                                    goldAnimDatas[singletonEntity].Add(new GoldAnimData()
                                         {goldCountPercentage = 1f, entity = entity});
                                 }
 
@@ -76,16 +76,16 @@ namespace Torrevan.ECS
                                         case RandomSupplyCfgData.Type.Gold:
                                             // Gold is the current auto-gold speed times the config
                                             // factor, so a bigger economy yields a bigger crate.
-                                            var bigNumber = buildingProduceSystem.GetAutoGoldSpeed() *
+                                            var goldCount = buildingProduceSystem.GetAutoGoldSpeed() *
                                                             randomSupplyCfgData.ParamFloatValue;
                                             var bagData1 = GetComponentDataFromEntity<BagData>()[singletonEntity];
                                             bagData1.isCurrencyDirty = true;
-                                            bagData1.gold += bigNumber;
+                                            bagData1.gold += goldCount;
                                             GetComponentDataFromEntity<BagData>()[singletonEntity] = bagData1;
                                             
-                                            var xxx1 = GetBufferFromEntity<GoldAnimData>();
-                                            xxx1[singletonEntity].Add(new GoldAnimData()
-                                                {goldCountPercentage = 1f, entity = entity, count = bigNumber, isShowNum = true});
+                                            var goldAnimDatas = GetBufferFromEntity<GoldAnimData>();
+                                            goldAnimDatas[singletonEntity].Add(new GoldAnimData()
+                                                {goldCountPercentage = 1f, entity = entity, count = goldCount, isShowNum = true});
                                             break;
 
 
@@ -93,8 +93,8 @@ namespace Torrevan.ECS
                                             if (randomSupplyCfgData.SpawnEntityType ==
                                                 Torrevan.Data.Enum.EntityType.Worker)
                                             {
-                                                var oss = GetSingleton<BaseFieldData>();
-                                                int level = oss.PeriodSpawnWorkerSupplyLevel + randomSupplyCfgData.SpawnEntityLevelOffset;
+                                                var baseFieldData = GetSingleton<BaseFieldData>();
+                                                int level = baseFieldData.PeriodSpawnWorkerSupplyLevel + randomSupplyCfgData.SpawnEntityLevelOffset;
                                                 // The level is clamped to at least 1 after the
                                                 // offset.
                                                 level = math.max(1, level);
