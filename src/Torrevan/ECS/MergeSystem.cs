@@ -35,24 +35,24 @@ namespace Torrevan.ECS
                         // 搬运工升级
                         {
                             // 计算等级后属性
-                            AttackData dataFrom = GetComponent<AttackData>(entity);
+                            AttackData attackData = GetComponent<AttackData>(entity);
                             // Attack is looked up by the new level, so the increment must come
                             // first.
-                            dataFrom.attack = torrevanWorld.cfgData.GetWorkerCfgData(levelData.level).realAttack;
-                            SetComponent(entity, dataFrom);
+                            attackData.attack = torrevanWorld.cfgData.GetWorkerCfgData(levelData.level).realAttack;
+                            SetComponent(entity, attackData);
 
                             // 提升产量
-                            UnloadData dataFrom1 = GetComponent<UnloadData>(entity);
+                            UnloadData unloadData = GetComponent<UnloadData>(entity);
                             // The target is read here before any cleanup of it happens.
-                            UnloadData dataTo = GetComponent<UnloadData>(mergeData.mergeTarget);
+                            UnloadData targetUnloadData = GetComponent<UnloadData>(mergeData.mergeTarget);
                             // Carried stock is combined, then capped at the survivor's maxStock,
                             // e.g. 7 + 6 with max 10 gives 10.
-                            dataFrom1.curStock = dataFrom1.curStock + dataTo.curStock;
-                            if (dataFrom1.curStock > dataFrom1.maxStock)
+                            unloadData.curStock = unloadData.curStock + targetUnloadData.curStock;
+                            if (unloadData.curStock > unloadData.maxStock)
                             {
-                                dataFrom1.curStock = dataFrom1.maxStock;
+                                unloadData.curStock = unloadData.maxStock;
                             }
-                            SetComponent(entity, dataFrom1);
+                            SetComponent(entity, unloadData);
                         }
                         break;
                     case EntityType.Bomb:
