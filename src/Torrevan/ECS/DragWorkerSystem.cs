@@ -58,15 +58,15 @@ namespace Torrevan.ECS
                 var draggingMergeData = GetComponent<MergeData>(dragEntityData.draggingEntity);
 
                 var             entityManager = EntityManager;
-                EntityQuery     jobWithHitEntityQuery;
-                NativeArray<Entity> jobWithHitEntityArray;
+                EntityQuery     workerEntityQuery;
+                NativeArray<Entity> workerEntities;
 
                 {
                     // Lists every worker that could be a merge partner; the array is Temp, so it
                     // only lives for this update.
-                    jobWithHitEntityQuery = GetEntityQuery(typeof(MergeData), ComponentType.ReadOnly<WorkerData>(),
+                    workerEntityQuery = GetEntityQuery(typeof(MergeData), ComponentType.ReadOnly<WorkerData>(),
                                                            ComponentType.ReadOnly<LevelData>(), ComponentType.ReadOnly<UnloadData>());
-                    jobWithHitEntityArray = jobWithHitEntityQuery.ToEntityArray(Allocator.Temp);
+                    workerEntities = workerEntityQuery.ToEntityArray(Allocator.Temp);
                 }
 
                 if (dragEntityData.state == DragEntityData.State.Dragging || dragEntityData.state == DragEntityData.State.Dropping)
@@ -76,9 +76,9 @@ namespace Torrevan.ECS
                     // worker of the same level; its distance is the one others must beat.
                     var    canHover    = GetEntityType(dragEntityData.hoverEntity) == EntityType.Worker && GetComponent<LevelData>(dragEntityData.hoverEntity).level == draggingLevelData.level;
                     var    minHoverDistance = canHover ? math.distance(dragEntityData.hoverPos, GetComponent<CellPosData>(dragEntityData.hoverEntity).Center) : float.MaxValue;
-                    for (var i = 0; i < jobWithHitEntityArray.Length; i++)
+                    for (var i = 0; i < workerEntities.Length; i++)
                     {
-                        var entity = jobWithHitEntityArray[i];
+                        var entity = workerEntities[i];
                         if (entity == dragEntityData.draggingEntity || entity == dragEntityData.hoverEntity || GetComponent<LevelData>(entity).level != draggingLevelData.level)
                             continue;
                         var unloadData = GetComponent<UnloadData>(entity);
@@ -113,15 +113,15 @@ namespace Torrevan.ECS
                         draggingMergeData.state       = MergeData.State.Drag;
                         draggingMergeData.mergeTarget = Entity.Null;
                         SetComponent(dragEntityData.draggingEntity, draggingMergeData);
-                        for (var i = 0; i < jobWithHitEntityArray.Length; i++)
+                        for (var i = 0; i < workerEntities.Length; i++)
                         {
-                            var entity = jobWithHitEntityArray[i];
+                            var entity = workerEntities[i];
                             if (entity == dragEntityData.draggingEntity || GetComponent<LevelData>(entity).level != draggingLevelData.level)
                                 continue;
                             var mergeData = GetComponent<MergeData>(entity);
                             mergeData.state       = MergeData.State.Wait;
                             mergeData.mergeTarget = Entity.Null;
-                            SetComponent(jobWithHitEntityArray[i], mergeData);
+                            SetComponent(workerEntities[i], mergeData);
                         }
 
                         // The cell is freed right away so the worker's old spot can be picked as a
@@ -131,9 +131,9 @@ namespace Torrevan.ECS
                         targetData.Reset();
                         SetComponent(dragEntityData.draggingEntity, targetData);
 
-                        var unloadData1 = GetComponent<UnloadData>(dragEntityData.draggingEntity);
-                        unloadData1.targetState = UnloadData.State.Idle;
-                        SetComponent(dragEntityData.draggingEntity, unloadData1);
+                        var draggingUnloadData = GetComponent<UnloadData>(dragEntityData.draggingEntity);
+                        draggingUnloadData.targetState = UnloadData.State.Idle;
+                        SetComponent(dragEntityData.draggingEntity, draggingUnloadData);
 
                         var timerData = GetComponent<TimerData>(dragEntityData.draggingEntity);
                         timerData.Disable();
@@ -168,9 +168,9 @@ namespace Torrevan.ECS
                     // MergeTo; every other same-level worker goes back to Idle.
                     case DragEntityData.State.Dropping:
                         var isMergeable = false;
-                        for (var i = 0; i < jobWithHitEntityArray.Length; i++)
+                        for (var i = 0; i < workerEntities.Length; i++)
                         {
-                            var entity = jobWithHitEntityArray[i];
+                            var entity = workerEntities[i];
                             if (entity == dragEntityData.draggingEntity || GetComponent<LevelData>(entity).level != draggingLevelData.level) continue;
                             var isWorkerMergeable = IsMergeable(dragEntityData, entity);
                             var mergeData = GetComponent<MergeData>(entity);
@@ -190,7 +190,7 @@ namespace Torrevan.ECS
                                 mergeData.mergeTarget = Entity.Null;
                             }
 
-                            SetComponent(jobWithHitEntityArray[i], mergeData);
+                            SetComponent(workerEntities[i], mergeData);
                         }
 
                         // With no merge, the worker either mines the hovered target from a cell
@@ -274,9 +274,9 @@ namespace Torrevan.ECS
         {
             isMineable = false;
             Entity     singletonEntity = GetSingletonEntity<SingletonTag>();
-            GridData     worldData      = GetSingleton<GridData>();
+            GridData     gridData      = GetSingleton<GridData>();
             var stageData       = GetComponent<StageData>(singletonEntity);
-            if (worldData.IsInGrid(hoverCellPos) && math.floor(hoverCellPos.y) <= stageData.currentStageRowTop && hoverEntity != Entity.Null)
+            if (gridData.IsInGrid(hoverCellPos) && math.floor(hoverCellPos.y) <= stageData.currentStageRowTop && hoverEntity != Entity.Null)
             {
                 if (HasComponent<HealthData>(hoverEntity) && GetComponent<HealthData>(hoverEntity).currentHealth > 0)
                 {
