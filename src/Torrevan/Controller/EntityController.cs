@@ -29,7 +29,7 @@ namespace Torrevan.Controller
         /// </summary>
         private readonly Dictionary<EntityType, Dictionary<int, GameObject>> displayerPrefabDict;
         private readonly Dictionary<EntityType, Dictionary<int, GameObject>> entityPrefabDict;
-        private readonly Dictionary<EntityType, Dictionary<int, Entity>> entityEntityArchetypeDict;
+        private readonly Dictionary<EntityType, Dictionary<int, Entity>> prefabEntityDict;
         private readonly Dictionary<Entity, DisplayerBase> entityDisplayerDict;
         private readonly Dictionary<Entity, DisplayerBase> entityPathFindingEntityDict;
         /// <summary>
@@ -48,7 +48,7 @@ namespace Torrevan.Controller
             this.torrevanWorld = torrevanWorld;
             displayerPrefabDict = new Dictionary<EntityType, Dictionary<int, GameObject>>();
             entityPrefabDict = new Dictionary<EntityType, Dictionary<int, GameObject>>();
-            entityEntityArchetypeDict = new Dictionary<EntityType, Dictionary<int, Entity>>();
+            prefabEntityDict = new Dictionary<EntityType, Dictionary<int, Entity>>();
             entityDisplayerDict = new Dictionary<Entity, DisplayerBase>();
             entityPathFindingEntityDict = new Dictionary<Entity, DisplayerBase>();
             displayerSetDict = new Dictionary<EntityType, HashSet<DisplayerBase>>();
@@ -188,18 +188,18 @@ namespace Torrevan.Controller
         }
 
         /// <summary>
-        /// Must run after Init completes; rebuilds every archetype from entityPrefabDict and tags
+        /// Must run after Init completes; rebuilds every prefab entity from entityPrefabDict and tags
         /// each with its EntityType.
         /// </summary>
         public void ConvertPrefabsToEntities()
         {
             var converSetting = GameObjectConversionSettings.FromWorld(torrevanWorld.world, null);
             EntityManager entityManager = torrevanWorld.world.EntityManager;
-            this.entityEntityArchetypeDict.Clear();
+            this.prefabEntityDict.Clear();
             foreach (var keyValue in entityPrefabDict)
             {
                 var entityIdPairs = new Dictionary<int, Entity>();
-                this.entityEntityArchetypeDict.Add(keyValue.Key, entityIdPairs);
+                this.prefabEntityDict.Add(keyValue.Key, entityIdPairs);
                 foreach (var idGameObjectPair in keyValue.Value)
                 {
                     Entity entity = GameObjectConversionUtility.ConvertGameObjectHierarchy(idGameObjectPair.Value, converSetting);
@@ -238,10 +238,10 @@ namespace Torrevan.Controller
         public Entity GetEntity(EntityType entityType, int displayerId, int entityId = 0)
         {
             Entity entity;
-            if (this.entityEntityArchetypeDict.TryGetValue(entityType, out var typeDict) && 
-                typeDict.TryGetValue(entityId, out var entityArchetype))
+            if (this.prefabEntityDict.TryGetValue(entityType, out var typeDict) && 
+                typeDict.TryGetValue(entityId, out var prefabEntity))
             {
-                entity = torrevanWorld.entityManager.Instantiate(entityArchetype);
+                entity = torrevanWorld.entityManager.Instantiate(prefabEntity);
             }
             else
             {
