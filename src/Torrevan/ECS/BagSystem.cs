@@ -114,21 +114,21 @@ namespace Torrevan.ECS
         public void Deserialize(JObject rootJsonObject)
         {
             // If there is no "bag" object, the current bag is left untouched.
-            if (!(rootJsonObject.GetValue("bag") is JObject rootJsonObject1))
+            if (!(rootJsonObject.GetValue("bag") is JObject bagJsonObject))
             {
                 return;
             }
 
             var bagEntity = GetSingletonEntity<BagData>();
             var bagData = GetComponent<BagData>(bagEntity);
-            bagData.gold = BigNumber.Parse(rootJsonObject1.Value<string>("gold"));
-            bagData.techPoint = BigNumber.Parse(rootJsonObject1.Value<string>("techPoint"));
-            bagData.diamond = BigNumber.Parse(rootJsonObject1.Value<string>("diamond"));
+            bagData.gold = BigNumber.Parse(bagJsonObject.Value<string>("gold"));
+            bagData.techPoint = BigNumber.Parse(bagJsonObject.Value<string>("techPoint"));
+            bagData.diamond = BigNumber.Parse(bagJsonObject.Value<string>("diamond"));
             // Marking currency dirty makes consumers refresh the loaded values.
             bagData.isCurrencyDirty = true;
             
             //向空的背包添加数据
-            var itemArray = rootJsonObject1.Value<JArray>("pocket");
+            var itemArray = bagJsonObject.Value<JArray>("pocket");
             if (itemArray?.Count > 0)
             {
                 foreach (var jToken in itemArray)

@@ -14,8 +14,8 @@ namespace Torrevan.ECS
         /// </summary>
         protected override void OnUpdate()
         {
-            var abEntity = GetSingletonEntity<SingletonTag>();
-            var advanceBuffer = GetBuffer<CardUpgradeData>(abEntity);
+            var singletonEntity = GetSingletonEntity<SingletonTag>();
+            var advanceBuffer = GetBuffer<CardUpgradeData>(singletonEntity);
             if (advanceBuffer.Length > 0)
             {
                 int index = advanceBuffer.Length - 1;

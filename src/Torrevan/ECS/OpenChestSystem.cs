@@ -217,14 +217,14 @@ namespace Torrevan.ECS
         /// The array alternates value and weight: even slots hold results and odd slots hold
         /// weights.
         /// </summary>
-        private int CalculateWeight(int[] strWeightArray)
+        private int CalculateWeight(int[] weightArray)
         {
             int maxWeight = 0;
             sectionList.Clear();
             //从数组中获取最大值区间
-            for (int i = 1; i < strWeightArray.Length; i += 2)
+            for (int i = 1; i < weightArray.Length; i += 2)
             {
-                maxWeight += strWeightArray[i];
+                maxWeight += weightArray[i];
                 sectionList.Add(maxWeight);
             }
 
@@ -236,7 +236,7 @@ namespace Torrevan.ECS
                 if (randomWeight <= sectionList[i])
                 {
                     // Section i comes from weight slot 2i+1, so its result is at slot 2i.
-                    return strWeightArray[i * 2];
+                    return weightArray[i * 2];
                 }
             }
 

@@ -78,7 +78,7 @@ namespace Torrevan.ECS
 			var baseFieldData = GetComponent<BaseFieldData>(baseFieldEntity);
 			// Requires OnUpdate to have run at InitFinish first, or the lookup throws
 			// KeyNotFoundException.
-			int rowTemp = initRowDict[baseFieldEntity];
+			int baseFieldInitRow = initRowDict[baseFieldEntity];
 			if (!skipAnim) {
 				baseFieldData.playBornAnimFlag = true;
 			}
@@ -101,7 +101,7 @@ namespace Torrevan.ECS
 				var cellPosData = GetComponent<CellPosData>(entity);
 				// Example: stage bottom 40, offset 2, base started at row 5 and unload point at
 				// row 8, so the unload point goes to 40 + 8 - 5 + 2 = 45.
-				cellPosData.row = offsetY + initRowDict[entity] - rowTemp + rowOffsetWithCheckPoint;
+				cellPosData.row = offsetY + initRowDict[entity] - baseFieldInitRow + rowOffsetWithCheckPoint;
 				SetCellDatas(entity, cellPosData.row, cellPosData.col, cellPosData.width, cellPosData.height, false);
 				UpdateDisplayer(entity);
 				var pathFindingEntity = torrevanWorld.entityController.GetPathFindingEntity(entity);

@@ -383,13 +383,13 @@ namespace Torrevan.ECS
         {
             if (!IsPlaying) return default(Entity);
 
-            Type typeA = typeof(T);
+            Type componentType = typeof(T);
             EntityQuery entityQuery;
 
-            if (!entityQueryCache.TryGetValue(typeA, out entityQuery))
+            if (!entityQueryCache.TryGetValue(componentType, out entityQuery))
             {
-                entityQuery = entityManager.CreateEntityQuery(typeA);
-                entityQueryCache.Add(typeA, entityQuery);
+                entityQuery = entityManager.CreateEntityQuery(componentType);
+                entityQueryCache.Add(componentType, entityQuery);
             }
 
             // Throws unless exactly one entity matches.
@@ -400,13 +400,13 @@ namespace Torrevan.ECS
         {
             if (!IsPlaying) return default(T);
 
-            Type typeA = typeof(T);
+            Type componentType = typeof(T);
             EntityQuery entityQuery;
 
-            if (!entityQueryCache.TryGetValue(typeA, out entityQuery))
+            if (!entityQueryCache.TryGetValue(componentType, out entityQuery))
             {
-                entityQuery = entityManager.CreateEntityQuery(typeA);
-                entityQueryCache.Add(typeA, entityQuery);
+                entityQuery = entityManager.CreateEntityQuery(componentType);
+                entityQueryCache.Add(componentType, entityQuery);
             }
 
             return entityQuery.GetSingleton<T>();

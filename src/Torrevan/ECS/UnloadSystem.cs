@@ -304,7 +304,7 @@ namespace Torrevan.ECS
                         case UnloadData.State.WaitForUnload:
                             if (mergeData.IsUnloadStateChangeable)
                             {
-                                bool b = false;
+                                bool isNextInQueue = false;
                                 // The worker may claim a point only if every entry ahead of it is
                                 // currently blocked; the first unblocked one ahead keeps priority.
                                 for (int i = 0; i < queueLength; i++)
@@ -312,7 +312,7 @@ namespace Torrevan.ECS
                                     var waitingEntity = waitQueue[i];
                                     if (waitingEntity == entity)
                                     {
-                                        b = true;
+                                        isNextInQueue = true;
                                         break;
                                     }
 
@@ -322,7 +322,7 @@ namespace Torrevan.ECS
                                         break;
                                 }
 
-                                if (!b)
+                                if (!isNextInQueue)
                                     break;
 
                                 var cellData = GetComponent<CellPosData>(entity);
