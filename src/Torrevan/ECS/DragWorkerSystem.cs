@@ -141,7 +141,7 @@ namespace Torrevan.ECS
 
                         dragEntityData.state = DragEntityData.State.Dragging;
                         SetComponent(singletonEntity, dragEntityData);
-                        ((UnityEngine.Component)torrevanWorld.entityController.GetDisplayer(dragEntityData.draggingEntity)).SendMessage(nameof(IPickUpable.OnDragStart));
+                        torrevanWorld.entityController.GetDisplayer(dragEntityData.draggingEntity).SendMessage(nameof(IPickUpable.OnDragStart));
 
                         lastHoverPos     = dragEntityData.hoverPos;
                         droppableCellPos = dragEntityData.droppableCellPos;
@@ -227,7 +227,7 @@ namespace Torrevan.ECS
                             }
 
                             SetCellData(dragEntityData.draggingEntity, droppableCellData, true);
-                            ((UnityEngine.Component)torrevanWorld.entityController.GetDisplayer(dragEntityData.draggingEntity)).SendMessage(nameof(IPickUpable.OnDragFinish));
+                            torrevanWorld.entityController.GetDisplayer(dragEntityData.draggingEntity).SendMessage(nameof(IPickUpable.OnDragFinish));
                         }
 
                         SetComponent(dragEntityData.draggingEntity, draggingMergeData);
