@@ -57,7 +57,6 @@ namespace Torrevan.ECS
                 var draggingLevelData = GetComponent<LevelData>(dragEntityData.draggingEntity);
                 var draggingMergeData = GetComponent<MergeData>(dragEntityData.draggingEntity);
 
-                var             entityManager = EntityManager;
                 EntityQuery     workerEntityQuery;
                 NativeArray<Entity> workerEntities;
 

@@ -448,7 +448,6 @@ namespace Torrevan.ECS
         {
             // Uses the same BuffType indexing as TorrevanSystem.GetBuffEffectData, reading
             // singletonEntity directly.
-            var singletonEntity = this.singletonEntity;
             DynamicBuffer<BuffEffectData> buffer = entityManager.GetBuffer<BuffEffectData>(singletonEntity);
             return buffer[(int) buffType];
         }
