@@ -18,7 +18,7 @@ namespace Torrevan.ECS {
         private EntityQuery entityQuery;
         private JObject storageData;
 
-        private static int TimerIndex => 0;
+        private static int TimerIndex => BaseFieldData.SPAWN_WORKER_TIMER_DATA_INDEX;
 
         protected override void OnCreate() {
             base.OnCreate();

@@ -19,7 +19,7 @@ namespace Torrevan.ECS
         private float2 timeRange;
         private Random random;
 
-        private static int TimerIndex => 1;
+        private static int TimerIndex => BaseFieldData.SPAWN_RANDOM_SUPPLY_TIMER_DATA_INDEX;
 
         private readonly List<RandomSupplyCfgData> pool = new List<RandomSupplyCfgData>();
         private readonly List<RandomSupplyCfgData> filteredPool = new List<RandomSupplyCfgData>();
