@@ -142,7 +142,7 @@ namespace Torrevan.ECS
                         {
                             goldCountPercentage = oldAdvanceCfgData.rewardTech / 15f,
                             entity = entity,
-                            itemID = 1,
+                            itemID = ItemID.CURRENCY_TECH,
                             count = (BigNumber)oldAdvanceCfgData.rewardTech,
                             isShowNum = true
                         });

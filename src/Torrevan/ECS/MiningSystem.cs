@@ -391,7 +391,7 @@ namespace Torrevan.ECS
                     int rand = UnityEngine.Random.Range(1, 101);
                     if (rand <= percent)
                     {
-                        spawnRewardData.itemId = 1;
+                        spawnRewardData.itemId = ItemID.CURRENCY_TECH;
                     }
                 }
                 SetSingleton(stageData);
@@ -403,7 +403,7 @@ namespace Torrevan.ECS
 
             switch (spawnRewardData.itemId)
             {
-                case 0:
+                case ItemID.CURRENCY_GOLD:
                     {
                         var coefficient = torrevanWorld.cfgData.constCfgData.mineGoldCoefficient;
                         var buff = 1 + GetBuffEffectData(BuffType.MineGold).value;
@@ -414,7 +414,7 @@ namespace Torrevan.ECS
                         spawnRewardData.count = coefficient * (1 + levelData.level) * buff * goldSpeed;
                     }
                     break;
-                case 1:
+                case ItemID.CURRENCY_TECH:
                     {
                         int mineBaseNumber = 0;
                         float coefficient = 1;

@@ -124,7 +124,7 @@ namespace Torrevan.ECS
                 : Random.Range(chestCfgData.techCountMin, chestCfgData.techCountMax);
             BagItemData bagItemData = new BagItemData
             {
-                itemType = ItemType.Currency, id = 1, count = techCount, rarity = -1
+                itemType = ItemType.Currency, id = ItemID.CURRENCY_TECH, count = techCount, rarity = -1
             };
             bagItemBuffer.Add(bagItemData);
             AddBagItemData(bagItemData);

@@ -26,7 +26,7 @@ namespace Torrevan.ECS
 
                                 // Item id 0 is gold and id 1 is tech points; other currency ids
                                 // only recycle the entity.
-                                if (rewardData.itemId == 0)
+                                if (rewardData.itemId == Torrevan.Data.Enum.ItemID.CURRENCY_GOLD)
                                 {
                                     bagData.gold += rewardData.count;
                                     bagData.isCurrencyDirty = true;
@@ -34,10 +34,10 @@ namespace Torrevan.ECS
 
                                     var goldAnimDatas = GetBuffer<GoldAnimData>(singletonEntity);
                                     goldAnimDatas.Add(new GoldAnimData()
-                                        {goldCountPercentage = 1f, entity = entity, itemID = 0, isShowNum = true, count = rewardData.count});
+                                        {goldCountPercentage = 1f, entity = entity, itemID = Torrevan.Data.Enum.ItemID.CURRENCY_GOLD, isShowNum = true, count = rewardData.count});
                                 }
 
-                                if (rewardData.itemId == 1)
+                                if (rewardData.itemId == Torrevan.Data.Enum.ItemID.CURRENCY_TECH)
                                 {
                                     bagData.techPoint += rewardData.count;
                                     bagData.isCurrencyDirty = true;
@@ -46,7 +46,7 @@ namespace Torrevan.ECS
                                     var goldAnimDatas = GetBuffer<GoldAnimData>(singletonEntity);
                                     goldAnimDatas.Add(new GoldAnimData()
                                     {
-                                        goldCountPercentage = (float)(rewardData.count.ToDouble() / 15f), entity = entity, itemID = 1, isShowNum = true,
+                                        goldCountPercentage = (float)(rewardData.count.ToDouble() / 15f), entity = entity, itemID = Torrevan.Data.Enum.ItemID.CURRENCY_TECH, isShowNum = true,
                                         count = rewardData.count});
                                 }
 
