@@ -61,7 +61,7 @@ namespace Torrevan.ECS {
             var singletonEntity = GetSingletonEntity<SingletonTag>();
             DynamicBuffer<SpawnSupplyData> spawnDataBuffer = GetBuffer<SpawnSupplyData>(singletonEntity);
             spawnDataBuffer.Add(new SpawnSupplyData {
-                displayerId = 0,
+                displayerId = EntityID.SUPPLY_WORKER,
                 contentEntityType = EntityType.Worker,
                 contentEntityId = baseFieldData.spawnWorkerSupplyEntityId,
                 contentEntityLevel = baseFieldData.ManualSpawnWorkerSupplyLevel

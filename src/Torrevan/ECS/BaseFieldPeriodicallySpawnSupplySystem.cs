@@ -64,7 +64,7 @@ namespace Torrevan.ECS {
                     // also carry the SpawnSupplyData buffer.
                     DynamicBuffer<SpawnSupplyData> spawnDataBuffer = GetBufferFromEntity<SpawnSupplyData>(false)[singleton];
                     spawnDataBuffer.Add(new SpawnSupplyData {
-                        displayerId = 0,
+                        displayerId = EntityID.SUPPLY_WORKER,
                         contentEntityType = EntityType.Worker,
                         contentEntityId = baseFieldData.spawnWorkerSupplyEntityId,
                         contentEntityLevel = baseFieldData.PeriodSpawnWorkerSupplyLevel

@@ -3,6 +3,7 @@ using Torrevan.Data.Config;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
+using EntityID = Torrevan.Data.Enum.EntityID;
 using EntityType = Torrevan.Data.Enum.EntityType;
 using Random = Unity.Mathematics.Random;
 
@@ -100,7 +101,7 @@ namespace Torrevan.ECS
                 var spawnEntityData = new SpawnSupplyData
                 {
                     contentEntityId = randomSupplyCfgData?.uid ?? -1,
-                    displayerId = randomSupplyCfgData?.type == RandomSupplyCfgData.Type.Entity ? 1 : 2,
+                    displayerId = randomSupplyCfgData?.type == RandomSupplyCfgData.Type.Entity ? EntityID.SUPPLY_LIZARD : EntityID.SUPPLY_RANDOM,
                     contentEntityType = EntityType.Null
                 };
                 spawnList.Add(spawnEntityData);

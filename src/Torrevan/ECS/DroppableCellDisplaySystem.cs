@@ -29,7 +29,7 @@ namespace Torrevan.ECS
                 {
                     // The highlight displayer is fetched lazily on first use and reused
                     // afterwards.
-                    droppableCell = (Display.CellDisplayer)torrevanWorld.entityController.GetDisplayer(Data.Enum.EntityType.Cell, 1);
+                    droppableCell = (Display.CellDisplayer)torrevanWorld.entityController.GetDisplayer(Data.Enum.EntityType.Cell, Data.Enum.EntityID.CELL_DRAG);
                 }
 
                 if (!droppableCell.gameObject.activeSelf)

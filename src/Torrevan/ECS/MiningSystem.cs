@@ -444,7 +444,7 @@ namespace Torrevan.ECS
                         // The reward id is forced to 1 for this branch, overriding the configured
                         // reward id. This also applies when a normal mine was switched to id 1 by
                         // the roll above.
-                        spawnRewardData.rewardId = 1;
+                        spawnRewardData.rewardId = EntityID.REWARD_TECH;
                     }
                     break;
 

@@ -53,7 +53,7 @@ namespace Torrevan.ECS
                                 var bagData = GetComponentDataFromEntity<BagData>()[singletonEntity];
                                 // Only content id 0 (gold) is granted; other reward ids just start
                                 // the timer.
-                                if (supplyData.contentEntityId == 0)
+                                if (supplyData.contentEntityId == Torrevan.Data.Enum.EntityID.REWARD_GOLD)
                                 {
                                     bagData.isCurrencyDirty = true;
                                     bagData.gold += supplyData.contentCount;
