@@ -29,7 +29,7 @@ namespace Torrevan.Controller
         /// </summary>
         private readonly Dictionary<EntityType, Dictionary<int, GameObject>> displayerPrefabDict;
         private readonly Dictionary<EntityType, Dictionary<int, GameObject>> entityPrefabDict;
-        private readonly Dictionary<EntityType, Dictionary<int, Entity>> entityEntityArchetypeDict;
+        private readonly Dictionary<EntityType, Dictionary<int, Entity>> prefabEntityDict;
         private readonly Dictionary<Entity, DisplayerBase> entityDisplayerDict;
         private readonly Dictionary<Entity, DisplayerBase> entityPathFindingEntityDict;
         /// <summary>
@@ -48,7 +48,7 @@ namespace Torrevan.Controller
             this.torrevanWorld = torrevanWorld;
             displayerPrefabDict = new Dictionary<EntityType, Dictionary<int, GameObject>>();
             entityPrefabDict = new Dictionary<EntityType, Dictionary<int, GameObject>>();
-            entityEntityArchetypeDict = new Dictionary<EntityType, Dictionary<int, Entity>>();
+            prefabEntityDict = new Dictionary<EntityType, Dictionary<int, Entity>>();
             entityDisplayerDict = new Dictionary<Entity, DisplayerBase>();
             entityPathFindingEntityDict = new Dictionary<Entity, DisplayerBase>();
             displayerSetDict = new Dictionary<EntityType, HashSet<DisplayerBase>>();
@@ -83,35 +83,35 @@ namespace Torrevan.Controller
                 LoadPrefab("ECS/P_ECS_CheckPoint.prefab", this.entityPrefabDict, EntityType.CheckPoint, 0);
                 // displayer
                 LoadPrefab("ThemeMain/Worker/P_Worker_Controller.prefab", this.displayerPrefabDict, EntityType.Worker, 0);
-                LoadPrefab("ThemeMain/Supply/P_Supply_00.prefab", this.displayerPrefabDict, EntityType.Supply, 0);
-                LoadPrefab("ThemeMain/Supply/P_Supply_01.prefab", this.displayerPrefabDict, EntityType.Supply, 1);
-                LoadPrefab("ThemeMain/Supply/P_Supply_02.prefab", this.displayerPrefabDict, EntityType.Supply, 2);
-                LoadPrefab("ThemeMain/Planet/P_Cell.prefab", this.displayerPrefabDict, EntityType.Cell, 0);
-                LoadPrefab("ThemeMain/Planet/P_DragCell.prefab", this.displayerPrefabDict, EntityType.Cell, 1);
-                LoadPrefab("ThemeMain/Planet/P_FlagCell.prefab", this.displayerPrefabDict, EntityType.Cell, 2);
-                LoadPrefab("ThemeMain/Planet/P_MergeableCell.prefab", this.displayerPrefabDict, EntityType.Cell, 3);
-                LoadPrefab("ThemeMain/Reward/P_RewardGold.prefab", this.displayerPrefabDict, EntityType.Reward, 0);
-                LoadPrefab("ThemeMain/Reward/P_RewardTechnology.prefab", this.displayerPrefabDict, EntityType.Reward, 1);
-                LoadPrefab("ThemeMain/Reward/P_Chest_01.prefab", this.displayerPrefabDict, EntityType.Reward, 3);
-                LoadPrefab("ThemeMain/Reward/P_Chest_02.prefab", this.displayerPrefabDict, EntityType.Reward, 4);
-                LoadPrefab("ThemeMain/Reward/P_Chest_03.prefab", this.displayerPrefabDict, EntityType.Reward, 5);
+                LoadPrefab("ThemeMain/Supply/P_Supply_00.prefab", this.displayerPrefabDict, EntityType.Supply, EntityID.SUPPLY_WORKER);
+                LoadPrefab("ThemeMain/Supply/P_Supply_01.prefab", this.displayerPrefabDict, EntityType.Supply, EntityID.SUPPLY_LIZARD);
+                LoadPrefab("ThemeMain/Supply/P_Supply_02.prefab", this.displayerPrefabDict, EntityType.Supply, EntityID.SUPPLY_RANDOM);
+                LoadPrefab("ThemeMain/Planet/P_Cell.prefab", this.displayerPrefabDict, EntityType.Cell, EntityID.CELL_GRID);
+                LoadPrefab("ThemeMain/Planet/P_DragCell.prefab", this.displayerPrefabDict, EntityType.Cell, EntityID.CELL_DRAG);
+                LoadPrefab("ThemeMain/Planet/P_FlagCell.prefab", this.displayerPrefabDict, EntityType.Cell, EntityID.CELL_FLAG);
+                LoadPrefab("ThemeMain/Planet/P_MergeableCell.prefab", this.displayerPrefabDict, EntityType.Cell, EntityID.CELL_MERGEABLE);
+                LoadPrefab("ThemeMain/Reward/P_RewardGold.prefab", this.displayerPrefabDict, EntityType.Reward, EntityID.REWARD_GOLD);
+                LoadPrefab("ThemeMain/Reward/P_RewardTechnology.prefab", this.displayerPrefabDict, EntityType.Reward, EntityID.REWARD_TECH);
+                LoadPrefab("ThemeMain/Reward/P_Chest_01.prefab", this.displayerPrefabDict, EntityType.Reward, EntityID.REWARD_CHEST_SMALL);
+                LoadPrefab("ThemeMain/Reward/P_Chest_02.prefab", this.displayerPrefabDict, EntityType.Reward, EntityID.REWARD_CHEST_MIDDLE);
+                LoadPrefab("ThemeMain/Reward/P_Chest_03.prefab", this.displayerPrefabDict, EntityType.Reward, EntityID.REWARD_CHEST_BIG);
                 LoadPrefab("PathFinding/P_PathFinder.prefab", this.displayerPrefabDict, EntityType.PathFinder, 0);
-                LoadPrefab("PathFinding/P_PathFinding_AI.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, 1);
-                LoadPrefab("PathFinding/P_PathFinding_Obstacle.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, 2);
-                LoadPrefab("PathFinding/P_PathFinding_Target.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, 3);
-                LoadPrefab("UI/P_LevelDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, 0);
-                LoadPrefab("UI/P_RemainTimeDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, 1);
-                LoadPrefab("UI/P_RemainTimeMineFieldDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, 7);
-                LoadPrefab("UI/P_GoldAnimItem.prefab", this.displayerPrefabDict, EntityType.UIElement, 2);
-                LoadPrefab("UI/P_BuildingDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, 3);
-                LoadPrefab("UI/P_BuildingDisplayerBaseField.prefab", this.displayerPrefabDict, EntityType.UIElement, 4);
-                LoadPrefab("UI/P_UnlockBuildingButton.prefab", this.displayerPrefabDict, EntityType.UIElement, 5);
-                LoadPrefab("UI/P_ItemBuildingAdvanceGoldMultiple.prefab", this.displayerPrefabDict, EntityType.UIElement, 6);
-                LoadPrefab("UI/P_ExitBuildingButton.prefab", this.displayerPrefabDict, EntityType.UIElement, 8);
-                LoadPrefab("Effect/P_FX_Mergeable.prefab", this.displayerPrefabDict, EntityType.Effect, 0);
-                LoadPrefab("Effect/P_FX_Mine_Blast.prefab", this.displayerPrefabDict, EntityType.Effect, 1);
-                LoadPrefab("Effect/P_FX_Mine_Broken.prefab", this.displayerPrefabDict, EntityType.Effect, 2);
-                LoadPrefab("Effect/P_FX_MineTech_Broken.prefab", this.displayerPrefabDict, EntityType.Effect, 3);
+                LoadPrefab("PathFinding/P_PathFinding_AI.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, (int)PathFindingEntityType.AI);
+                LoadPrefab("PathFinding/P_PathFinding_Obstacle.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, (int)PathFindingEntityType.Obstacle);
+                LoadPrefab("PathFinding/P_PathFinding_Target.prefab", this.displayerPrefabDict, EntityType.PathFindingEntity, (int)PathFindingEntityType.Target);
+                LoadPrefab("UI/P_LevelDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_LEVEL);
+                LoadPrefab("UI/P_RemainTimeDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_REMAIN_TIME);
+                LoadPrefab("UI/P_RemainTimeMineFieldDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_MINEFIELD_REMAIN_TIME);
+                LoadPrefab("UI/P_GoldAnimItem.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_GOLD_ANIM_ITEM);
+                LoadPrefab("UI/P_BuildingDisplayer.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING);
+                LoadPrefab("UI/P_BuildingDisplayerBaseField.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_BASE_FIELD);
+                LoadPrefab("UI/P_UnlockBuildingButton.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_UNLOCK_BUTTON);
+                LoadPrefab("UI/P_ItemBuildingAdvanceGoldMultiple.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_ADVANCE_GOLDMULTIPLE);
+                LoadPrefab("UI/P_ExitBuildingButton.prefab", this.displayerPrefabDict, EntityType.UIElement, EntityID.UI_ELEMENT_BUILDING_EXIT_BUTTON);
+                LoadPrefab("Effect/P_FX_Mergeable.prefab", this.displayerPrefabDict, EntityType.Effect, EntityID.EFFECT_MERGEABLE);
+                LoadPrefab("Effect/P_FX_Mine_Blast.prefab", this.displayerPrefabDict, EntityType.Effect, EntityID.EFFECT_MINE_BLAST);
+                LoadPrefab("Effect/P_FX_Mine_Broken.prefab", this.displayerPrefabDict, EntityType.Effect, EntityID.EFFECT_MINE_BROKEN);
+                LoadPrefab("Effect/P_FX_MineTech_Broken.prefab", this.displayerPrefabDict, EntityType.Effect, EntityID.EFFECT_MINETECH_BROKEN);
                 // Tile types without a case here get no displayer prefab, so GetDisplayer logs an
                 // error for them.
                 foreach (var tileCfgData in cfgData.entityCfgData.tiles)
@@ -188,18 +188,18 @@ namespace Torrevan.Controller
         }
 
         /// <summary>
-        /// Must run after Init completes; rebuilds every archetype from entityPrefabDict and tags
+        /// Must run after Init completes; rebuilds every prefab entity from entityPrefabDict and tags
         /// each with its EntityType.
         /// </summary>
         public void ConvertPrefabsToEntities()
         {
             var converSetting = GameObjectConversionSettings.FromWorld(torrevanWorld.world, null);
             EntityManager entityManager = torrevanWorld.world.EntityManager;
-            this.entityEntityArchetypeDict.Clear();
+            this.prefabEntityDict.Clear();
             foreach (var keyValue in entityPrefabDict)
             {
                 var entityIdPairs = new Dictionary<int, Entity>();
-                this.entityEntityArchetypeDict.Add(keyValue.Key, entityIdPairs);
+                this.prefabEntityDict.Add(keyValue.Key, entityIdPairs);
                 foreach (var idGameObjectPair in keyValue.Value)
                 {
                     Entity entity = GameObjectConversionUtility.ConvertGameObjectHierarchy(idGameObjectPair.Value, converSetting);
@@ -238,10 +238,10 @@ namespace Torrevan.Controller
         public Entity GetEntity(EntityType entityType, int displayerId, int entityId = 0)
         {
             Entity entity;
-            if (this.entityEntityArchetypeDict.TryGetValue(entityType, out var typeDict) && 
-                typeDict.TryGetValue(entityId, out var entityArchetype))
+            if (this.prefabEntityDict.TryGetValue(entityType, out var typeDict) && 
+                typeDict.TryGetValue(entityId, out var prefabEntity))
             {
-                entity = torrevanWorld.entityManager.Instantiate(entityArchetype);
+                entity = torrevanWorld.entityManager.Instantiate(prefabEntity);
             }
             else
             {

@@ -18,7 +18,7 @@ namespace Torrevan.ECS {
         private EntityQuery entityQuery;
         private JObject storageData;
 
-        private static int TimerIndex => 0;
+        private static int TimerIndex => BaseFieldData.SPAWN_WORKER_TIMER_DATA_INDEX;
 
         protected override void OnCreate() {
             base.OnCreate();
@@ -64,7 +64,7 @@ namespace Torrevan.ECS {
                     // also carry the SpawnSupplyData buffer.
                     DynamicBuffer<SpawnSupplyData> spawnDataBuffer = GetBufferFromEntity<SpawnSupplyData>(false)[singleton];
                     spawnDataBuffer.Add(new SpawnSupplyData {
-                        displayerId = 0,
+                        displayerId = EntityID.SUPPLY_WORKER,
                         contentEntityType = EntityType.Worker,
                         contentEntityId = baseFieldData.spawnWorkerSupplyEntityId,
                         contentEntityLevel = baseFieldData.PeriodSpawnWorkerSupplyLevel

@@ -3,6 +3,7 @@ using Torrevan.Data.Config;
 using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
+using EntityID = Torrevan.Data.Enum.EntityID;
 using EntityType = Torrevan.Data.Enum.EntityType;
 using Random = Unity.Mathematics.Random;
 
@@ -19,7 +20,7 @@ namespace Torrevan.ECS
         private float2 timeRange;
         private Random random;
 
-        private static int TimerIndex => 1;
+        private static int TimerIndex => BaseFieldData.SPAWN_RANDOM_SUPPLY_TIMER_DATA_INDEX;
 
         private readonly List<RandomSupplyCfgData> pool = new List<RandomSupplyCfgData>();
         private readonly List<RandomSupplyCfgData> filteredPool = new List<RandomSupplyCfgData>();
@@ -100,7 +101,7 @@ namespace Torrevan.ECS
                 var spawnEntityData = new SpawnSupplyData
                 {
                     contentEntityId = randomSupplyCfgData?.uid ?? -1,
-                    displayerId = randomSupplyCfgData?.type == RandomSupplyCfgData.Type.Entity ? 1 : 2,
+                    displayerId = randomSupplyCfgData?.type == RandomSupplyCfgData.Type.Entity ? EntityID.SUPPLY_LIZARD : EntityID.SUPPLY_RANDOM,
                     contentEntityType = EntityType.Null
                 };
                 spawnList.Add(spawnEntityData);
@@ -145,7 +146,7 @@ namespace Torrevan.ECS
         {
             Entities
                 .WithoutBurst()
-                .WithName("OnUpdate_LambdaJob0")
+                .WithName("RandomSupplyTimerTick")
                 .ForEach((ref BaseFieldData baseFieldData, DynamicBuffer<MultiTimerData> timerDataBuffer) =>
                 {
                     // Skip entities whose timer buffer has no slot at this index.
