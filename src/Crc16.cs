@@ -41,8 +41,8 @@ public class Crc16 : CrcInterface
 	  temp1 = ( ushort )( ( crc >> 12 ) & 0x0F );
 	  temp2 = ( ushort )( ( crc >> 8 ) & 0x0F );
       crc = ( ushort )( crc << 8 | bval );
-      crc ^= (ushort)(uppercrctab[ temp1 - 1 + 1 ]
-                ^ lowercrctab[ temp2 - 1 + 1 ]);
+      crc ^= (ushort)(uppercrctab[ temp1 ]
+                ^ lowercrctab[ temp2 ]);
    }
 
    public void Crc( byte[] buffer )
